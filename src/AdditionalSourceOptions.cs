@@ -1,0 +1,10 @@
+namespace CalMAN_Workflow
+{
+    public enum AdditionalSourceOptions
+    {
+        None,
+        AdditivityChart,
+        Grid,
+        CieChart
+    }
+}

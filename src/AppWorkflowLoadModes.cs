@@ -1,0 +1,9 @@
+namespace CalMAN_Workflow
+{
+    public enum AppWorkflowLoadModes
+    {
+        NoWorkflow,
+        LoadLast,
+        LoadSpecific
+    }
+}

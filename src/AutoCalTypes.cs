@@ -1,0 +1,11 @@
+namespace CalMAN_Workflow
+{
+    public enum AutoCalTypes
+    {
+        Grayscale,
+        CutsAndGains,
+        Gamut,
+        GamutSaturation,
+        Cube
+    }
+}

@@ -1,0 +1,11 @@
+namespace CalMAN_Workflow
+{
+    using System;
+
+    public enum AxisType
+    {
+        Range,
+        Category,
+        Log
+    }
+}

@@ -1,0 +1,8 @@
+namespace CalMAN_Workflow
+{
+    public enum ButtonDescriptionSource
+    {
+        Static,
+        Dynamic
+    }
+}

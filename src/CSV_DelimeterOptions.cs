@@ -1,0 +1,10 @@
+namespace CalMAN_Workflow
+{
+    public enum CSV_DelimeterOptions
+    {
+        Comma,
+        Tab,
+        SemiColon,
+        Other
+    }
+}

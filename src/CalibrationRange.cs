@@ -1,0 +1,9 @@
+namespace CalMAN_Workflow
+{
+    public enum CalibrationRange
+    {
+        FullRange,
+        SMPTE,
+        SMPTE_Plus
+    }
+}

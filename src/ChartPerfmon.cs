@@ -1,0 +1,11 @@
+namespace CalMAN_Workflow
+{
+	class ChartPerfmon
+	{
+		public ChartPerfmon()
+		{
+
+		}
+
+	}
+}

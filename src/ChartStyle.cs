@@ -1,0 +1,4 @@
+namespace CalMAN_Workflow
+{
+    public enum ChartStyle{LINE, BAR, COLUMN, SCATTER, HISTOGRAM, BULLSEYE, LOG, CCT, LINE_XYZ, LINE_FILL, AREA, INTERACTIVE_LINE};
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace CalMAN_Workflow
+{
+    public class ChildWindowRequestEventArgs : EventArgs
+    {
+        public readonly ChildWindowRequestType Request;
+        public ChildWindowRequestEventArgs( ChildWindowRequestType request )
+        {
+            this.Request = request;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace CalMAN_Workflow
+{
+    public delegate void ChildWindowRequestEventHandler(ChildWindow sender, ChildWindowRequestEventArgs e);
+}

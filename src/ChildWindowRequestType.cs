@@ -1,0 +1,11 @@
+namespace CalMAN_Workflow
+{
+    public enum ChildWindowRequestType
+    {
+        HelpRequest,
+        PropertiesRequest,
+        SendToFront,
+        SendToBack,
+        Activate
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalMAN_Workflow
+{
+    public enum GamutOutlineComplexities
+    {
+        Low,
+        Medium,
+        High,
+        VeryHigh
+    }
+}

@@ -1,0 +1,11 @@
+namespace CalMAN_Workflow
+{
+    public enum HardwareFlyoutType
+    {
+        Meter,
+        MeterCal,
+        Source,
+        Display,
+        DDC
+    }
+}

@@ -1,0 +1,11 @@
+namespace CalMAN_Workflow
+{
+    using System.Windows.Forms;
+
+    public interface IActionCreator
+    {
+        string ActionStringText { get; }
+
+        DialogResult ShowDialog();
+    }
+}
