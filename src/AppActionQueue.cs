@@ -1,5 +1,5 @@
 using System;
-using Cal.Binding;
+using CalBinding;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Windows.Forms;

@@ -1,5 +1,5 @@
 using System.Windows;
-using Cal.CalBinding;
+using CalBinding;
 using Cal.CalIO;
 using Newtonsoft.Json;
 

@@ -1,7 +1,7 @@
 using Cal.CalIO;
 using System;
 using System.Text.RegularExpressions;
-using Cal.Binding;
+using CalBinding;
 using CalAppPlatform;
 using CalWinCOM;
 
