@@ -6,6 +6,7 @@ namespace CalMAN_Workflow
     {
         Range,
         Category,
-        Log
+        Log,
+        Linear = Range
     }
 }

@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using Cal.CalIO.Configuration;
+using Cal.CalIO;
 
 namespace CalMAN_Workflow
 {

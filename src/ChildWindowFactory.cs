@@ -129,6 +129,7 @@ namespace CalMAN_Workflow
                 case ChildWindowTypes.ANSI: toReturn = new ANSIWindow( vm, dh, saveData ); break;
                 case ChildWindowTypes.dE_CrossCheck: toReturn = new DeltaE_CrossCheckWindow( vm, dh, saveData ); break;
                 case ChildWindowTypes.ECDIS_Check: toReturn = new ECDIS_CheckWindow( vm, dh, saveData ); break;
+                case ChildWindowTypes.CHART_LEGEND: toReturn = new ChartLegendWindow( vm, dh, saveData ); break;
 
             }
             return toReturn;

@@ -46,6 +46,7 @@ namespace CalMAN_Workflow
         LICENSING,
         CUSTOMERDATABASE,
         SETTINGS,
-        EDITOR
+        EDITOR,
+        ECIDS_Check = ECDIS_Check
     }
 }

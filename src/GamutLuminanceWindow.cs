@@ -4,6 +4,7 @@ namespace CalMAN_Workflow
     using Cal.CalIO;
     using System.ComponentModel;
     using System.Linq;
+    using AbsoluteRelType = Reference;
 
     public class GamutLuminanceWindow : BaseLineChartWindow
     {

@@ -3,6 +3,7 @@ using Cal.CalIO;
 using CalAppPlatform;
 
 using System.ComponentModel;
+using AbsoluteReferenceType = CalMAN_Workflow.Reference;
 
 namespace CalMAN_Workflow
 {

@@ -16,8 +16,8 @@ namespace CalMAN_Workflow
         private int _RunValue = -1;
         private int _SliderValue = -1;
 
-        public SliderWindow(ChildWindowBaseVM childContext, DataHistoryReportPageBase parent, CalMAN_Workflow.ChildWindowSaved saveData) : base(childContext, CalMAN_Workflow.ChildWindowTypes.SLIDER, parent, saveData, new Cal.CalIO.ChartSubType[] {
-            Cal.CalIO.ChartSubType.NA}, new Cal.CalIO.RunType[] {
+        public SliderWindow(ChildWindowBaseVM childContext, DataHistoryReportPageBase parent, CalMAN_Workflow.ChildWindowSaved saveData) : base(childContext, CalMAN_Workflow.ChildWindowTypes.SLIDER, parent, saveData, new ChartSubType[] {
+            ChartSubType.NA}, new Cal.CalIO.RunType[] {
             Cal.CalIO.RunType.GRAYSCALE,
             Cal.CalIO.RunType.GAMUT,
             Cal.CalIO.RunType.GAMUT_LUMINANCE,

@@ -19,7 +19,7 @@ namespace CalMAN_Workflow
         }
         private CheckBoxProperty _EditModeProp = new CheckBoxProperty(CheckBoxTypes.TEXT_EDITMODE);
 
-        public TextWindow(ChildWindowBaseVM newContext, DataHistoryReportPageBase parent, ChildWindowSaved restoreData) : base(newContext, ChildWindowTypes.TEXTAREA, parent, restoreData, new Cal.CalIO.ChartSubType[] { ChartSubType.NA }, new RunType[] { RunType.NA })
+        public TextWindow(ChildWindowBaseVM newContext, DataHistoryReportPageBase parent, ChildWindowSaved restoreData) : base(newContext, ChildWindowTypes.TEXTAREA, parent, restoreData, new ChartSubType[] { ChartSubType.NA }, new RunType[] { RunType.NA })
         {
             this.EditModeProp.SetBinding(CheckBoxProperty.IsBoxEnabledProperty, new CalBinding.Binding("ParentWorkflow.DesignMode.EffectiveCheck") { Source = newContext });
             this.CheckBoxProps.CheckBoxes.Add(this.EditModeProp);

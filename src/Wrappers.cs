@@ -25,7 +25,7 @@ namespace CalMAN_Workflow
     public enum LabelPosition { Left, Top, Right, Bottom, None }
     public enum ImageCompressionScheme { None, PNG }
     public enum SubDataSource { Default, SpecificColor, CompositeData }
-    public enum Reference { Relative, Absolute }
+    public enum Reference { Relative, Absolute, ABSOLUTE = Absolute }
     public enum ReportRequestType { Print, SaveToPDF }
     public delegate void ReportRequestEventHandler(object sender, ReportRequestEventArgs e);
     /// <summary>
