@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Windows.Forms;
-using CalMAN_Workflow.UI.Charts;
 using Cal.CalIO;
-using static CalMAN_Workflow.CalAppKernel;
 
 namespace CalMAN_Workflow
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Cal.Interface;
 using Cal.CalIO;
 using CalAppPlatform;
 using System.Xml.Serialization;

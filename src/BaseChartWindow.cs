@@ -4,7 +4,6 @@ using System.ComponentModel;
 using CalAppPlatform;
 using CalWinCOM;
 using System.Windows;
-using Cal.CalIO.Configuration;
 
 namespace CalMAN_Workflow
 {

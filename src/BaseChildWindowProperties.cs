@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.ComponentModel;
-using Cal.iCal.Colorspaces;
 
 namespace CalMAN_Workflow
 {

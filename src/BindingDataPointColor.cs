@@ -15,7 +15,7 @@ namespace CalMAN_Workflow
 		private string SplitPath;
 		private Double SplitValue;
 
-		public BindingDataPointColor(string originValuePath, string distalValuePath, string splitPath, Double splitValue)
+		public BindingDataPointColor(string originValuePath, string distalValuePath, string splitPath, Double splitValue = 0)
 		{
 			OriginValuePath = originValuePath;
 			DistalValuePath = distalValuePath;

@@ -268,11 +268,14 @@ namespace CalMAN_Workflow
                 }
 
                 base.RestoreData(restoreData);
+                StaticButtonDescription.RestoreData(restoreData);
             }
         }
+        public override void SaveData(ChildWindowSaved saveData) { base.SaveData(saveData); StaticButtonDescription.SaveData(saveData); }
         #endregion
 
         #region Local Properties
+        public ButtonVisualsDescription StaticButtonDescription { get; private set; }
         public override string PreLogicAction
         {
             get
@@ -314,7 +317,7 @@ namespace CalMAN_Workflow
         #endregion
 
         #region Constructor(s)
-        public ButtonProperty(ChildWindowBaseVM childContext) : base(childContext, true) { }
+        public ButtonProperty(ChildWindowBaseVM childContext) : base(childContext, true) { StaticButtonDescription = new ButtonVisualsDescription(childContext); }
         #endregion
     }
 }

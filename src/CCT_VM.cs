@@ -1,6 +1,4 @@
-using Cal.CalAppPlatform;
 using Cal.CalIO;
-using CalMANExt.ChildWindowsCharts;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;

@@ -1,15 +1,9 @@
-using Cal.CalAppPlatform;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Cal.CalIO.FileIOData;
-using Cal.CalIO.DataClass;
-using CalMANExt.ChildWindowsCharts;
-using CalMANExt.ChildWindowsCharts.ChartEditorWPF.Controls;
 using CalWinCOM;
 using System.Linq.Expressions;
-using CalMANExt.ChildWindowsCharts.ChartEditorWPF;
 
 namespace CalMAN_Workflow
 {

@@ -8,11 +8,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls;
-using Cal.WPF_Utilities.AttachedProps;
 using CalBinding;
 using Cal.CalIO;
 using Cal.CalIO.ColorSpace;
-using FormsDataBus;
 
 namespace CalMAN_Workflow
 {

@@ -6,7 +6,6 @@ using System.Reflection;
 
 
 using Cal.CalIO;
-using Cal.CalIO.ChartTypes;
 
 
 

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using Cal.CalIO;
 using CalAppPlatform;
 using CalBinding;
-using PLUS = Ocean.PLUS.Managed;
 using CalDB = Cal.CalDB;
 
 #pragma warning disable 282

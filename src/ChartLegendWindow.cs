@@ -1,6 +1,5 @@
 using Cal.CalIO;
 
-using Cal.CalIO.Configuration;
 
 namespace CalMAN_Workflow
 {

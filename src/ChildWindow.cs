@@ -6,7 +6,6 @@ using CalAppPlatform;
 using Cal.CalIO;
 using CalBinding;
 using CalDB = Cal.CalDB;
-using CalMAN_Reports;
 
 #pragma warning disable 282
 

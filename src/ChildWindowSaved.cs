@@ -73,7 +73,7 @@ namespace CalMAN_Workflow
         }
     }
 
-    public static class ExtensionMethods
+    public static partial class ExtensionMethods
     {
         public static ChildWindowSavedProperty FindNode( this List<ChildWindowSavedProperty> nodeList, string nodeName )
         {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CalBinding;
 using CalAppPlatform;
 using Cal.CalIO;
-using CalMAN_File_Mgmt_Access;
 using System.ComponentModel;
 
 namespace CalMAN_Workflow

@@ -11,8 +11,8 @@ using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using System.Windows;
-using System.Windows.Media;
+using Color = System.Drawing.Color;
+using Colors = System.Drawing.Color;
 using static System.Linq.Enumerable;
 
 namespace CalMAN_Workflow
@@ -423,7 +423,7 @@ namespace CalMAN_Workflow
             if (string.IsNullOrWhiteSpace(_specificColorText) || !DataGridProperty.StatusBarColorDictionary.ContainsKey(_specificColorText))
                 _sColor = Colors.Orange;
             else
-                _sColor = (Color)ColorConverter.ConvertFromString(DataGridProperty.StatusBarColorDictionary[_specificColorText]);
+                _sColor = System.Drawing.ColorTranslator.FromHtml(DataGridProperty.StatusBarColorDictionary[_specificColorText]);
             OnPropertyChanged(nameof(SpecificColorText));
             OnPropertyChanged(nameof(SpecificColor));
             OnPropertyChanged(nameof(UseSpecificColor));
@@ -763,7 +763,7 @@ namespace CalMAN_Workflow
                             }
                         }
                     }
-                    Application.Current?.Dispatcher.Invoke(new Action(() => TableManager.PivotTable.DefaultView.RowFilter = filter.ToString()));
+                    CalUISync.Instance.DoSendSync_(a => TableManager.PivotTable.DefaultView.RowFilter = filter.ToString());
                 }
                 catch (Exception ex)
                 {

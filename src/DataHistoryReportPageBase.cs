@@ -1,6 +1,5 @@
 using Cal.CalIO;
 using CalAppPlatform;
-using CalMAN_Workflow.WorkflowInterfaces;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,5 @@
 using CalAppPlatform;
 using CalBinding;
-using CalBinding.Interpreter;
-using CalDataSetProvider_Util;
-using CalIO;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

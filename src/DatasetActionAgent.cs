@@ -1,18 +1,11 @@
 using CalAppPlatform;
-using CalMAN_LocialiserUI.Utility;
-using CalManActions_Lib;
-using CalMAN_Workflow.Utilities;
 using CalWinCOM;
-using PLUSManaged;
 using System;
 using System.IO;
 using System.Linq;
 using Cal.CalIO;
-using CalMANActions_Lib;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using CalColorLib;
-using CalMAN_PLUS_Workflow;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -42,7 +35,7 @@ namespace CalMAN_Workflow
 				switch (cmd)
 				{
 					case DataSetActions.EXPORT_ReportSource:
-						var reportSources = action.CurrentAppContext.CurrentWorkflow.ReportsManager.AvailableReportSources;
+						IEnumerable<ReportSource> reportSources = action.CurrentAppContext.CurrentWorkflow.ReportsManager.AvailableReportSources;
 						if (action.RawParameters.Length > 0 && !action.RawParameters[0].Contains("ALLREPORTSOURCES"))
 						{
 							reportSources = reportSources.Where(v => action.RawParameters[0].Contains(v.TitleProp.Title));

@@ -111,7 +111,7 @@ namespace CalMAN_Workflow
         public DecodedAppAction(String actionString, AppActionContainer container, 
                                 CalAppPlatform.CalAppContext theAppContext,
                                 CalIO.CalContext IO_Context,
-                                System.Threading.SendOrPostCallback onCompletedAction)
+                                System.Threading.SendOrPostCallback onCompletedAction = null)
         {
             this.OriginalString = actionString.Trim();
 

@@ -1,7 +1,6 @@
 using CalBinding;
 using CalAppPlatform;
 using Cal.CalIO;
-using CalMAN_File_Mgmt_Access;
 
 namespace CalMAN_Workflow
 {

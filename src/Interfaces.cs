@@ -6,7 +6,6 @@ using System.ComponentModel;
 using Cal.CalIO;
 using System.Windows.Forms;
 using System.Windows.Media;
-using CalMAN_Workflow.ReportObjects;
 
 namespace CalMAN_Workflow
 {

@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Cal.CalIO;
-using Cal.Common;
 using CalAppPlatform;
-using CalBinding.Controls;
-using ColorMunki;
-using HorizonCalDataSource;
-using PLUSManaged;
 using Newtonsoft.Json;
 using static CalAppPlatform.Localizer;
 

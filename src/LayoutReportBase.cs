@@ -3,15 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Cal.CalIO;
-using Cal.Common;
 using CalAppPlatform;
-using ColorMunki;
-using HorizonCalDataSource;
-using PLUSManaged;
 using System.ComponentModel;
-using CalPatternGenerator;
 using Newtonsoft.Json;
-using CalBinding.Controls;
 
 namespace CalMAN_Workflow {
 	public abstract class LayoutReportBase : WorkflowComponent {

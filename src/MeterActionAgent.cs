@@ -130,6 +130,7 @@ namespace CalMAN_Workflow
                     DoMeterIO(action, RunType.CUBE, MeterCommandTypes.READDATA, IO_Context);
                     break;
                 case MeterActions.READCUBERAMP:
+                    {
                     appContext.SetRunType(RunType.CUBE);
 
                     MeterCommand cmd = new MeterCommand(RunType.CUBE,
@@ -137,6 +138,7 @@ namespace CalMAN_Workflow
 
                     DoMeterIO(action, cmd, IO_Context);
                     break;
+                    }
                 case MeterActions.READCUBESINGLE:
                     appContext.SetRunType(RunType.CUBE);
                     DoMeterIO(action, RunType.CUBE, MeterCommandTypes.READSINGLE, IO_Context);

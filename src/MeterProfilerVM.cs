@@ -1,3 +1,4 @@
+using Binding = CalBinding.Binding;
 using CalAppPlatform;
 using Cal.CalIO;
 using System;
@@ -6,8 +7,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
 using System.ComponentModel;
-using CalMAN_Workflow.JsonCommunication;
-using CalMAN_Workflow.Workflows;
 using CalBinding;
 
 

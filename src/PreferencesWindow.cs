@@ -6,11 +6,9 @@ using System.Xml.Serialization;
 using CalBinding;
 using CalAppPlatform;
 using Cal.CalIO;
-using CalMAN_File_Mgmt_Access;
 
 namespace CalMAN_Workflow
 {
-    using CalMAN_Workflow.Control;
 
     /// <summary>
     /// Provides available preferences for workflows.

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cal.CalIO;
-using Cal.Common;
 using CalAppPlatform;
-using HorizonCalDataSource;
-using PLUSManaged;
 
 namespace CalMAN_Workflow {
 	public class Report : LayoutReportBase {

@@ -3,12 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Cal.CalIO;
-using Cal.Common;
 using CalAppPlatform;
-using ColorMunki;
-using HorizonCalDataSource;
-using PLUSManaged;
-using CalPatternGenerator;
 
 namespace CalMAN_Workflow {
 	public class ReportPage : DataHistoryReportPageBase {

@@ -1,6 +1,4 @@
 using CalMAN_Workflow;
-using CalMAN_Workflow.Commands;
-using CalMAN_Workflow.Settings;
 using CalBinding;
 using System;
 using System.Collections.ObjectModel;

@@ -1,7 +1,4 @@
 using Cal.CalIO;
-using CalDataSelection.ComboBoxHelper;
-using CalIO.BinarySaveUtility;
-using SIDClient.SID.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;

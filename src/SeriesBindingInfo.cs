@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using Cal.Calibration;
 using Cal.CalIO;
 using CalBinding;
 
@@ -64,7 +63,7 @@ namespace CalMAN_Workflow
             this.Dashed = dashed;
         }
 
-        public SeriesBindingInfo(INotifyPropertyChanged source, string dataPath, string independentPath, string dependentPath, ISeriesColorBindInfo cbi, bool dashed)
+        public SeriesBindingInfo(INotifyPropertyChanged source, string dataPath, string independentPath, string dependentPath, ISeriesColorBindInfo cbi, bool dashed = false)
         {
             BasicSetup(source, dataPath, independentPath, cbi);
             this.DependentPath = dependentPath;

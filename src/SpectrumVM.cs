@@ -1,3 +1,4 @@
+using CheckBoxProp = CalMAN_Workflow.CheckBoxProperty;
 using Cal.CalIO;
 using CalAppPlatform;
 using System;
@@ -43,21 +44,21 @@ namespace CalMAN_Workflow
                     this.ChildWindowContext,
                     dataPath,
                     "nm",
-                    (point) => point.X,
+                    (SpectrumXYZ point) => point.X,
                     new UniformSeriesColor(System.Drawing.Color.Red))
                     { SeriesDisplayType = ChartStyle.LINE });
                 obsBindInfo.Add(new SeriesBindingInfo(
                     this.ChildWindowContext,
                     dataPath,
                     "nm",
-                    (point) => point.Y,
+                    (SpectrumXYZ point) => point.Y,
                     new UniformSeriesColor(System.Drawing.Color.Green))
                     { SeriesDisplayType = ChartStyle.LINE });
                 obsBindInfo.Add(new SeriesBindingInfo(
                     this.ChildWindowContext,
                     dataPath,
                     "nm",
-                    (point) => point.Z,
+                    (SpectrumXYZ point) => point.Z,
                     new UniformSeriesColor(System.Drawing.Color.Blue))
                     { SeriesDisplayType = ChartStyle.LINE });
                 this.TargetBindings = obsBindInfo;
@@ -78,21 +79,21 @@ namespace CalMAN_Workflow
                         this.ChildWindowContext,
                         SPD_Path,
                         dependentPath,
-                        (point) => point.X,
+                        (SpectrumXYZ point) => point.X,
                         new UniformSeriesColor(System.Drawing.Color.Red))
                         { SeriesDisplayType = ChartStyle.LINE });
                     SPD_Binds.Add(new SeriesBindingInfo(
                         this.ChildWindowContext,
                         SPD_Path,
                         dependentPath,
-                        (point) => point.Y,
+                        (SpectrumXYZ point) => point.Y,
                         new UniformSeriesColor(System.Drawing.Color.Green))
                         { SeriesDisplayType = ChartStyle.LINE });
                     SPD_Binds.Add(new SeriesBindingInfo(
                         this.ChildWindowContext,
                         SPD_Path,
                         dependentPath,
-                        (point) => point.Z,
+                        (SpectrumXYZ point) => point.Z,
                         new UniformSeriesColor(System.Drawing.Color.Blue))
                         { SeriesDisplayType = ChartStyle.LINE });
             }

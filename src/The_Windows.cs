@@ -1,15 +1,10 @@
 using System.Windows.Controls;
-using System.Windows.Forms.Integration;
 using System.Windows;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Cal;
 using Cal.CalIO;
-using Cal.CalAppPlatform;
 using CalMAN_Workflow;
-using CalEnm = CalMAN_Workflow.CalMANEnums;
-using CalDefGridAndDial = Cal.CalDefaults.CalMainWindowGridAndDialog;
-using Cal.MV.QA_Delta_E;
 using Microsoft.Win32;
 
 

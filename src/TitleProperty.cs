@@ -1,6 +1,5 @@
 using Cal.CalIO;
 using static CalMAN_Workflow.ChildWindowSavedProperty;
-using static CalMAN_Workflow.Entity;
 using static CalMAN_Workflow.ExtensionMethods;
 
 namespace CalMAN_Workflow

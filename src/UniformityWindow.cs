@@ -6,7 +6,6 @@ namespace CalMAN_Workflow
     using Cal.CalIO;
     using CalAppPlatform;
     using CalBinding;
-    using CalBinding.ChartControl;
 
     public class UniformityWindow : ChildWindow
     {

@@ -10,12 +10,7 @@ using System.Windows.Controls;
 using Cal.CalIO;
 using CalAppPlatform;
 using CalBinding;
-using CALMAN;
-using CalAppVM;
-using Cal_DB_Interface;
-using CMPSilNodesXML;
 using Newtonsoft.Json;
-using Cal.Shared.Helpers;
 
 namespace CalMAN_Workflow
 {
@@ -310,7 +305,7 @@ namespace CalMAN_Workflow
 
             if (savedData is XML_Workflow)
                 IsDesignModeCustom = (savedData as XML_Workflow).IsDesignModeCustom;
-            if (savedData is Cal_DB_Interface.XML_ReportWorkflow)
+            if (savedData is XML_ReportWorkflow)
                 IsDesignModeCustom = (savedData as XML_ReportWorkflow).IsDesignModeCustom;
         }
 

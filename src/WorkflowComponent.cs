@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using Cal.CalIO;
-using Cal.Resources;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.Collections.Generic;
@@ -87,6 +86,7 @@ namespace CalMAN_Workflow
 
         #endregion
         #region [Constructor]
+        public WorkflowComponent(CalAppContext mainAppContext, WorkflowComponent parent, IWorklfowComponent_XML savedData = null) : this(mainAppContext, parent, savedData, null) { }
         public WorkflowComponent(CalAppContext mainAppContext, WorkflowComponent parent, IWorklfowComponent_XML savedData, LanguageXML lxml)
         {
             if(mainAppContext == null)

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.Resources;
 #endregion
 
 namespace CalMAN_Workflow

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 
 using Cal.CalIO;
-using CalMAN_Workflow.ReportObjects;
 using CalMAN_Workflow;
 
 

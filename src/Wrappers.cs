@@ -9,12 +9,9 @@ using System.Windows.Interop;
 
 
 using Cal.CalIO;
-using CalAppLocalization;
-using CalIO8;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using CalMAN_Workflow.ReportObjects;
 
 namespace CalMAN_Workflow
 {

@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Cal.CalDB;
+using Cal.CalIO;
+
+namespace CalAppPlatform
+{
+    // Finding hardware (through the context manager), the shell's record editors and windows, the calibration session.
+    public partial class CalAppContext
+    {
+        #region Find hardware
+
+        // Searches every serial port for any meter.
+        public void ShowFindMeter()
+        {
+            ShowFindMeter(0);
+        }
+
+        public void ShowFindMeter(int serialMask)
+        {
+            var prefs = CurrentAppSettings.UI_Preferences;
+            prefs.LastMeterSearchMask = serialMask;
+            ReportFound("meter", TheContextManager.GetMetersSerial(serialMask, 0).Any());
+        }
+
+        public void ShowFindMeterUSB()
+        {
+            throw new NotImplementedException("USB meter search: the context manager searches serial ports only.");
+        }
+
+        public void ShowFindSource()
+        {
+            ShowFindSource(0);
+        }
+
+        public void ShowFindSource(int serialMask)
+        {
+            ShowFindSource(serialMask, ConnectionMethod.COM, "");
+        }
+
+        public void ShowFindSource(int serialMask, string port)
+        {
+            ShowFindSource(serialMask, ConnectionMethod.COM, port);
+        }
+
+        public void ShowFindSource(int serialMask, ConnectionMethod method, string address)
+        {
+            ReportFound("source", TheContextManager.FindSource(serialMask, method, address ?? "") != null);
+        }
+
+        // A network source at an address with its sensors (given by their serial masks).
+        public void ShowFindSource(string ipAddress, List<int> sensorSerialMasks)
+        {
+            throw new NotImplementedException("Network source with sensors: the context manager has no sensor search.");
+        }
+
+        public void ShowFindDisplay()
+        {
+            ShowFindDisplay(0);
+        }
+
+        public void ShowFindDisplay(int serialMask)
+        {
+            ShowFindDisplay(serialMask, ConnectionMethod.COM, "");
+        }
+
+        public void ShowFindDisplay(int serialMask, string port)
+        {
+            ShowFindDisplay(serialMask, ConnectionMethod.COM, port);
+        }
+
+        public void ShowFindDisplay(int serialMask, ConnectionMethod method, string address)
+        {
+            ReportFound("display", TheContextManager.FindDisplay(serialMask, method, address ?? "") != null);
+        }
+
+        // A display behind a wall controller: the controller and window numbers pick the segment.
+        public void ShowFindDisplay(int serialMask, string address, int controller, int window)
+        {
+            throw new NotImplementedException("Display-wall controller search: the context manager has no controller/window search.");
+        }
+
+        private void ReportFound(string what, bool found)
+        {
+            AppLogger.LogMessage(found ? LoggingCategory.Information : LoggingCategory.Warning, (found ? "Found " : "No ") + what + " found.");
+            if (!found)
+                UI_IUserInteraction.ShowUserMessage("No " + what + " was found.", Localizer.LOC("WARNING"), MessageBoxIcon.Warning);
+        }
+
+        #endregion
+
+        #region Records
+
+        public void EditCalibration()
+        {
+            EditRecord(ShellDialogs.EditCalibration, ActiveCalibrationSession);
+        }
+
+        public void EditCurrentIdentity()
+        {
+            EditRecord(ShellDialogs.EditIdentity, ActiveCalibrationSession.Identity);
+        }
+
+        public void EditCurrentCalibrator()
+        {
+            EditRecord(ShellDialogs.EditCalibrator, ActiveCalibrationSession.Calibrator);
+        }
+
+        public void EditCurrentClient()
+        {
+            EditRecord(ShellDialogs.EditClient, ActiveCalibrationSession.Client);
+        }
+
+        public void EditCurrentLocation()
+        {
+            EditRecord(ShellDialogs.EditLocation, ActiveCalibrationSession.Location);
+        }
+
+        public void EditCurrentDisplaySystem()
+        {
+            EditRecord(ShellDialogs.EditDisplaySystem, ActiveCalibrationSession.Workstation);
+        }
+
+        public void EditCurrentDisplay()
+        {
+            EditRecord(ShellDialogs.EditDisplay, ActiveCalibrationSession.Display ?? ActiveCalibrationSession.Workstation.SelectedDisplay);
+        }
+
+        // A new display system (workstation) set up in the shell's editor.
+        public void NewDisplaySystem(bool isArray)
+        {
+            var workstation = CalDB.NewWorkstation(Environment.MachineName);
+            if (RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.NewDisplaySystem, workstation, isArray)))
+                UseWorkstation(workstation);
+        }
+
+        // A display wall of rows x columns displays; showEditor opens it in the shell's editor before it is kept.
+        public void NewDisplaySystem(bool isArray, string rows, string columns, bool showEditor)
+        {
+            int rowCount = isArray ? Convert.ToInt32(rows) : 1;
+            int colCount = isArray ? Convert.ToInt32(columns) : 1;
+            if (rowCount < 1 || colCount < 1)
+                throw new FormatException("A display system needs at least one row and one column.");
+            var workstation = CalDB.NewWorkstation(Environment.MachineName);
+            for (int r = 0; r < rowCount; r++)
+                for (int c = 0; c < colCount; c++)
+                    workstation.Displays.Add(new DisplayRecord { Name = string.Format("Display {0}-{1}", r + 1, c + 1), Row = r, Col = c });
+            workstation.SelectedDisplay = workstation.Displays[0];
+            if (showEditor && !RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.NewDisplaySystem, workstation, isArray)))
+                return;
+            UseWorkstation(workstation);
+        }
+
+        // Picks a client of the saved calibrations for the session.
+        public void ShowFindClient()
+        {
+            var request = new ShellDialogRequestEventArgs(ShellDialogs.FindClient, CalDB.GetClients().ToList());
+            if (RequestShellDialog(request) && request.Result is IClient client)
+            {
+                var record = ActiveCalibrationSession.ClientXML;
+                record.Name = client.Name;
+                record.Email = client.Email;
+                record.AddressXML = client.Address.ToXML();
+                OnPropertyChanged(nameof(ActiveCalibrationSession));
+            }
+        }
+
+        // Starts a new calibration session (with the workstation, identity and calibrator of the last one).
+        public void ShowStartCalibration()
+        {
+            ShowStartCalibration(null);
+        }
+
+        public void ShowStartCalibration(string sessionName)
+        {
+            var session = CalDB.NewSession();
+            if (!string.IsNullOrEmpty(sessionName))
+                session.Name = sessionName;
+            var request = new ShellDialogRequestEventArgs(ShellDialogs.StartCalibration, session);
+            if (RequestShellDialog(request) || !request.Handled)
+                ActiveCalibrationSession = session;
+        }
+
+        private void EditRecord(ShellDialogs dialog, object record)
+        {
+            if (record == null)
+                return;
+            if (RequestShellDialog(new ShellDialogRequestEventArgs(dialog, record)))
+            {
+                CalDB.SaveRecords(ActiveCalibrationSession);
+                if (ActiveCalibrationSession.RecordFilePath != null)
+                    CalDB.SaveCalibration(ActiveCalibrationSession);
+                OnPropertyChanged(nameof(ActiveCalibrationSession));
+            }
+        }
+
+        private void UseWorkstation(WorkstationRecord workstation)
+        {
+            ActiveCalibrationSession.UseWorkstation(workstation);
+            ActiveCalibrationSession.Display = workstation.SelectedDisplay;
+            workstation.SaveChanges();
+            OnPropertyChanged(nameof(ActiveCalibrationSession));
+        }
+
+        #endregion
+
+        #region Shell windows
+
+        public void ShowPatternWindow()
+        {
+            RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.PatternWindow, CurrentIOContext));
+        }
+
+        public void ShowPatternWindowSecondaryScreen()
+        {
+            RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.PatternWindowSecondaryScreen, CurrentIOContext));
+        }
+
+        public void ShowWallConfigWindow()
+        {
+            RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.WallConfig, GlobalHardware));
+        }
+
+        public void ShowGamutTargetEditor()
+        {
+            RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.GamutTargetEditor, CurrentIOContext));
+        }
+
+        public void ImportDVGoldenReference()
+        {
+            RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.ImportDVGoldenReference, CurrentIOContext));
+        }
+
+        // The network settings of a source (its Wi-Fi interface and channel).
+        public void ShowNetConfig(int wifiInterface, int wifiChannel)
+        {
+            RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.NetConfig, TheContextManager.SourceResponse, wifiInterface, wifiChannel));
+        }
+
+        #endregion
+    }
+}

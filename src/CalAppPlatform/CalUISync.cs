@@ -1,0 +1,54 @@
+using System;
+using System.Threading;
+
+namespace CalAppPlatform
+{
+    // Runs work on the UI thread: through the synchronization context captured by Capture() at start (the WinForms one),
+    // inline when none was captured or when already on that thread.
+    public class CalUISync
+    {
+        public static CalUISync Instance { get; } = new CalUISync();
+
+        private SynchronizationContext uiContext;
+        private int uiThreadId = -1;
+
+        // Called on the UI thread once the main window exists.
+        public void Capture()
+        {
+            Capture(SynchronizationContext.Current);
+        }
+
+        public void Capture(SynchronizationContext context)
+        {
+            uiContext = context;
+            uiThreadId = context == null ? -1 : Thread.CurrentThread.ManagedThreadId;
+        }
+
+        public bool IsOnUIThread
+        {
+            get { return uiContext == null || Thread.CurrentThread.ManagedThreadId == uiThreadId; }
+        }
+
+        // Runs the callback on the UI thread and waits for it.
+        public void DoSendSync_(SendOrPostCallback callback)
+        {
+            if (callback == null)
+                return;
+            if (IsOnUIThread)
+                callback(null);
+            else
+                uiContext.Send(callback, null);
+        }
+
+        // Queues the callback on the UI thread without waiting.
+        public void DoPostAsync_(SendOrPostCallback callback)
+        {
+            if (callback == null)
+                return;
+            if (uiContext == null)
+                callback(null);
+            else
+                uiContext.Post(callback, null);
+        }
+    }
+}

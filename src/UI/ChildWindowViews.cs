@@ -1,0 +1,158 @@
+using System;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+
+namespace CalMAN_Workflow
+{
+    // Makes the plain WinForms view of a child window: a plot for charts, a Button for an action button, labels and text
+    // boxes for fields, labels and text, a DataGridView on the data grid's pivot table, a TrackBar for the slider, a
+    // PictureBox for a graphic, the DDC controls, the pattern swatch; any other window is shown in a PropertyGrid.
+    public static class ChildWindowViews
+    {
+        public static Control CreateView(ChildWindow window)
+        {
+            if (window is BaseChartWindow chart)
+            {
+                return new ChartPlotView(chart);
+            }
+            if (window is ActionButtonWindow button)
+            {
+                return ButtonView(button);
+            }
+            if (window is DataFieldWindow field)
+            {
+                return FieldView(field);
+            }
+            if (window is LabelWindow label)
+            {
+                var view = new Label { TextAlign = ContentAlignment.MiddleLeft, AutoEllipsis = true };
+                Follow(window, view, () => view.Text = label.ContentProp.TextContent);
+                return view;
+            }
+            if (window is TextWindow text)
+            {
+                return TextView(text);
+            }
+            if (window is DatagridWindow grid)
+            {
+                var view = new DataGridView { ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells };
+                Follow(window, view, () => view.DataSource = grid.DataGridProp.TableManager?.PivotTable?.DefaultView);
+                return view;
+            }
+            if (window is SliderWindow slider)
+            {
+                return SliderView(slider);
+            }
+            if (window is GraphicWindow graphic)
+            {
+                var view = new PictureBox { SizeMode = PictureBoxSizeMode.Zoom };
+                Follow(window, view, () => view.Image = graphic.ImageProp.WF_Image?.NativeImage as Image);
+                return view;
+            }
+            if (window is DisplayDatagridWindow ddc)
+            {
+                return new DdcControlsView(ddc.ControlsList);
+            }
+            if (window is PatternWindow pattern)
+            {
+                return new PatternView(pattern);
+            }
+            return new PropertyGrid { SelectedObject = window, HelpVisible = false, ToolbarVisible = false };
+        }
+
+        // Runs update now and whenever the window reports a change (on the view's thread).
+        public static void Follow(INotifyPropertyChanged source, Control view, Action update)
+        {
+            Action safe = () =>
+            {
+                try { update(); }
+                catch (Exception exc) { CalAppPlatform.AppLogger.WriteExceptionMessage(exc); }
+            };
+            PropertyChangedEventHandler handler = (s, e) =>
+            {
+                if (view.IsDisposed) return;
+                if (view.IsHandleCreated && view.InvokeRequired) view.BeginInvoke(safe);
+                else safe();
+            };
+            source.PropertyChanged += handler;
+            view.Disposed += (s, e) => source.PropertyChanged -= handler;
+            safe();
+        }
+
+        private static Control ButtonView(ActionButtonWindow window)
+        {
+            var view = new Button { FlatStyle = FlatStyle.Flat, TextImageRelation = TextImageRelation.ImageAboveText, BackColor = Color.FromArgb(72, 72, 78), ForeColor = Color.White };
+            var tip = new ToolTip();
+            view.Click += (s, e) => window.ActionButton_Click(false);
+            ButtonVisualsDescription visuals = window.ButtonProps.StaticButtonDescription;
+            Action update = () =>
+            {
+                view.Text = new[] { visuals.ButtonText, window.ToolTip, window.ButtonProps.PreLogicAction }.FirstOrDefault(t => !string.IsNullOrWhiteSpace(t));
+                Image image = visuals.WF_Image?.NativeImage as Image;
+                view.Image = image == null ? null : new Bitmap(image, FitSize(image.Size, Math.Max(8, view.Height - 24)));
+                view.Enabled = !window.InAction;
+                tip.SetToolTip(view, window.ToolTip);
+            };
+            Follow(window, view, update);
+            Follow(visuals, view, update);
+            view.Disposed += (s, e) => tip.Dispose();
+            return view;
+        }
+
+        private static Size FitSize(Size size, int height)
+        {
+            return size.Height <= height ? size : new Size(Math.Max(1, size.Width * height / size.Height), height);
+        }
+
+        private static Control FieldView(DataFieldWindow window)
+        {
+            var view = new TextBox { BorderStyle = BorderStyle.FixedSingle };
+            Follow(window, view, () =>
+            {
+                if (!view.Focused) view.Text = window.DataFieldContent ?? string.Empty;
+                view.ReadOnly = window.ReadOnlyCheckBoxProp.EffectiveCheck;
+            });
+            EventHandler commit = (s, e) => { if (!view.ReadOnly) window.DataFieldContent = view.Text; };
+            view.Leave += commit;
+            view.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) commit(s, e); };
+            return view;
+        }
+
+        private static Control TextView(TextWindow window)
+        {
+            var view = new RichTextBox { BorderStyle = BorderStyle.None };
+            Follow(window, view, () =>
+            {
+                view.ReadOnly = !window.EditModeProp.EffectiveCheck;
+                if (view.Focused) return;
+                byte[] rtf = window.RTF_File;
+                string content = rtf == null ? string.Empty : Encoding.UTF8.GetString(rtf);
+                if (content.StartsWith(@"{\rtf")) view.Rtf = content; else view.Text = content;
+            });
+            view.Leave += (s, e) => { if (!view.ReadOnly) window.RTF_File = Encoding.UTF8.GetBytes(view.Rtf); };
+            return view;
+        }
+
+        private static Control SliderView(SliderWindow window)
+        {
+            var view = new TrackBar { Minimum = 0, TickStyle = TickStyle.BottomRight };
+            bool updating = false;
+            Follow(window, view, () =>
+            {
+                updating = true;
+                int count = window.SliderPoints?.Count() ?? 0;
+                view.Maximum = Math.Max(0, count - 1);
+                view.Value = Math.Max(0, Math.Min(view.Maximum, window.SliderValue));
+                view.Enabled = window.IsSliderEnabled && count > 1;
+                updating = false;
+            });
+            view.ValueChanged += (s, e) => { if (!updating) window.SliderValue = view.Value; };
+            return view;
+        }
+    }
+}
