@@ -259,7 +259,7 @@ namespace CalMAN_Workflow
                                     return true;
                                 }
 
-                                System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                                CalAppPlatform.CalUISync.Instance.DoSendSync_((o) =>
                                 {
                                     tempProp.MyDataSource.CurrentPropertyName = keyPair;                                    
                                 });

@@ -83,10 +83,10 @@ namespace CalMAN_Workflow
                         CurrentMeters = meterInits.ToArray();
                     }
 
-                    if (_contextManager.DisplayResponse.Status == HardwareConnectionStatus.CONNECTED)
+                    if (_contextManager.DisplayResponse?.Status == HardwareConnectionStatus.CONNECTED)
                         CurrentDisplay = _contextManager.DisplayResponse.XMLInit;
 
-                    if (_contextManager.SourceResponse.Status == HardwareConnectionStatus.CONNECTED)
+                    if (_contextManager.SourceResponse?.Status == HardwareConnectionStatus.CONNECTED)
                         CurrentSource = _contextManager.SourceResponse.XMLInit;
 
                     Save();

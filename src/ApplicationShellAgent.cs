@@ -15,7 +15,8 @@ namespace CalMAN_Workflow
 		public static void ExecuteApplicationShellCommand(IAppAction action)
 		{
 			ApplicationShellActions actionCmd;
-			AppUtility.EnumTryParse(action.Command, out actionCmd);
+			if (!AppUtility.EnumTryParse(action.Command, out actionCmd))
+				return;
 
 			var windowShell = action.CurrentAppContext;
 			var theAppContext = action.CurrentAppContext;
@@ -229,7 +230,7 @@ namespace CalMAN_Workflow
 				}
 				else if (actionCmd == ApplicationShellActions.PowerLineStatus)
 				{
-					if (SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline)
+					if (AppUtility.PowerLineStatus == PowerLineStatus.Offline)
 					{
 						UI_IUserInteraction.ShowUserMessage(Localizer.LOC("POWER_LINE_STATUS"), "Warning", MessageBoxIcon.Warning);
 					}
@@ -264,7 +265,7 @@ namespace CalMAN_Workflow
 				}
 				else if (actionCmd == ApplicationShellActions.NewDisplaySystemArray)
 				{
-					if (action.Parameters.Length >= 1)
+					if (action.Parameters.Length >= 3)
 					{
 						try
 						{

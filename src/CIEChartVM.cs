@@ -743,9 +743,14 @@ namespace CalMAN_Workflow
             }
         }
 
+        private int _backgroundRequest;
         public async Task BackgroundAsync()
         {
-            this.BackgroundImage = await CIE_ImageUpdate();
+            int request = Interlocked.Increment(ref this._backgroundRequest);
+            Bitmap image = await CIE_ImageUpdate();
+            if (request != this._backgroundRequest)
+                return; // a later request (new zoom or type) draws the image
+            this.BackgroundImage = image;
             this.OnPropertyChanged("BackgroundImage");
             this.OnPropertyChanged("NativeBackgroundImage");
         }
@@ -823,7 +828,8 @@ namespace CalMAN_Workflow
                                                                         customAb);
             }
 
-            this.ResetChartOutlines();
+            if (this.WindowData != null) // closed while the image was drawn
+                this.ResetChartOutlines();
             return returnImage;
         }
 

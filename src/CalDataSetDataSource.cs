@@ -67,6 +67,14 @@ namespace CalMAN_Workflow
         {
             var names = new List<KeyValuePair<string, string>>();
             AddReflectedFields(names, CurrentPoint(provider as CalDataSet), "", false, CalAppPlatform.Localizer.LOC);
+            // The RGB triplet leads: it is the default field (the default pass/fail statement compares it with itself).
+            int triplet = names.FindIndex(n => n.Key == "RGB_Triplet");
+            if (triplet > 0)
+            {
+                KeyValuePair<string, string> first = names[triplet];
+                names.RemoveAt(triplet);
+                names.Insert(0, first);
+            }
             return names;
         }
 

@@ -98,7 +98,7 @@ namespace CalMAN_Workflow
                 return;
             }
 
-            var table = new DataTable("Pivot");
+            var table = new DataTable("Pivot") { CaseSensitive = true }; // row keys x/X, y/Y differ
             table.Columns.Add(KEY_COLUMN, typeof(string));
             table.Columns.Add(NAME_COLUMN, typeof(string));
             var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { KEY_COLUMN, NAME_COLUMN };

@@ -79,11 +79,16 @@ namespace CalMAN_Workflow
         }
 
         /// <summary>
-        /// The legacy cube calibration has no command in this program (cubes are calibrated through the CGT engine).
+        /// The legacy (non-CGT) cube calibration: measures the display and writes its 3D LUT toward the context's targets.
         /// </summary>
         public ICalCommand GetCommand(CalAppContext theAppContext, CalContext IO_Context)
         {
-            throw new NotImplementedException("Legacy (non-CGT) 3D LUT AutoCal");
+            if (!theAppContext.LicensedFeatures.CurrentPermissions.Features.AutomatedControl)
+            {
+                UI_IUserInteraction.ShowUserMessage(Localizer.LOC("LICENSE_UNLICENSED_AUTOCAL"), "", System.Windows.Forms.MessageBoxIcon.Asterisk);
+                return null;
+            }
+            return new ContextIOCommand(new CubeLUT_AutoCal(IO_Context.DisplayResponse, IO_Context.Options), IO_Context);
         }
 
         private void OnPropertyChanged(string propertyName)

@@ -343,6 +343,7 @@ namespace CalMAN_Workflow
         private void SetDataSet(RunTypeProperty runTypeProp)
         {
             _specificColorText = "";
+            CurrentRowsAndPositions = new List<DataTableRowState>(); // the old run type's rows do not order the new table
 
             switch (runTypeProp.CurrentRunType)
             {

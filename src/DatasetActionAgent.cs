@@ -54,7 +54,7 @@ namespace CalMAN_Workflow
 
 						// Getting the current workflow and naming the file to it
 						var outputFile = action.CurrentAppContext.CurrentWorkflow.FullName + "-" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss") + ".json";
-						outputFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\" + outputFile;
+						outputFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), outputFile);
 
 						using (StreamWriter sw = new StreamWriter(outputFile))
 						using (JsonWriter writer = new JsonTextWriter(sw))
@@ -165,7 +165,7 @@ namespace CalMAN_Workflow
 
 					presenter.SaveData(exportOneFile, fileName, path, pattern, userfields);
 
-					((System.Windows.Window)presenter).Close();
+					((System.Windows.Forms.Form)presenter).Close();
 				});
 			}
 		}
@@ -182,7 +182,7 @@ namespace CalMAN_Workflow
 
 				if (!System.IO.File.Exists(LUTfilePath))
 				{
-					LUTfilePath = System.IO.Path.GetDirectoryName(action.CurrentAppContext.ConfigManager.LoaderFileInfo.DisplaysXmlPath) + "\\" + LUTfilePath + ".csv";
+					LUTfilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(action.CurrentAppContext.ConfigManager.LoaderFileInfo.DisplaysXmlPath), LUTfilePath + ".csv");
 				}
 
 				string mdffFilePath = System.IO.Path.GetTempPath() + Path.GetFileNameWithoutExtension(LUTfilePath) + ".mdff";

@@ -228,7 +228,7 @@ namespace CalMAN_Workflow
                 if (!string.IsNullOrEmpty(element))
                 {
                     var trimedElement = element.Trim(new char[] { ' ' });
-                    if (trimedElement[0] == '\"')
+                    if (trimedElement.Length > 0 && trimedElement[0] == '\"')
                     {
                         newParameters.Add(trimedElement.Trim(new char[] { '\"' }));
                     }

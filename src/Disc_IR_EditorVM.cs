@@ -72,7 +72,7 @@ namespace CalMAN_Workflow
                     this.currentPlayer = value;
                     OnPropertyChanged("CurrentPlayer");
 
-                    this.CurrentCommand = this.currentPlayer.Commands[0];
+                    this.CurrentCommand = this.currentPlayer?.Commands[0];
                 }
             } 
         }

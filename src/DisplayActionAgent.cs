@@ -426,7 +426,7 @@ namespace CalMAN_Workflow
                         if (promptUser)
                         {
 
-                            Microsoft.Win32.OpenFileDialog ofd1 = new Microsoft.Win32.OpenFileDialog();
+                            System.Windows.Forms.OpenFileDialog ofd1 = new System.Windows.Forms.OpenFileDialog();
                             ofd1.InitialDirectory = Bootstrapper.GetSpecialPath(CalMAN_Directories.Workflow);
 
                             if (!String.IsNullOrEmpty(fileDirectory))
@@ -442,7 +442,7 @@ namespace CalMAN_Workflow
                             }
 
                             var result = ofd1.ShowDialog();
-                            if (result.HasValue && result.Value)
+                            if (result == DialogResult.OK)
                             {
                                 filePath = ofd1.FileName;
                             }

@@ -184,7 +184,7 @@ namespace CalMAN_Workflow
         /// <param name="e"></param>
         private void MainAppContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "SourceResponse" && Parent != null && IsHotPath())
+            if (e.PropertyName == "SourceResponse" && Parent != null && IsHotPath() && MainAppContext.GlobalHardware.SourceResponse != null)
             {
                 MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
             }

@@ -17,6 +17,7 @@ namespace CalMAN_Workflow
                 }
                 catch
                 {
+                    AppUtility.OpenWithDesktop(si.FileName);
                 }
             }
         }

@@ -110,6 +110,8 @@ namespace CalMAN_Workflow
         {
             var theSource = e.NewValue as ISourcePattern;
 
+            if (theSource == null)
+                return; // no pattern shown yet
             switch (theSource.MetaCommand)
             {
                 case "CONTRAST":

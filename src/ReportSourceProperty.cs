@@ -120,7 +120,7 @@ namespace CalMAN_Workflow
 			if ((ReportsManager != null) && (ReportsManager.AvailableReportSources != null))
 			{
 				preferredIndex = ReportsManager.AvailableReportSources.IndexOf(_CurrentReportSource);
-				if ((preferredIndex < 0) || (preferredIndex >= ReportsManager.AvailableReportSources.Count))
+				if (((preferredIndex < 0) || (preferredIndex >= ReportsManager.AvailableReportSources.Count)) && ReportsManager.AvailableReportSources.Count > 0)
 					CurrentReportSource = ReportsManager.AvailableReportSources[0];
 			}
 		}

@@ -73,13 +73,13 @@ namespace CalMAN_Workflow
 				}
 			}
 
-			if (maxBrigthMetric != null)
+			if (maxBrigthMetric?.SpectralData != null)
 			{
 				maxY = maxBrigthMetric.SpectralData.Readings.Max(waveData => waveData.Intensity);
 			}
 			else
 			{
-				maxY = CurrentDataset.CurrentSingleMeasure.SpectralData.Readings.Max(waveData => waveData.Intensity);
+				maxY = CurrentDataset.CurrentSingleMeasure?.SpectralData?.Readings.Select(waveData => waveData.Intensity).DefaultIfEmpty(0).Max() ?? 0; // nothing read with a spectrum yet
 			}
 
 			((AxisProp.YAxisLogic as ZeroRootedAxis)).SetMeasuredMinMax(0.0, maxY);

@@ -8,7 +8,7 @@ namespace CalMAN_Workflow
     /// </summary>
     public class ToolTipProperty : PropertiesControlVM
     {
-        const string STANDARD_TOOLTIP_KEY = "ToolTip";
+        const string STANDARD_TOOLTIP_KEY = "BUTTON_TOOL_TIP";
         const string DISABLED_TOOLTIP_KEY = "DisabledToolTip";
 
         public static readonly SimpleDependencyProperty UseStandardToolTipProperty =

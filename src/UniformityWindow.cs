@@ -66,14 +66,14 @@ namespace CalMAN_Workflow
             }
         }
 
-        private CheckBoxProperty _CenterErrorProp;
+        private CheckBoxProperty _CenterErrorProp = new CheckBoxProperty(CheckBoxTypes.ShowToCenterError);
 
         public CheckBoxProperty CenterErrorProp
         {
             get { return _CenterErrorProp; }
         }
 
-        private CheckBoxProperty _UpdateDisplayWallID;
+        private CheckBoxProperty _UpdateDisplayWallID = new CheckBoxProperty(CheckBoxTypes.UpdateDisplayWallID);
 
         public CheckBoxProperty UpdateDisplayWallID
         {

@@ -333,57 +333,7 @@ namespace CalMAN_Workflow
 
                         if (isValidInput)
                         {
-                            var img_ = img.NativeImage as BitmapImage;
-                            if (img_ != null)
-                            {
-                                BitmapEncoder encoder = null;
-                                switch (saveOption)
-                                {
-                                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_BMP:
-                                        encoder = new BmpBitmapEncoder();
-                                        break;
-                                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_GIF:
-                                        encoder = new GifBitmapEncoder();
-                                        break;
-                                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_JPG:
-                                        encoder = new JpegBitmapEncoder();
-                                        break;
-                                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_PDF:
-                                        encoder = null;
-                                        break;
-                                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_PNG:
-                                        encoder = new PngBitmapEncoder();
-                                        break;
-                                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_TIFF:
-                                        encoder = new TiffBitmapEncoder();
-                                        break;
-                                    default:
-                                        encoder = null;
-                                        break;
-                                }
-
-                                if (encoder != null)
-                                {
-                                    var fileExt = string.Empty;
-                                    if (encoder.CodecInfo != null && encoder.CodecInfo.FileExtensions != null)
-                                    {
-                                        var exts = encoder.CodecInfo.FileExtensions.Split(new char[] { ',' });
-                                        if (exts != null && exts.Length != 0)
-                                        {
-                                            fileExt = exts[0];
-                                        }
-                                    }
-
-                                    string fullFile = Path.Combine(savePath, fileName + fileExt);
-                                    BitmapFrame iFrame = BitmapFrame.Create(img_);
-                                    encoder.Frames.Add(iFrame);
-
-                                    using (FileStream fs = File.Create(fullFile))
-                                    {
-                                        encoder.Save(fs);
-                                    }
-                                }
-                            }
+                            SaveWorkflowImageAsFile(img, saveOption, savePath, fileName);
                         }
                     }
                     break;
@@ -758,13 +708,13 @@ namespace CalMAN_Workflow
                         }
 
                         //If it is a directory, use that, otherwise use the working folder.
-                        else if (action.Parameters[1].IndexOf(@"\") > 0)
+                        else if (action.Parameters[1].IndexOfAny(new[] { '\\', '/' }) >= 0)
                         {
                             workFlowPath = action.Parameters[1];
                         }
                         else
                         {
-                            workFlowPath = workFlowPath + @"\" + action.Parameters[1];
+                            workFlowPath = Path.Combine(workFlowPath ?? string.Empty, action.Parameters[1]);
                         }
 
                         var showMissingParameter = true;
@@ -1024,6 +974,80 @@ namespace CalMAN_Workflow
             option = (Preferences.SaveImageTypeOptions)Enum.Parse(enumType, foundField.Name);
 
             return true;
+        }
+
+        // Saves a workflow image as a file of the chosen type: the shell's System.Drawing image with its encoder, else the WPF image.
+        private static void SaveWorkflowImageAsFile(WorkflowImage img, Preferences.SaveImageTypeOptions saveOption, string savePath, string fileName)
+        {
+            if (img.NativeImage is Image drawingImage)
+            {
+                var formats = new Dictionary<Preferences.SaveImageTypeOptions, ImageFormat> { { Preferences.SaveImageTypeOptions.IMAGE_TYPE_BMP, ImageFormat.Bmp },
+                    { Preferences.SaveImageTypeOptions.IMAGE_TYPE_GIF, ImageFormat.Gif }, { Preferences.SaveImageTypeOptions.IMAGE_TYPE_JPG, ImageFormat.Jpeg },
+                    { Preferences.SaveImageTypeOptions.IMAGE_TYPE_PNG, ImageFormat.Png }, { Preferences.SaveImageTypeOptions.IMAGE_TYPE_TIFF, ImageFormat.Tiff } };
+                if (formats.TryGetValue(saveOption, out ImageFormat format))
+                {
+                    var codec = ImageCodecInfo.GetImageEncoders().FirstOrDefault((c) => c.FormatID == format.Guid);
+                    var fileExt = codec == null ? string.Empty : codec.FilenameExtension.Split(';')[0].TrimStart('*').ToLower();
+                    drawingImage.Save(Path.Combine(savePath, fileName + fileExt), format);
+                }
+                return;
+            }
+            SaveWpfImageAsFile(img, saveOption, savePath, fileName);
+        }
+
+        private static void SaveWpfImageAsFile(WorkflowImage img, Preferences.SaveImageTypeOptions saveOption, string savePath, string fileName)
+        {
+            var img_ = img.NativeImage as BitmapImage;
+            if (img_ != null)
+            {
+                BitmapEncoder encoder = null;
+                switch (saveOption)
+                {
+                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_BMP:
+                        encoder = new BmpBitmapEncoder();
+                        break;
+                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_GIF:
+                        encoder = new GifBitmapEncoder();
+                        break;
+                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_JPG:
+                        encoder = new JpegBitmapEncoder();
+                        break;
+                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_PDF:
+                        encoder = null;
+                        break;
+                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_PNG:
+                        encoder = new PngBitmapEncoder();
+                        break;
+                    case Preferences.SaveImageTypeOptions.IMAGE_TYPE_TIFF:
+                        encoder = new TiffBitmapEncoder();
+                        break;
+                    default:
+                        encoder = null;
+                        break;
+                }
+
+                if (encoder != null)
+                {
+                    var fileExt = string.Empty;
+                    if (encoder.CodecInfo != null && encoder.CodecInfo.FileExtensions != null)
+                    {
+                        var exts = encoder.CodecInfo.FileExtensions.Split(new char[] { ',' });
+                        if (exts != null && exts.Length != 0)
+                        {
+                            fileExt = exts[0];
+                        }
+                    }
+
+                    string fullFile = Path.Combine(savePath, fileName + fileExt);
+                    BitmapFrame iFrame = BitmapFrame.Create(img_);
+                    encoder.Frames.Add(iFrame);
+
+                    using (FileStream fs = File.Create(fullFile))
+                    {
+                        encoder.Save(fs);
+                    }
+                }
+            }
         }
 
         private static WorkflowImage GetWorkflowImage(CalAppContext theAppContext, string imageName)

@@ -25,6 +25,9 @@ namespace RoboHelpAPI
             }
             catch (Exception ex)
             {
+                // Mono may find no shell handler for an address: on Linux the desktop's opener is asked.
+                if (CalAppPlatform.AppUtility.OpenWithDesktop(url))
+                    return true;
                 Trace.TraceWarning("Help could not be opened at " + url + ": " + ex.Message);
                 return false;
             }

@@ -11,8 +11,9 @@ namespace CalWinCOM
     // Stand-in for the CGT colour engine (CalColorLibCOM, an outside COM library). It reads MDFF files (patches, and for a
     // calibration their measured XYZ), fits a plain display model (a 3x3 matrix from linear RGB to XYZ plus black, and the
     // grayscale tone response) and writes what its callers push to the display: a 3D LUT (.3dl/.cube), a 1D LUT (.1dl),
-    // an ICC profile (.icc/.icm) or a CSV of predicted results. Targets come from the command line it was given:
-    // "/supermatrix <gamut>" (Rec709, sRGB, DCI_P3, P3_D65, BT2020), "/supergamma <exponent>", "/3dlut <size>", "/limited".
+    // a pre-matrix-post LUT (.pmp), an ICC profile (.icc/.icm) or a CSV of measured and target results. Targets come from
+    // the command line it was given: "/supermatrix <gamut>" (Rec709, sRGB, DCI_P3, P3_D65, BT2020), "/supergamma <exponent>",
+    // "/3dlut <size>", "/limited".
     // MDFF text: "MDFF 1", "DataRange <1 full|2 SMPTE|3 SMPTE+>", then one line per patch "R G B [X Y Z]" (stimulus 0..1).
     public class CalColorLibCOM
     {
@@ -43,7 +44,8 @@ namespace CalWinCOM
             return true;
         }
 
-        // A patch set CSV (the last three numbers of a line are R,G,B: 0..1, percent, or 8/10-bit codes; headers skipped) to an MDFF.
+        // A patch set CSV (the last three numbers of a line are R,G,B: 0..1, else percent as the program reads patch sets, else
+        // 8/10-bit codes; headers skipped) to an MDFF.
         public bool GenerateMDFF(string csvFile, string mdffFile)
         {
             if (!File.Exists(csvFile))
@@ -58,7 +60,7 @@ namespace CalWinCOM
             if (rows.Count == 0)
                 return false;
             double max = rows.Max(r => r.Max());
-            double scale = max <= 1 ? 1 : max <= 100 && rows.Any(r => r.Any(x => x != Math.Floor(x))) ? 100 : max <= 255 ? 255 : 1023;
+            double scale = max <= 1 ? 1 : max <= 100 ? 100 : max <= 255 ? 255 : 1023;
             var patches = rows.Select(r => r.Select(x => x / scale).ToArray()).ToList();
             if (validate && (patches.Any(p => p.Any(x => x < 0 || x > 1))
                 || patches.Select(p => string.Join(" ", p.Select(x => x.ToString("0.####", C)))).Distinct().Count() != patches.Count))
@@ -128,6 +130,21 @@ namespace CalWinCOM
                     // Grayscale only: each channel's drive that makes a gray level follow the target gamma.
                     for (int i = 0; i < 256; i++)
                         sb.AppendLine(string.Join(" ", Enumerable.Repeat(level(display.InverseResponse(Math.Pow(i / 255.0, gamma))), 3).Select(v => v.ToString("0.000000", C))));
+                    break;
+                case ".pmp":
+                    // Pre-matrix-post: the target EOTF per channel, the matrix from target-linear to display-linear RGB, the
+                    // display's inverse response per channel (256 steps each).
+                    double[,] mx = display.LinearMatrix(target.RGB_to_XYZ);
+                    sb.AppendLine("# CalMAN CGT pre-matrix-post LUT");
+                    sb.AppendLine("PRE 256");
+                    for (int i = 0; i < 256; i++)
+                        sb.AppendLine(string.Join(" ", Enumerable.Repeat(Math.Pow(i / 255.0, gamma).ToString("0.00000000", C), 3)));
+                    sb.AppendLine("MATRIX");
+                    for (int i = 0; i < 3; i++)
+                        sb.AppendLine(string.Join(" ", Enumerable.Range(0, 3).Select(j => mx[i, j].ToString("0.00000000", C))));
+                    sb.AppendLine("POST 256");
+                    for (int i = 0; i < 256; i++)
+                        sb.AppendLine(string.Join(" ", Enumerable.Repeat(level(display.InverseResponse(i / 255.0)).ToString("0.000000", C), 3)));
                     break;
                 case ".csv":
                     // Each measured patch: its measured XYZ and the XYZ the target gives it.
@@ -324,6 +341,18 @@ namespace CalWinCOM
                 double k = 1 / d.Max();
                 double[] xyz = Formulas.Multiply(targetMatrix, linear);
                 return xyz.Select((v, i) => Black[i] + k * v).ToArray();
+            }
+
+            // Display-linear RGB of target-linear RGB (the target white scaled as in TargetXYZ).
+            public double[,] LinearMatrix(double[,] targetMatrix)
+            {
+                double[] d = Formulas.Multiply(inverse, Formulas.Multiply(targetMatrix, new[] { 1.0, 1, 1 }));
+                double[,] m = Formulas.Multiply(inverse, targetMatrix);
+                double k = 1 / d.Max();
+                for (int i = 0; i < 3; i++)
+                    for (int j = 0; j < 3; j++)
+                        m[i, j] *= k;
+                return m;
             }
 
             public double[] Drive(double[,] targetMatrix, double[] linear)

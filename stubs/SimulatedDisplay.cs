@@ -42,7 +42,13 @@ namespace Cal.CalIO.Simulation
             AddPointSet(DatapointSetDescription.FromLevels("21", LutLevels, true, LutOutputMax));
             DataPoints = DataPointsAvailable.First();
             Pre1DLUT.SetPoints(DataPoints.RGB_Points, LutOutputMax);
-            CGTCommands = new CGTCommand[0];
+            // What the colour engine makes for this panel, on Rec.709 with gamma 2.2 (power) or 2.4 (BT.1886): its 17-point
+            // 3D LUT, or a pre-matrix-post LUT.
+            CGTCommands = new[] { "Gamma 2.2", "BT1886 2.4" }.Select(e => e.Split(' ')).SelectMany(e => new[]
+            {
+                new CGTCommand { Command = "/supermatrix Rec709 /supergamma " + e[1] + " /3dlut 17", Format = "3dl", EOTF = e[0], IsCube = true, CubeSize = 17 },
+                new CGTCommand { Command = "/supermatrix Rec709 /supergamma " + e[1] + " /matrixramp", Format = "pmp", EOTF = e[0], IsMatrixRamp = true },
+            }).ToArray();
             Write1DLUT();
         }
 

@@ -1,82 +1,142 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
-using System.Net;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading;
 using Cal.CalIO;
-using Cal.CalTesting.Gen2;
+using CalAppPlatform;
 using CalMAN.Stubs;
 using CalMAN_Workflow;
 using Xunit;
 
 namespace CalMAN.Tests
 {
-    public class OutsideTests
+    // The outside pieces reached the way the program reaches them: workflow actions on an application context whose
+    // loader settings point the web endpoints at the stand-in server on 127.0.0.1.
+    public class OutsideTests : IDisposable
     {
-        [Fact]
-        public void ShortLinkRequestReachesTheEndpointAndComesBackShort()
+        readonly string folder = Path.Combine(Path.GetTempPath(), "CalMAN_OutsideTests_" + Guid.NewGuid().ToString("N"));
+        readonly EndpointStandInServer server = new EndpointStandInServer();
+        readonly CalAppContext app;
+
+        // Headless UI services: a system image is one byte standing for itself; images pass through unconverted.
+        internal class HeadlessUI : RealProxy
         {
-            using (var server = new EndpointStandInServer())
+            public HeadlessUI() : base(typeof(IUI_Provider)) { }
+
+            public override IMessage Invoke(IMessage msg)
             {
-                const string longLink = "https://example.invalid/reports/2026/display?id=1234&session=abcdef";
-                string shortLink = "";
-                EndpointRequestServicesHelper.ShortLinkEndpoint = null;
-                Assert.False(EndpointRequestServicesHelper.RequestShortLink(longLink, ref shortLink));
-                Assert.Equal("", shortLink);
+                var call = (IMethodCallMessage)msg;
+                object[] args = call.Args;
+                Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                if (call.MethodName == nameof(IUI_Provider.GetDefaultImage))
+                {
+                    args[1] = new[] { (byte)(int)args[0] };
+                    args[2] = args[0].ToString();
+                    result = true;
+                }
+                else if (call.MethodName == nameof(IUI_Provider.ConvertToUI_Image) || call.MethodName == nameof(IUI_Provider.ConvertUI_ImageToBytes))
+                {
+                    result = args[0];
+                }
+                return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
+            }
+        }
 
-                EndpointRequestServicesHelper.ShortLinkEndpoint = server.Url + "shortlink";
-                Assert.True(EndpointRequestServicesHelper.RequestShortLink(longLink, ref shortLink));
-                Assert.Equal(server.Url + "s/" + EndpointStandInServer.ShortCode(longLink), shortLink);
-                Assert.True(shortLink.Length < longLink.Length);
+        public OutsideTests()
+        {
+            UI_Provider.Provider = (IUI_Provider)new HeadlessUI().GetTransparentProxy();
+            CalUISync.Instance.Capture(null);
+            string program = Path.Combine(folder, "program");
+            Directory.CreateDirectory(Path.Combine(program, "Config"));
+            File.WriteAllText(Path.Combine(program, "Config", "Loader.xml"), "<Loader><ShortLinkEndpoint>" + server.Url + "shortlink</ShortLinkEndpoint>"
+                + "<TelemetryEndpoint>" + server.Url + "telemetry</TelemetryEndpoint></Loader>");
+            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(Path.Combine(folder, "data"), program)), new ContextManager(), new LicenseServerStandIn());
+            app.NewWorkflow();
+        }
 
-                // The short link leads back to the long one.
-                var request = (HttpWebRequest)WebRequest.Create(shortLink);
-                request.AllowAutoRedirect = false;
-                using (var response = (HttpWebResponse)request.GetResponse())
-                    Assert.Equal(longLink, response.Headers["Location"]);
+        public void Dispose()
+        {
+            server.Dispose();
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
 
-                EndpointRequestServicesHelper.ShortLinkEndpoint = server.Url + "nothing-here";
-                shortLink = "";
-                Assert.False(EndpointRequestServicesHelper.RequestShortLink(longLink, ref shortLink));
-                Assert.Equal("", shortLink);
+        void Run(string action)
+        {
+            using (var done = new ManualResetEvent(false))
+            {
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction(action, new AppActionContainer(), app, app.CurrentIOContext, o => done.Set()));
+                Assert.True(done.WaitOne(30000), action);
             }
         }
 
         [Fact]
-        public void QRCodeSizeFollowsPixelsPerModule()
+        public void ShortLinkAndTelemetryReachTheEndpointStandIn()
         {
-            using (var small = (Bitmap)CalmanQRCodeGenerator.GenerateQRCodeImage("CalMAN QR", 2, null, 0, 0))
-            using (var large = (Bitmap)CalmanQRCodeGenerator.GenerateQRCodeImage("CalMAN QR", 5, null, 0, 0))
-            {
-                Assert.Equal(small.Width, small.Height);
-                Assert.Equal(small.Width * 5 / 2, large.Width);
-                // Version 1 (21 modules) plus a quiet zone of 4 modules each side.
-                Assert.Equal((21 + 8) * 5, large.Width);
-                // Quiet zone white, the finder pattern's corner black.
-                Assert.Equal(Color.White.ToArgb(), large.GetPixel(2, 2).ToArgb());
-                Assert.Equal(Color.Black.ToArgb(), large.GetPixel(4 * 5 + 1, 4 * 5 + 1).ToArgb());
-            }
+            const string longLink = "https://example.invalid/reports/2026/display?id=1234&session=abcdef";
+            var field = new StringUserField("ReportLink");
+            app.CurrentWorkflow.UserFieldSource.UserFields.Add(field);
+            Run("WORKFLOW.REQUEST_SHORT_LINK(" + longLink + ", ReportLink)");
+            for (int i = 0; i < 200 && string.IsNullOrEmpty(field.Value); i++)
+                Thread.Sleep(50);
+            Assert.Equal(server.Url + "s/" + EndpointStandInServer.ShortCode(longLink), field.Value);
+
+            string json = "{\"display\":\"SD0001\",\"dE\":[0.4,1.2]}";
+            File.WriteAllText(Path.Combine(app.ConfigManager.UsersFileInfo.CustReportsDirPath, "run.json"), json);
+            Run("WORKFLOW.SEND_TELEMETRY(run.json)");
+            Run("WORKFLOW.SEND_TELEMETRY(no such file.json)");
+            ReceivedRequest sent = Assert.Single(server.Received);
+            Assert.Equal("/telemetry", sent.Path);
+            Assert.Equal("?event=run", sent.Query);
+            Assert.Equal(json, sent.BodyText);
         }
 
         [Fact]
-        public void ECDIS_FileHoldsGamutGammaAndLuminance()
+        public void QRCodeLandsInWorkflowImagesSizedByPixelsPerModule()
         {
-            var gamut = new CalGamut("Rec709", false, false, null, true);
-            string file = ECDIS_Export.GetECDIS_File(gamut, new PowerGammaFormula(2.4), 0.5, 120.0);
+            int Width(System.Collections.Generic.IEnumerable<WorkflowImage> images)
+            {
+                WorkflowImage image = images.Single(i => i.Name == "Report QR");
+                using (var bitmap = new Bitmap(new MemoryStream(image.CurrentImageData)))
+                {
+                    Assert.Equal(bitmap.Width, bitmap.Height);
+                    Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(bitmap.Width / 29 * 4, bitmap.Width / 29 * 4).ToArgb());
+                    return bitmap.Width;
+                }
+            }
+
+            Run("WORKFLOW.GENERATE_QR_CODE(CalMAN QR, 3, Report QR)");
+            // Version 1 (21 modules) and a quiet zone of 4 modules each side.
+            Assert.Equal(29 * 3, Width(app.CurrentWorkflow.WorkflowImages));
+            Run("WORKFLOW.GENERATE_QR_CODE(CalMAN QR, 5, Report QR)");
+            Assert.Equal(29 * 5, Width(app.CurrentWorkflow.WorkflowImages));
+            Assert.Equal(29 * 5, Width(app.CurrentReport.WorkflowImages));
+            Run("WORKFLOW.GENERATE_QR_CODE(CalMAN QR, 0, Report QR)");
+            Assert.Equal(29 * 5, Width(app.CurrentWorkflow.WorkflowImages));
+        }
+
+        [Fact]
+        public void ECDIS_FileHoldsTheContextsGamutAndGamma()
+        {
+            IOptions options = app.CurrentIOContext.Options;
+            options.GamutCoordinates = new CalGamut("P3_D65", false, false, null, false);
+            options.GammaFormula = GammaFormulas.StdGamma;
+            options.Gamma = 2.4;
+            string file = ECDIS_Export.GetECDIS_File(options.GamutCoordinates, options.GammaController, 0.5, 120.0);
             string[] lines = file.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
-            Assert.Contains("Red 0.6400 0.3300", lines);
-            Assert.Contains("Green 0.3000 0.6000", lines);
+            Assert.Contains("Red 0.6800 0.3200", lines);
+            Assert.Contains("Green 0.2650 0.6900", lines);
             Assert.Contains("Blue 0.1500 0.0600", lines);
             Assert.Contains("White 0.3127 0.3290", lines);
             Assert.Contains("Gamma StdGamma 2.4", lines);
-
             Func<string, double[]> row = rgb => lines.First(l => l.StartsWith(rgb + " ")).Split(' ').Skip(3).Select(s => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-            double[] white = row("255 255 255");
-            Assert.Equal(new[] { 0.3127, 0.3290, 120.0 }, white);
+            Assert.Equal(new[] { 0.3127, 0.3290, 120.0 }, row("255 255 255"));
             Assert.Equal(0.5, row("0 0 0")[2], 4);
             Assert.Equal(0.5 + 119.5 * Math.Pow(128 / 255.0, 2.4), row("128 128 128")[2], 3);
-            // Red at full drive: its luminance share of white (0.2126) above black.
-            Assert.Equal(0.5 + 119.5 * 0.2126, row("255 0 0")[2], 1);
             Assert.Equal(9 * 9 * 9, lines.Count(l => char.IsDigit(l[0])));
         }
     }

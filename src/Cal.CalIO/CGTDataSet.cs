@@ -23,6 +23,11 @@ namespace Cal.CalIO
             get
             {
                 string path = Options.CGT_Patchset_CSV;
+                if (!string.IsNullOrEmpty(path) && !File.Exists(path))
+                {
+                    // The callers join the patch set's path with Windows separators.
+                    path = path.Replace('\\', Path.DirectorySeparatorChar);
+                }
                 if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 {
                     yield break;

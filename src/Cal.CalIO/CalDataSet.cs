@@ -42,6 +42,11 @@ namespace Cal.CalIO
                     return;
                 }
                 _PatternCursor = value;
+                MeasureDataPoint atCursor = PointAt(value);
+                if (atCursor != null && atCursor.IsSet)
+                {
+                    CurrentSingleMeasure = atCursor; // single-point charts and the spectrum follow the cursor over read points
+                }
                 OnPropertyChanged(nameof(PatternCursor));
                 CursorMoved?.Invoke(this, new PatternCursorEventArgs(value));
             }
@@ -52,7 +57,7 @@ namespace Cal.CalIO
             return PatternCursor;
         }
 
-        // The last reading of this set (a pattern's or a single/continuous one), null if none.
+        // The last reading of this set (a pattern's or a single/continuous one), or the read point the cursor moved to; null if none.
         public MeasureDataPoint CurrentSingleMeasure
         {
             get { return _CurrentSingleMeasure; }
@@ -102,7 +107,12 @@ namespace Cal.CalIO
         public void SetSingleMeasurement(MeterReading reading)
         {
             var atCursor = PointAt(PatternCursor) ?? Measurements.FirstOrDefault();
-            var single = atCursor != null ? CreateSinglePoint(atCursor) : new MeasureDataPoint(this, 0, "", 1, 1, 1);
+            SetSingleMeasurement(reading, atCursor != null ? CreateSinglePoint(atCursor) : new MeasureDataPoint(this, 0, "", 1, 1, 1));
+        }
+
+        // A single reading of a pattern that is none of the set's points (a point made for this set by the caller).
+        public void SetSingleMeasurement(MeterReading reading, MeasureDataPoint single)
+        {
             single.SetMeasurement(reading.X, reading.Y, reading.Z, SpectralMeasurement.FromReading(reading));
             CurrentSingleMeasure = single;
             MeasurementsChanged();

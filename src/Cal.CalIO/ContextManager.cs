@@ -295,15 +295,20 @@ namespace Cal.CalIO
         // Finds meters on a serial port (0 = every port) whose serial number matches the mask (0 = any) and connects them.
         public IEnumerable<MeterHardwareResponse> GetMetersSerial(int serialMask, int port)
         {
-            string address = port > 0 ? "COM" + port : "";
+            return FindMeters(serialMask, ConnectionMethod.COM, port > 0 ? "COM" + port : "");
+        }
+
+        // Finds meters on a connection (USB, or the network sensors at a source's address) and connects them.
+        public IEnumerable<MeterHardwareResponse> FindMeters(int serialMask, ConnectionMethod method, string address)
+        {
             List<MeterHardwareResponse> found = new List<MeterHardwareResponse>();
-            foreach (MeterDevice m in FindDevices(DeviceKind.Meter, serialMask, ConnectionMethod.COM, address).OfType<MeterDevice>())
+            foreach (MeterDevice m in FindDevices(DeviceKind.Meter, serialMask, method, address).OfType<MeterDevice>())
             {
                 MeterHardwareResponse r = ConnectedMeterResponses.FirstOrDefault(x => x.Meter == m) ?? new MeterHardwareResponse(m, address);
                 AddMeter(r);
                 found.Add(r);
             }
-            AppLogger.LogMessage(LoggingCategory.IO, string.Format("Find meter: {0} found", found.Count));
+            AppLogger.LogMessage(LoggingCategory.IO, string.Format("Find meter ({0} {1}): {2} found", method, address, found.Count));
             return found;
         }
 
@@ -321,8 +326,15 @@ namespace Cal.CalIO
 
         public DisplayHardwareResponse FindDisplay(int serialMask, ConnectionMethod method, string address)
         {
-            DisplayDevice d = FindDevices(DeviceKind.Display, serialMask, method, address).OfType<DisplayDevice>().FirstOrDefault();
-            if (d == null)
+            return FindDisplay(serialMask, method, address, 0, -1);
+        }
+
+        // A display behind a wall controller: controller picks one of the displays answering at the address (0 = first), and
+        // it must have a wall segment for the monitor (window) number, unless window is -1.
+        public DisplayHardwareResponse FindDisplay(int serialMask, ConnectionMethod method, string address, int controller, int window)
+        {
+            DisplayDevice d = FindDevices(DeviceKind.Display, serialMask, method, address).OfType<DisplayDevice>().ElementAtOrDefault(controller);
+            if (d == null || (window >= 0 && !d.WallSegments.Any(seg => seg.MonitorID.Value == window)))
             {
                 return null;
             }

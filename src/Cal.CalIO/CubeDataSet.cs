@@ -11,7 +11,9 @@ namespace Cal.CalIO
     // the whole shell is read), with their gamut rings.
     public class CubeDataSet : CalDataSet, IFilterableDataset
     {
-        private static readonly double[] Steps = { 0, 0.25, 0.5, 0.75, 1 };
+        private static readonly double[] DefaultSteps = { 0, 0.25, 0.5, 0.75, 1 };
+        private double[] _Steps = DefaultSteps;
+        private List<double[]> _Patterns;
         private GamutColor? _Ramp;
 
         private double _ExtraWhiteY = double.NaN;
@@ -42,13 +44,13 @@ namespace Cal.CalIO
 
         private GamutVolume MeasuredVolume(double whiteY)
         {
-            int n = Steps.Length;
+            int n = _Steps.Length;
             var nodes = new Dictionary<(int, int, int), MeasureDataPoint>();
             foreach (var p in Measurements)
             {
-                nodes[(Array.IndexOf(Steps, p.RedStimulus), Array.IndexOf(Steps, p.GreenStimulus), Array.IndexOf(Steps, p.BlueStimulus))] = p;
+                nodes[(Array.IndexOf(_Steps, p.RedStimulus), Array.IndexOf(_Steps, p.GreenStimulus), Array.IndexOf(_Steps, p.BlueStimulus))] = p;
             }
-            bool shellRead = nodes.Where(kv => IsShell(kv.Key, n)).All(kv => kv.Value.IsSet);
+            bool shellRead = (_Patterns == null || _Steps != DefaultSteps) && nodes.Where(kv => IsShell(kv.Key, n)).All(kv => kv.Value.IsSet);
             MeasureDataPoint white;
             if (!shellRead || !nodes.TryGetValue((n - 1, n - 1, n - 1), out white) || !(white.Y > 0))
             {
@@ -117,8 +119,37 @@ namespace Cal.CalIO
                 {
                     return Measurements;
                 }
-                return Measurements.Where(p => Steps.Any(level => SameStimuli(p, GamutMeasureDataPoint.Stimuli(_Ramp.Value, level)))).ToList();
+                return Measurements.Where(p => _Steps.Any(level => SameStimuli(p, GamutMeasureDataPoint.Stimuli(_Ramp.Value, level)))).ToList();
             }
+        }
+
+        // Replaces the cube by these RGB patterns (a colour volume read); shellSteps: the channel levels when the patterns are
+        // a cube's shell (its volume is then made from them), else null. No patterns: back to the 5-level cube.
+        public void SetPatterns(IEnumerable<double[]> patterns, double[] shellSteps)
+        {
+            _Patterns = patterns?.ToList();
+            _Steps = _Patterns != null && shellSteps != null ? shellSteps : DefaultSteps;
+            _Ramp = null;
+            RebuildPoints();
+        }
+
+        // Saved readings of patterns the 5-level cube does not hold (a colour volume read) bring those patterns back.
+        public override void RestoreSerializedData(XML_DataSet data)
+        {
+            var saved = data.Points.Select(p => new[] { p.R, p.G, p.B }).ToList();
+            _Patterns = null;
+            _Steps = DefaultSteps;
+            if (saved.Any(rgb => rgb.Any(v => !DefaultSteps.Contains(v))))
+            {
+                var levels = saved.SelectMany(rgb => rgb).Distinct().OrderBy(v => v).ToArray();
+                int n = levels.Length;
+                _Patterns = saved;
+                if (n >= 2 && saved.Count == n * n * n - (n - 2) * (n - 2) * (n - 2))
+                {
+                    _Steps = levels;
+                }
+            }
+            base.RestoreSerializedData(data);
         }
 
         public void SetToRamp(GamutColor color)
@@ -131,11 +162,20 @@ namespace Cal.CalIO
         protected override IEnumerable<MeasureDataPoint> BuildPoints()
         {
             int index = 0;
-            foreach (var r in Steps)
+            if (_Patterns != null)
             {
-                foreach (var g in Steps)
+                foreach (var p in _Patterns)
                 {
-                    foreach (var b in Steps)
+                    yield return new MeasureDataPoint(this, index++,
+                        string.Format(CultureInfo.InvariantCulture, "{0:0.#}/{1:0.#}/{2:0.#}", p[0] * 100, p[1] * 100, p[2] * 100), p[0], p[1], p[2]);
+                }
+                yield break;
+            }
+            foreach (var r in _Steps)
+            {
+                foreach (var g in _Steps)
+                {
+                    foreach (var b in _Steps)
                     {
                         yield return new MeasureDataPoint(this, index++,
                             string.Format(CultureInfo.InvariantCulture, "{0:0}/{1:0}/{2:0}", r * 100, g * 100, b * 100), r, g, b);

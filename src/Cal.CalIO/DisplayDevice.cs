@@ -154,6 +154,9 @@ namespace Cal.CalIO
             return false;
         }
 
+        // Whether the display takes an ICC profile (CreateICC_Settings checks it before profiling).
+        public virtual bool SupportsICC { get { return true; } }
+
         public virtual bool WriteICC(byte[] profile)
         {
             IccProfile = profile;

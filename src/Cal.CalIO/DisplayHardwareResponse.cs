@@ -41,7 +41,7 @@ namespace Cal.CalIO
         public bool IsDisplayWall { get { return WallCols * WallRows > 1; } }
         public string LuminanceKey { get { return Display.LuminanceKey; } }
         public CGTCommand[] CGT { get { return Display.CGTCommands; } }
-        public bool HasICC { get { return Display.IccProfile != null; } }
+        public bool HasICC { get { return Display.SupportsICC; } }
         public bool IsVideo { get { return Display.IsVideo; } set { Display.IsVideo = value; } }
         public bool IsFastUpdate { get { return AvailableControls.All(c => c.IsFastUpdate); } }
         public bool IsVirtualLutEnabled { get { return Display.IsVirtualLutEnabled; } }
@@ -165,9 +165,7 @@ namespace Cal.CalIO
             {
                 return false;
             }
-            bool ok = Display.WriteICC(File.ReadAllBytes(path));
-            OnPropertyChanged("HasICC");
-            return ok;
+            return Display.WriteICC(File.ReadAllBytes(path));
         }
 
         // Sends a colour-engine output file by its kind: 3D LUT, 1D LUT or ICC profile.
@@ -189,19 +187,96 @@ namespace Cal.CalIO
             }
         }
 
+        // The validation results (CSV "R,G,B,X,Y,Z,..." of the colour engine) to a display that calibrates itself from them.
         public bool CVT_File(string path)
         {
-            throw new NotImplementedException("Validation files come from the CGT colour engine, which is not here yet.");
+            if (!File.Exists(path))
+            {
+                return false;
+            }
+            double[][] points = File.ReadAllLines(path).Select(l => Numbers(l.Split(','))).Where(v => v.Length >= 6)
+                .Select(v => v.Take(6).ToArray()).ToArray();
+            return points.Length > 0 && Display.ReceiveMeasurements(RunType.CreateValidation, points);
         }
 
+        // A pre-matrix-post LUT file of the colour engine ("PRE n", n lines "r g b"; "MATRIX", 3 lines; "POST n", n lines), baked
+        // into the 3D LUT (post(matrix * pre(rgb)) at each node): the display's own 1D LUTs are too coarse for linear light.
         public bool CGT_PreMatrixPost(string path)
         {
-            throw new NotImplementedException("Pre-matrix-post LUT files come from the CGT colour engine, which is not here yet.");
+            if (!File.Exists(path))
+            {
+                return false;
+            }
+            var sections = new Dictionary<string, List<double[]>>();
+            List<double[]> current = null;
+            foreach (string line in File.ReadAllLines(path).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
+            {
+                string word = line.Split(' ')[0].ToUpperInvariant();
+                if (word == "PRE" || word == "MATRIX" || word == "POST")
+                {
+                    sections[word] = current = new List<double[]>();
+                }
+                else if (current != null)
+                {
+                    current.Add(Numbers(line.Split(' ', '\t')));
+                }
+            }
+            List<double[]> pre, matrix, post;
+            if (!sections.TryGetValue("PRE", out pre) || !sections.TryGetValue("MATRIX", out matrix) || !sections.TryGetValue("POST", out post)
+                || pre.Count < 2 || post.Count < 2 || matrix.Count != 3 || pre.Concat(matrix).Concat(post).Any(r => r.Length != 3))
+            {
+                return false;
+            }
+            int n = Cube_LUT.Size;
+            double[] nodes = new double[n * n * n * 3];
+            for (int b = 0; b < n; b++)
+                for (int g = 0; g < n; g++)
+                    for (int r = 0; r < n; r++)
+                    {
+                        double[] lin = { Curve(pre, 0, r / (n - 1.0)), Curve(pre, 1, g / (n - 1.0)), Curve(pre, 2, b / (n - 1.0)) };
+                        for (int c = 0; c < 3; c++)
+                        {
+                            double v = matrix[c][0] * lin[0] + matrix[c][1] * lin[1] + matrix[c][2] * lin[2];
+                            nodes[((b * n + g) * n + r) * 3 + c] = Curve(post, c, v);
+                        }
+                    }
+            Cube_LUT.SetNodes(n, nodes, path);
+            Display.Write3DLUT();
+            OnPropertyChanged("Cube_LUT");
+            return true;
         }
 
+        // A curve of input steps 0..1 (one row per step) at v, channel c, linear between steps.
+        static double Curve(List<double[]> rows, int c, double v)
+        {
+            double pos = Math.Max(0, Math.Min(1, v)) * (rows.Count - 1);
+            int i = Math.Min((int)pos, rows.Count - 2);
+            return rows[i][c] + (rows[i + 1][c] - rows[i][c]) * (pos - i);
+        }
+
+        // A Dolby Vision display takes the measured MDFF itself and calibrates from it.
         public bool CGT_DV(string path)
         {
-            throw new NotImplementedException("Dolby Vision MDFF uploads need the CGT colour engine, which is not here yet.");
+            if (!File.Exists(path))
+            {
+                return false;
+            }
+            double[][] points = CalWinCOM.CalColorLibCOM.ReadMDFF(path).Where(v => v.Length >= 6).Select(v => v.Take(6).ToArray()).ToArray();
+            return points.Length > 0 && Display.ReceiveMeasurements(RunType.CGT, points);
+        }
+
+        static double[] Numbers(string[] parts)
+        {
+            var values = new List<double>();
+            foreach (string part in parts)
+            {
+                double v;
+                if (double.TryParse(part.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+                {
+                    values.Add(v);
+                }
+            }
+            return values.ToArray();
         }
 
         #endregion

@@ -147,7 +147,7 @@ namespace Cal.CalIO
             if (dh < -Math.PI) dh += 2 * Math.PI;
             dL = L2 - L1;
             dC = dCab / (1.0 + 0.045 * C1);
-            dH = Math.Sign(dh) * Math.Sqrt(dH2) / (1.0 + 0.015 * C1);
+            dH = (dh < 0 ? -1 : 1) * Math.Sqrt(dH2) / (1.0 + 0.015 * C1);
             return Math.Sqrt(dL * dL + dC * dC + dH * dH);
         }
 

@@ -62,6 +62,8 @@ namespace Cal.CalIO
         public double Red_StimulusPercent { get { return RedStimulus * 100d; } }
         public double Green_StimulusPercent { get { return GreenStimulus * 100d; } }
         public double Blue_StimulusPercent { get { return BlueStimulus * 100d; } }
+        // The pattern's stimulus as "R, G, B" percent (the default field of a data source).
+        public string RGB_Triplet { get { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.##}, {1:0.##}, {2:0.##}", Red_StimulusPercent, Green_StimulusPercent, Blue_StimulusPercent); } }
 
         // The pattern as 10-bit code values packed in one index (R, G, B; 16 bits each).
         public ulong ColorspaceIndex
@@ -351,7 +353,8 @@ namespace Cal.CalIO
                 double tl;
                 Formulas.XYZ_to_Luv(t[0], t[1], t[2], White[0], White[1], White[2], out tl, out TU, out TV);
                 var whiteTarget = Gamma.GetTargetY(p.StimulusPercent, 1d, blackRel);
-                Target_Gamut_Yn = whiteTarget > 0 ? t[1] / whiteTarget : double.NaN;
+                // the normalized luminance target (relative to the white) that the luminance chart draws over Yn
+                Target_Gamut_Yn = t[1];
 
                 if (!p.IsSet)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CalAppPlatform;
 
 namespace Cal.CalIO
 {
@@ -44,6 +45,8 @@ namespace Cal.CalIO
         public bool SupressPatternUpdate { get; set; }
         // Shows black when the reads are done.
         public bool ForceBlackAfterRead { get; set; }
+        // The grey level (0..1) a search found, NaN before.
+        public double SearchStimulus { get; private set; } = double.NaN;
         // The last reading taken.
         public MeterReading LastReading { get; private set; }
         // Number of points read.
@@ -95,7 +98,8 @@ namespace Cal.CalIO
                 case MeterCommandTypes.AnchorSearch:
                 case MeterCommandTypes.GrayScalePeakSearch:
                 case MeterCommandTypes.PeakSearch:
-                    throw new NotImplementedException("Meter " + ReadCommand + " is not written yet.");
+                    Search(ctx);
+                    return;
             }
             if (colors != null)
             {
@@ -123,7 +127,12 @@ namespace Cal.CalIO
                     return;
                 default:
                     string classes = SubsetClasses(ReadCommand);
-                    ReadPoints(ctx, set, IOSteps.SeriesPoints(set).Where(kv => classes == null || classes.IndexOf(IOSteps.ColorClass(kv.Value)) >= 0));
+                    List<KeyValuePair<int, MeasureDataPoint>> series = IOSteps.SeriesPoints(set);
+                    // a sweep (one run of a multi-run set) goes by the colour it ends in
+                    Dictionary<int, char> runClass = series.Where(kv => kv.Key >= 0 && set is IMultiRunDataSet).GroupBy(kv => kv.Key)
+                        .ToDictionary(g => g.Key, g => IOSteps.ColorClass(g.Last().Value));
+                    ReadPoints(ctx, set, series.Where(kv => classes == null
+                        || classes.IndexOf(runClass.TryGetValue(kv.Key, out char c) ? c : IOSteps.ColorClass(kv.Value)) >= 0));
                     return;
             }
         }
@@ -224,6 +233,121 @@ namespace Cal.CalIO
             {
                 set.SetSingleMeasurement(r);
             }
+        }
+
+        // Grey-level searches. Peak: the lowest level giving the most luminance (where the display clips or peaks). Anchor: the
+        // level whose luminance is nearest the options' white target (cd/m2), below the peak. The GrayScale... searches pick
+        // among the grayscale set's levels, the others among every code value. The luminance is taken to rise up to its peak:
+        // a coarse scan brackets the answer, then a bisection in code values narrows it. The found level's reading goes into
+        // the grayscale set (at its point, else as the single reading).
+        void Search(CalContext ctx)
+        {
+            bool is8Bit = ctx.Options.Is8Bit, video = ctx.Options.IsVideoLevels;
+            bool peak = ReadCommand == MeterCommandTypes.PeakSearch || ReadCommand == MeterCommandTypes.GrayScalePeakSearch;
+            bool onSet = ReadCommand == MeterCommandTypes.GrayScalePeakSearch || ReadCommand == MeterCommandTypes.GrayScaleAnchorSearch;
+            CalDataSet set = ctx.Data.GrayScaleData;
+            double[] levels;
+            if (onSet)
+            {
+                levels = set.Measurements.Cast<MeasureDataPoint>().Where(m => IOSteps.ColorClass(m) != 'O')
+                    .Select(m => m.StimulusPercent).Distinct().OrderBy(v => v).ToArray();
+            }
+            else
+            {
+                int lo = RGB_SourcePattern.FromNormalized(0, is8Bit, video), hi = RGB_SourcePattern.FromNormalized(1, is8Bit, video);
+                levels = Enumerable.Range(lo, hi - lo + 1).Select(code => RGB_SourcePattern.Normalize(code, is8Bit, video)).ToArray();
+            }
+            if (levels.Length == 0)
+            {
+                throw new InvalidOperationException("There are no grey levels to search.");
+            }
+            Dictionary<int, MeterReading> read = new Dictionary<int, MeterReading>();
+            Func<int, double> y = i =>
+            {
+                MeterReading r;
+                if (!read.TryGetValue(i, out r))
+                {
+                    IOSteps.ShowStimulus(ctx, levels[i], levels[i], levels[i]);
+                    read[i] = r = IOSteps.Read(ctx);
+                    PointsRead++;
+                }
+                return r.Y;
+            };
+            const double tolerance = 0.001;
+            int step = Math.Max(1, (levels.Length - 1) / 16);
+            List<int> coarse = Enumerable.Range(0, (levels.Length - 1) / step + 1).Select(k => k * step).ToList();
+            if (coarse.Last() != levels.Length - 1)
+            {
+                coarse.Add(levels.Length - 1);
+            }
+            double max = double.MinValue;
+            foreach (int i in coarse)
+            {
+                if (ctx.IOCancled)
+                {
+                    return;
+                }
+                max = Math.Max(max, y(i));
+            }
+            int top = coarse.First(i => y(i) >= max * (1 - tolerance));
+            Func<int, bool> reached;
+            if (peak)
+            {
+                reached = i => y(i) >= max * (1 - tolerance);
+            }
+            else
+            {
+                double target = ctx.Options.WhiteLevelTarget;
+                reached = i => y(i) >= target;
+            }
+            // the first coarse level reaching it, then bisection between it and the coarse level before
+            int hiIdx = coarse.FirstOrDefault(i => i <= top && reached(i));
+            if (!reached(hiIdx))
+            {
+                hiIdx = top;
+            }
+            int loIdx = coarse.LastOrDefault(i => i < hiIdx);
+            if (loIdx >= hiIdx || reached(loIdx))
+            {
+                loIdx = hiIdx;
+            }
+            while (hiIdx - loIdx > 1 && !ctx.IOCancled)
+            {
+                int mid = (loIdx + hiIdx) / 2;
+                if (reached(mid))
+                {
+                    hiIdx = mid;
+                }
+                else
+                {
+                    loIdx = mid;
+                }
+            }
+            if (ctx.IOCancled)
+            {
+                return;
+            }
+            int found = hiIdx;
+            if (!peak && loIdx != hiIdx && Math.Abs(y(loIdx) - ctx.Options.WhiteLevelTarget) < Math.Abs(y(hiIdx) - ctx.Options.WhiteLevelTarget))
+            {
+                found = loIdx;
+            }
+            SearchStimulus = levels[found];
+            LastReading = read[found];
+            IOSteps.ShowStimulus(ctx, SearchStimulus, SearchStimulus, SearchStimulus);
+            MeasureDataPoint p = set.Measurements.Cast<MeasureDataPoint>().Where(m => IOSteps.ColorClass(m) != 'O')
+                .OrderBy(m => Math.Abs(m.StimulusPercent - SearchStimulus)).FirstOrDefault();
+            if (p != null && Math.Abs(p.StimulusPercent - SearchStimulus) < 1e-9)
+            {
+                set.PatternCursor = p.PatternIndex;
+                set.SetMeasurement(p.PatternIndex, LastReading);
+            }
+            else
+            {
+                set.SetSingleMeasurement(LastReading, new LuminanceMeasurementDataPoint(set, set.PatternCursor,
+                    (SearchStimulus * 100).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture), SearchStimulus));
+            }
+            AppLogger.LogMessage(LoggingCategory.IO, string.Format("{0}: {1:0.###} % gives {2:0.###} cd/m2", ReadCommand, SearchStimulus * 100, LastReading.Y));
         }
 
         // 100 % white into the grayscale white point.

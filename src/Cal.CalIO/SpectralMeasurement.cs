@@ -3,14 +3,14 @@ using System.Linq;
 
 namespace Cal.CalIO
 {
-    // The spectrum of a reading: radiance per wavelength, the same scaled to a peak of 1 for charts, and the CIE observer.
+    // The spectrum of a reading: radiance per wavelength, the points a chart draws (the same radiance: the spectrum window
+    // scales its axis on Readings), and the CIE observer.
     public class SpectralMeasurement
     {
         public SpectralMeasurement(IEnumerable<WaveLengthData> readings)
         {
             Readings = readings.ToList();
-            double peak = Readings.Count > 0 ? Readings.Max(r => r.Intensity) : 0;
-            ChartingReads = Readings.Select(r => new WaveLengthData(r.NM, peak > 0 ? r.Intensity / peak : 0)).ToList();
+            ChartingReads = Readings.Select(r => new WaveLengthData(r.NM, r.Intensity)).ToList();
         }
 
         public List<WaveLengthData> Readings { get; private set; }

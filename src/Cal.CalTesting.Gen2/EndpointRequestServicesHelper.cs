@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using CalAppPlatform;
 using Newtonsoft.Json.Linq;
 
 namespace Cal.CalTesting.Gen2
@@ -12,8 +13,15 @@ namespace Cal.CalTesting.Gen2
     {
         private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
-        // Address of the short-link service: the loader setting "ShortLinkEndpoint", set by the program at start.
-        public static string ShortLinkEndpoint { get; set; }
+        // Address of the short-link service: the running program's loader setting "ShortLinkEndpoint".
+        public static string ShortLinkEndpoint
+        {
+            get
+            {
+                string endpoint;
+                return Bootstrapper.Instance.ConfigManager.LoaderFileInfo.AllXmlNodes.TryGetValue("ShortLinkEndpoint", out endpoint) ? endpoint : null;
+            }
+        }
 
         // Posts {"longUrl": longLink} to the short-link service; on success shortLink is the "shortUrl" it answered.
         public static bool RequestShortLink(string longLink, ref string shortLink)

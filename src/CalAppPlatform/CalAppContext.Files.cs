@@ -161,6 +161,9 @@ namespace CalAppPlatform
             CurrentWorkflow = workflow;
             CurrentIOContext = workflow?.GetSelectedContext();
             old?.Dispose();
+            // Until a report is loaded, the current report is a blank one (workflow actions put images into it too).
+            if (CurrentReport == null && workflow != null)
+                CurrentReport = new ReportWorkflow(this);
         }
 
         private bool CheckFileExists(string path)

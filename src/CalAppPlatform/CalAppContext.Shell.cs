@@ -25,9 +25,10 @@ namespace CalAppPlatform
             ReportFound("meter", TheContextManager.GetMetersSerial(serialMask, 0).Any());
         }
 
+        // Searches USB for any meter.
         public void ShowFindMeterUSB()
         {
-            throw new NotImplementedException("USB meter search: the context manager searches serial ports only.");
+            ReportFound("meter", TheContextManager.FindMeters(0, ConnectionMethod.USB, "").Any());
         }
 
         public void ShowFindSource()
@@ -50,10 +51,18 @@ namespace CalAppPlatform
             ReportFound("source", TheContextManager.FindSource(serialMask, method, address ?? "") != null);
         }
 
-        // A network source at an address with its sensors (given by their serial masks).
+        // A network source at an address with its sensors (meters answering at the same address, given by their serial masks).
         public void ShowFindSource(string ipAddress, List<int> sensorSerialMasks)
         {
-            throw new NotImplementedException("Network source with sensors: the context manager has no sensor search.");
+            bool found = TheContextManager.FindSource(0, ConnectionMethod.IP, ipAddress) != null;
+            ReportFound("source", found);
+            if (found)
+            {
+                foreach (int mask in sensorSerialMasks ?? new List<int>())
+                {
+                    ReportFound("sensor " + mask + " at " + ipAddress, TheContextManager.FindMeters(mask, ConnectionMethod.IP, ipAddress).Any());
+                }
+            }
         }
 
         public void ShowFindDisplay()
@@ -76,15 +85,23 @@ namespace CalAppPlatform
             ReportFound("display", TheContextManager.FindDisplay(serialMask, method, address ?? "") != null);
         }
 
-        // A display behind a wall controller: the controller and window numbers pick the segment.
+        // A display behind a wall controller at an address (IP or port): the controller number picks the display among those
+        // answering there, the window number the wall segment (monitor) that is then driven.
         public void ShowFindDisplay(int serialMask, string address, int controller, int window)
         {
-            throw new NotImplementedException("Display-wall controller search: the context manager has no controller/window search.");
+            ConnectionMethod method = System.Net.IPAddress.TryParse(address ?? "", out _) ? ConnectionMethod.IP : ConnectionMethod.COM;
+            DisplayHardwareResponse display = TheContextManager.FindDisplay(serialMask, method, address ?? "", controller, window);
+            DynamicControl monitor = display?.AvailableControls.FirstOrDefault(c => c.Key == CalDisplay.MonitorID_Key);
+            if (monitor != null)
+            {
+                monitor.Value = window;
+            }
+            ReportFound("display (controller " + controller + ", window " + window + ")", display != null);
         }
 
         private void ReportFound(string what, bool found)
         {
-            AppLogger.LogMessage(found ? LoggingCategory.Information : LoggingCategory.Warning, (found ? "Found " : "No ") + what + " found.");
+            AppLogger.LogMessage(found ? LoggingCategory.Information : LoggingCategory.Warning, found ? "Found " + what + "." : "No " + what + " found.");
             if (!found)
                 UI_IUserInteraction.ShowUserMessage("No " + what + " was found.", Localizer.LOC("WARNING"), MessageBoxIcon.Warning);
         }

@@ -125,6 +125,8 @@ namespace CalAppPlatform
             CurrentRunType = runType;
             if ((int)runType <= (int)RunType.CGT)
                 DataTypeOnlyRunType = runType;
+            else if (runType == RunType.CreateValidation)
+                DataTypeOnlyRunType = RunType.CGT; // the colour engine's patch set is read (METER.READALL) into the CGT data
         }
 
         public object ActiveElement

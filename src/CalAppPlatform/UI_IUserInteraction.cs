@@ -10,8 +10,8 @@ namespace CalAppPlatform
         DialogResult GetUserResponse(string message, string caption, MessageBoxButtons buttons, MessageBoxIcon icon);
     }
 
-    // Static entry to the user messages. Every message is logged; it is shown only when a window is up and no unit test runs
-    // (a question not shown answers DialogResult.None).
+    // Static entry to the user messages. Every message is logged; a message box is shown only when a window is up and no unit
+    // test runs (a question not shown answers DialogResult.None).
     public static class UI_IUserInteraction
     {
         public static IUserInteraction Handler { get; set; } = new MessageBoxInteraction();
@@ -37,7 +37,8 @@ namespace CalAppPlatform
 
         private static bool CanShow
         {
-            get { return Handler != null && !AppUtility.IsUnitTestRunning && Application.OpenForms.Count > 0; }
+            // A handler put in place of the message boxes (a test's answers) is always asked.
+            get { return Handler != null && (!(Handler is MessageBoxInteraction) || !AppUtility.IsUnitTestRunning && Application.OpenForms.Count > 0); }
         }
 
         private static LoggingCategory CategoryOf(MessageBoxIcon icon)

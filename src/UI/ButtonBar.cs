@@ -59,7 +59,7 @@ namespace CalMAN_Workflow
             foreach (ActionButtonWindow button in Buttons)
             {
                 Control view = ChildWindowViews.CreateView(button);
-                view.Size = new Size(68, 44);
+                view.Size = new Size(76, 44);
                 Controls.Add(view);
             }
             if (history?.HistorySlider != null)

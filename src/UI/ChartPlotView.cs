@@ -109,6 +109,10 @@ namespace CalMAN_Workflow
                 var point = item as MeasureDataPoint;
                 double x = string.IsNullOrEmpty(info.IndependentPath) ? index : ToDouble(ReadPath(item, info.IndependentPath));
                 double y = ToDouble(ReadPath(item, info.DependentPath));
+                if (double.IsNaN(x))
+                {
+                    x = index; // a category axis ("Label"): points in order
+                }
                 if (measured && point != null && !point.IsSet)
                 {
                     y = double.NaN;

@@ -92,11 +92,14 @@ namespace CalMAN_Workflow
             ButtonVisualsDescription visuals = window.ButtonProps.StaticButtonDescription;
             Action update = () =>
             {
-                view.Text = new[] { visuals.ButtonText, window.ToolTip, window.ButtonProps.PreLogicAction }.FirstOrDefault(t => !string.IsNullOrWhiteSpace(t));
-                Image image = visuals.WF_Image?.NativeImage as Image;
+                // A text button shows its text; an image button its image, captioned by its (localized) tool tip.
+                string caption = new[] { visuals.ButtonType == ButtonTypes.TextButton ? visuals.ButtonText : null, window.ToolTipProps.StandardToolTip, visuals.ButtonText, window.ButtonProps.PreLogicAction }
+                    .FirstOrDefault(t => !string.IsNullOrWhiteSpace(t));
+                view.Text = caption;
+                Image image = visuals.ButtonType == ButtonTypes.ImageButton ? visuals.WF_Image?.NativeImage as Image : null;
                 view.Image = image == null ? null : new Bitmap(image, FitSize(image.Size, Math.Max(8, view.Height - 24)));
                 view.Enabled = !window.InAction;
-                tip.SetToolTip(view, window.ToolTip);
+                tip.SetToolTip(view, string.IsNullOrWhiteSpace(window.ToolTip) ? caption : window.ToolTip);
             };
             Follow(window, view, update);
             Follow(visuals, view, update);
@@ -112,12 +115,34 @@ namespace CalMAN_Workflow
         private static Control FieldView(DataFieldWindow window)
         {
             var view = new TextBox { BorderStyle = BorderStyle.FixedSingle };
-            Follow(window, view, () =>
+            IFieldValue followed = null;
+            PropertyChangedEventHandler valueChanged = null;
+            Action update = () =>
             {
-                if (!view.Focused) view.Text = window.DataFieldContent ?? string.Empty;
-                view.ReadOnly = window.ReadOnlyCheckBoxProp.EffectiveCheck;
-            });
-            EventHandler commit = (s, e) => { if (!view.ReadOnly) window.DataFieldContent = view.Text; };
+                // The chosen field's value (through its format when read-only), followed as it changes
+                IFieldValue field = window.CurrentDataField;
+                if (field != followed)
+                {
+                    if (followed != null) followed.PropertyChanged -= valueChanged;
+                    followed = field;
+                    if (followed != null) followed.PropertyChanged += valueChanged;
+                }
+                view.ReadOnly = window.ReadOnlyCheckBoxProp.EffectiveCheck || field != null && field.IsReadOnly;
+                string format = window.FieldChooserProp.DataFieldFormatString;
+                string text = field == null ? window.DataFieldContent : field.ValueAsString;
+                if (view.ReadOnly && text != null && format != null && format.Contains("{0}")) text = format.Replace("{0}", text);
+                if (!view.Focused) view.Text = text ?? string.Empty;
+            };
+            valueChanged = (s, e) => { if (!view.IsDisposed) { if (view.IsHandleCreated && view.InvokeRequired) view.BeginInvoke(update); else update(); } };
+            EventHandler visuals = (s, e) => valueChanged(s, null);
+            window.UpdateVisualsRequest += visuals;
+            view.Disposed += (s, e) => { window.UpdateVisualsRequest -= visuals; if (followed != null) followed.PropertyChanged -= valueChanged; };
+            Follow(window, view, update);
+            EventHandler commit = (s, e) =>
+            {
+                if (view.ReadOnly) return;
+                if (window.CurrentDataField != null) window.CurrentDataField.ValueAsString = view.Text; else window.DataFieldContent = view.Text;
+            };
             view.Leave += commit;
             view.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) commit(s, e); };
             return view;

@@ -105,7 +105,7 @@ namespace CalMAN_Workflow
             }
             var actions = new ToolStripMenuItem("Actions");
             actions.DropDownItems.Add("Stop all", null, (s, e) => AppActionQueue.Instance.CancelAll());
-            menu.Items.AddRange(new ToolStripItem[] { file, view, design, hardware, actions });
+            menu.Items.AddRange(new ToolStripItem[] { file, view, design, hardware, actions, BuildToolsMenu() });
             return menu;
         }
 
@@ -148,7 +148,7 @@ namespace CalMAN_Workflow
 
         private void PromptOpen()
         {
-            using (var dialog = new OpenFileDialog { Filter = "Workflows|*.cwfx;*.xml|All files|*.*" })
+            using (var dialog = new OpenFileDialog { Filter = "Workflows and calibrations|*.cwfx;*.calwf;*.xml|All files|*.*" })
             {
                 if (dialog.ShowDialog(this) != DialogResult.OK) return;
                 try
@@ -166,10 +166,12 @@ namespace CalMAN_Workflow
         private void PromptSave()
         {
             if (CurrentWorkflow == null) return;
-            using (var dialog = new SaveFileDialog { Filter = "Workflows|*.cwfx", FileName = CurrentWorkflow.ElementName })
+            // A calibration file (CalibrationFileExtension) keeps the measurements too; opening it restores them.
+            using (var dialog = new SaveFileDialog { Filter = "Workflows|*.cwfx|Calibrations (workflow and data)|*" + CalAppContext.CalibrationFileExtension, FileName = CurrentWorkflow.ElementName })
             {
                 if (dialog.ShowDialog(this) != DialogResult.OK) return;
-                CurrentWorkflow.SaveToFile(dialog.FileName, WorkflowSaveRestoreTypes.WorkflowAndData);
+                bool withData = string.Equals(Path.GetExtension(dialog.FileName), CalAppContext.CalibrationFileExtension, StringComparison.OrdinalIgnoreCase);
+                CurrentWorkflow.SaveToFile(dialog.FileName, withData ? WorkflowSaveRestoreTypes.WorkflowAndData : WorkflowSaveRestoreTypes.WorkflowOnly);
                 Preferences prefs = AppContext.CurrentAppSettings?.UI_Preferences;
                 if (prefs != null) prefs.LastWorkflowPath = Path.GetFullPath(dialog.FileName);
             }
@@ -368,12 +370,74 @@ namespace CalMAN_Workflow
                 foreach (PropertiesControlVM property in properties.OrderBy(p => p.DisplayOrder))
                 {
                     propertiesPanel.Controls.Add(new Label { Text = property.GetType().Name, AutoSize = true });
-                    propertiesPanel.Controls.Add(new PropertyGrid { SelectedObject = property, Width = 320, Height = 160, HelpVisible = false, ToolbarVisible = false });
+                    var grid = new PropertyGrid { SelectedObject = property, Width = 320, Height = 160, HelpVisible = false, ToolbarVisible = false };
+                    propertiesPanel.Controls.Add(grid);
+                    foreach (KeyValuePair<string, Action> command in PropertyActions.For(property, AppContext))
+                    {
+                        var button = new Button { Text = command.Key, AutoSize = true };
+                        Action run = command.Value;
+                        button.Click += (s, e) => RunCommand(run, grid);
+                        propertiesPanel.Controls.Add(button);
+                    }
                 }
             }
             IHelpContent help = (element as ChildWindow)?.Help ?? (element as WorkflowComponent)?.Help;
             string rtf = help?.RTF_File == null ? null : Encoding.UTF8.GetString(help.RTF_File);
             if (rtf != null && rtf.StartsWith(@"{\rtf")) helpBox.Rtf = rtf; else helpBox.Text = rtf ?? "No help for this element.";
+        }
+
+        // Runs a property's command (a dialog) and shows what it changed.
+        private void RunCommand(Action command, PropertyGrid grid)
+        {
+            try
+            {
+                command();
+            }
+            catch (Exception exc)
+            {
+                Exception inner = exc is System.Reflection.TargetInvocationException && exc.InnerException != null ? exc.InnerException : exc;
+                AppLogger.WriteExceptionMessage(inner);
+                UI_IUserInteraction.ShowUserMessage(inner.Message, Text, MessageBoxIcon.Error);
+            }
+            if (!grid.IsDisposed) grid.Refresh();
+        }
+        #endregion
+
+        #region Tools
+        // The workflow-wide editors: user fields, report sources, workflow images, report import, LUT retarget.
+        private ToolStripMenuItem BuildToolsMenu()
+        {
+            var tools = new ToolStripMenuItem("Tools");
+            tools.DropDownItems.Add("User fields...", null, (s, e) => WithWorkflow(w => { IUserFieldEditor editor = NewUserFieldEditor(); editor.DataContext = w; editor.ShowDialog(); }));
+            tools.DropDownItems.Add("Report sources...", null, (s, e) => WithWorkflow(w => NewReportSourcesEditor(w.ReportsManager).ShowDialog()));
+            tools.DropDownItems.Add("Workflow images...", null, (s, e) => WithWorkflow(w => NewWorkflowImageEditor(w).ShowDialog()));
+            tools.DropDownItems.Add("Import report layout...", null, (s, e) => WithWorkflow(ImportReportLayout));
+            tools.DropDownItems.Add("Retarget LUT...", null, (s, e) => NewLutRetargetWindow(new RetargetLUTSettings()).ShowDialog());
+            return tools;
+        }
+
+        private void WithWorkflow(Action<Workflow> action)
+        {
+            if (CurrentWorkflow == null) return;
+            RunCommand(() => action(CurrentWorkflow), new PropertyGrid());
+            BuildTree();
+        }
+
+        // Picks a layout of another workflow file and adds it to the selected category.
+        private void ImportReportLayout(Workflow workflow)
+        {
+            using (var open = new OpenFileDialog { Filter = "Workflows and calibrations|*.cwfx;*.calwf;*.xml|All files|*.*" })
+            {
+                if (open.ShowDialog(this) != DialogResult.OK) return;
+                XML_Workflow source = Workflow.ReadWorkflowFile(open.FileName);
+                IReportImportWindow import = NewReportImportWindow();
+                import.Reports = (source.LayoutCategories ?? new XML_LayoutCategory[0]).SelectMany(c => c.Layouts ?? new List<XML_Layout>()).ToList();
+                import.ShowDialog();
+                if (import.ImportReport)
+                {
+                    (workflow.SelectedCategory ?? workflow.LayoutCategories.FirstOrDefault())?.AddNewLayout(import.SelectedReport);
+                }
+            }
         }
         #endregion
 

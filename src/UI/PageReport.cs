@@ -19,16 +19,12 @@ namespace CalMAN_Workflow
             {
                 if (type == ReportRequestType.SaveToPDF)
                 {
-                    string path = filePath;
-                    if (string.IsNullOrEmpty(path))
+                    string path = string.IsNullOrEmpty(filePath) ? AskPdfPath() : filePath;
+                    if (path == null)
                     {
-                        using (var dialog = new SaveFileDialog { Filter = "PDF|*.pdf", FileName = "Report.pdf" })
-                        {
-                            if (dialog.ShowDialog() != DialogResult.OK) return;
-                            path = dialog.FileName;
-                        }
+                        return;
                     }
-                    else if (Directory.Exists(path))
+                    if (Directory.Exists(path))
                     {
                         path = Path.Combine(path, "Report.pdf");
                     }
@@ -59,10 +55,30 @@ namespace CalMAN_Workflow
                     double scale = Math.Min(area.Width / (double)image.Width, area.Height / (double)image.Height);
                     e.Graphics.DrawImage(image, area.Left, area.Top, (float)(image.Width * scale), (float)(image.Height * scale));
                 };
-                if (dialog.ShowDialog() == DialogResult.OK)
+                if (dialog.ShowDialog() != DialogResult.OK)
                 {
-                    document.Print();
+                    return;
                 }
+                if (document.PrinterSettings.PrintToFile || PrinterSettings.InstalledPrinters.Count == 0)
+                {
+                    // Printed to a file, or no printer is installed (Mono then prints nothing, not even to a file): a PDF of the page.
+                    string path = document.PrinterSettings.PrintToFile && !string.IsNullOrEmpty(document.PrinterSettings.PrintFileName)
+                        ? document.PrinterSettings.PrintFileName : AskPdfPath();
+                    if (path != null)
+                    {
+                        WritePdf(image, path);
+                    }
+                    return;
+                }
+                document.Print();
+            }
+        }
+
+        private static string AskPdfPath()
+        {
+            using (var dialog = new SaveFileDialog { Filter = "PDF|*.pdf", FileName = "Report.pdf" })
+            {
+                return dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : null;
             }
         }
 

@@ -19,6 +19,8 @@ namespace CalMAN_Workflow
             using (MainForm main = CreateShell(args))
             {
                 Application.Run(main);
+                // The program ends (the window closed, or APPLICATION_SHELL.ExitApplication): the app context saves and closes.
+                main.AppContext.Close();
             }
             return 0;
         }

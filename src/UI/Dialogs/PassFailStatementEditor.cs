@@ -18,6 +18,7 @@ namespace CalMAN_Workflow
         {
             context = statementContext;
             AddBody(text);
+            Controls.Add(new Label { Text = "Now: " + (statement?.ToString() ?? "(none)"), Dock = DockStyle.Top, Height = 24, AutoEllipsis = true });
             AddOkCancel();
             AddButton("Always false", DialogResult.None).Click += (s, e) => text.Text = ToXml(new ConstantLogicComponent(false).GetSavedPropertyNode());
             AddButton("Always true", DialogResult.None).Click += (s, e) => text.Text = ToXml(new ConstantLogicComponent(true).GetSavedPropertyNode());

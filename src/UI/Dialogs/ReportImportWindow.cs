@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace CalMAN_Workflow
@@ -12,8 +13,14 @@ namespace CalMAN_Workflow
         public ReportImportWindow() : base("Import report", 380, 320)
         {
             AddBody(list);
-            list.Format += (s, e) => e.Value = (e.ListItem as XML_Layout)?.Title ?? e.Value;
+            list.Format += (s, e) => e.Value = TitleOf(e.ListItem as XML_Layout) ?? e.Value;
             AddOkCancel();
+        }
+
+        // The layout's title: its attribute, else its saved title property.
+        private static string TitleOf(XML_Layout layout)
+        {
+            return layout?.Title ?? layout?.Properties?.FirstOrDefault(p => p.Name == TitleProperty.TitleProp_Key)?.Value;
         }
 
         public List<XML_Layout> Reports

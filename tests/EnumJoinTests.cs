@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Xml.Serialization;
+using Cal.CalIO;
+using CalAppPlatform;
+using CalBinding;
+using CalMAN.Stubs;
+using CalMAN_Workflow;
+using Xunit;
+
+namespace CalMAN.Tests
+{
+    // Enums joined from other versions, through the program's windows: each sub-type a chart window offers plots its own
+    // quantity under a title of the string table, each run type selects its own data set, both come back from a workflow file.
+    public class EnumJoinTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "CalMAN_EnumJoin_" + Guid.NewGuid().ToString("N"));
+        readonly CalAppContext app;
+
+        public EnumJoinTests()
+        {
+            using (new WorkflowTests()) { } // its headless UI services (system images, no dialogs), if none is set yet
+            Directory.CreateDirectory(folder);
+            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), new ContextManager(), new LicenseServerStandIn());
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        static DataHistory Page(Workflow workflow)
+        {
+            var page = (DataHistory)workflow.LayoutCategories[0].Layouts[0].History[0];
+            workflow.RestoreQueue.LoadPageNow(page);
+            return page;
+        }
+
+        static ChildWindow Add(DataHistory page, ChildWindowTypes type) => page.AddNewChart(new ChildWindowSaved { ItemType = type, Width = 400 }, false);
+
+        // Behind the licence (the stand-in disables every run type): the window offers every run type it asks for.
+        static void BehindLicence(ChildWindow window)
+        {
+            BindingOperations.ClearBinding(window.RunTypeProp, RunTypeProperty.CurrentRunTypeLicensesProperty);
+            window.RunTypeProp.SetValue(RunTypeProperty.CurrentRunTypeLicensesProperty, null);
+        }
+
+        // What the measured series plots (X path, Y path and CIE diagram; the 3D chart's axes), checked to give numbers.
+        static string Plotted(BaseChartWindow window, ChartSubType subType)
+        {
+            window.SubTypeProps.SelectedSubType = window.SubTypeProps.AvailableSubTypes.First(s => s != subType);
+            window.SubTypeProps.SelectedSubType = subType;
+            MeasureDataPoint point = window.Data.GrayScaleData.Measurements.First(p => p.StimulusPercent >= 0.5);
+            if (window.CurrentChartVM is CIE_3D_ChartVM cube)
+            {
+                var axes = new[] { cube.X_Prop, cube.Y_Prop, cube.Z_Prop };
+                Assert.DoesNotContain(axes, a => double.IsNaN((double)a.GetValue(point)));
+                return string.Join(",", axes.Select(a => a.Name));
+            }
+            SeriesBindingInfo series = window.CurrentChartVM.MeasuredBindings.FirstOrDefault();
+            string plotted = series == null ? "nothing" : series.IndependentPath + "/" + series.DependentPath;
+            Assert.False(series != null && double.IsNaN((double)point.GetType().GetProperty(series.DependentPath).GetValue(point)), subType + " " + plotted);
+            return plotted + " " + (window.CurrentChartVM as CIEChartVM)?.CurrentCIEInfo.CurrentCIEtype;
+        }
+
+        [Fact]
+        public void EveryOfferedSubTypePlotsItsOwnQuantity_AndEveryRunTypeItsOwnDataSet()
+        {
+            var prefs = (AppColorspaceSettings)app.CurrentAppSettings.UI_Preferences.UI_OptionsSource;
+            ChartSubType preferred = prefs.ChartDeltaESubTypeDefault;
+            using (var workflow = new Workflow(app))
+            {
+                DataHistory page = Page(workflow);
+                foreach (var type in new[] { ChildWindowTypes.GAMUT_CIE, ChildWindowTypes.GAMUT_CIE_3D, ChildWindowTypes.GAMMA, ChildWindowTypes.JND, ChildWindowTypes.DELTAE })
+                {
+                    var window = (BaseChartWindow)Add(page, type);
+                    // A grayscale read: gamma 2.4, white drifting from D65, so each formula has something to show
+                    foreach (MeasureDataPoint p in window.Data.GrayScaleData.Measurements)
+                    {
+                        double s = p.StimulusPercent, Y = 0.05 + 99.95 * Math.Pow(s, 2.4), x = 0.3127 + 0.02 * s, y = 0.329 - 0.01 * s;
+                        window.Data.GrayScaleData.SetMeasurement(p.PatternIndex, new MeterReading(x / y * Y, Y, (1 - x - y) / y * Y));
+                    }
+                    ChartSubType[] offered = window.SubTypeProps.AvailableSubTypes;
+                    Assert.Equal(offered.Length, offered.Distinct().Count());
+                    var plotted = offered.ToDictionary(s => s, s => Plotted(window, s));
+                    if (type == ChildWindowTypes.DELTAE)
+                    {
+                        // Grayscale dE plots the preferred formula (dE2000 by default), whichever it is
+                        Assert.Equal(plotted[preferred], plotted[ChartSubType.GS_DELTA_E]);
+                        prefs.ChartDeltaESubTypeDefault = ChartSubType.Property_ITP;
+                        Assert.Equal(plotted[ChartSubType.Property_ITP], Plotted(window, ChartSubType.GS_DELTA_E));
+                        prefs.ChartDeltaESubTypeDefault = preferred;
+                        plotted.Remove(ChartSubType.GS_DELTA_E);
+                    }
+                    Assert.True(plotted.Count == plotted.Values.Distinct().Count(), string.Join("; ", plotted));
+
+                    window.SubTypeProps.SelectedSubType = offered[0];
+                    BehindLicence(window);
+                    RunType[] runTypes = window.RunTypeProp.SupportedRunTypes;
+                    Assert.True(runTypes.Length >= 2, type + " offers its run types");
+                    var sets = new List<string>();
+                    foreach (RunType run in runTypes)
+                    {
+                        window.RunTypeProp.CurrentRunType = run;
+                        sets.Add(window.CurrentChartVM.MeasuredBindings[0].DataPath.Split('.')[2]);
+                        Assert.Same(window.CurrentDataset, typeof(CalData).GetProperty(sets.Last()).GetValue(window.Data));
+                    }
+                    Assert.True(runTypes.Length == sets.Distinct().Count(), string.Join(" ", runTypes.Zip(sets, (r, d) => r + ":" + d)));
+                }
+            }
+        }
+
+        [Fact]
+        public void SubTypesAndRunTypesComeBackByValueFromWorkflowFile_AndChartTitlesAreStrings()
+        {
+            var keys = new HashSet<string>(File.ReadAllLines(Path.Combine(Localizer.StringTableFolder, "Strings.en.txt")).Where(l => !l.StartsWith("#")).Select(l => l.Split('=')[0]));
+            var untitled = new SortedSet<string>();
+            var saved = new List<Tuple<ChildWindowTypes, ChartSubType, RunType>>();
+            string file = Path.Combine(folder, "joins.cwfx");
+            using (var workflow = new Workflow(app))
+            {
+                DataHistory page = Page(workflow);
+                foreach (ChildWindowTypes type in Enum.GetValues(typeof(ChildWindowTypes)).Cast<ChildWindowTypes>().Distinct()
+                    .Where(t => t <= ChildWindowTypes.CC_ADDITIVITY || t == ChildWindowTypes.DISPLAY_DATAGRID || t == ChildWindowTypes.HARDWARE_SETTINGS))
+                {
+                    ChildWindow probe = Add(page, type);
+                    page.RemoveChildWindow(probe);
+                    ChartSubType[] offered = probe.SubTypeProps.AvailableSubTypes;
+                    // A chart's title, when it is the table's text of the sub-type's name, has a key for every name of the value
+                    foreach (ChartSubType s in offered.Skip(1).Concat(offered.Take(1)).Where(s => probe is BaseChartWindow))
+                    {
+                        probe.SubTypeProps.SelectedSubType = s;
+                        if (probe.ChartTitle == Localizer.LOC(s.ToString()))
+                            untitled.UnionWith(Enum.GetNames(typeof(ChartSubType)).Where(n => n.EnumTryParse(out ChartSubType v) && v == s && !keys.Contains(n)));
+                    }
+                    BehindLicence(probe);
+                    RunType[] runTypes = probe.RunTypeProp.SupportedRunTypes;
+                    for (int i = 0; i < offered.Length && offered.Length > 1; i++)
+                    {
+                        ChildWindow window = Add(page, type);
+                        window.SubTypeProps.SelectedSubType = offered[i];
+                        BehindLicence(window);
+                        if (runTypes.Length > 0)
+                            window.RunTypeProp.CurrentRunType = runTypes[i % runTypes.Length];
+                        saved.Add(Tuple.Create(type, offered[i], window.RunTypeProp.CurrentRunType));
+                    }
+                }
+                workflow.SaveToFile(file, WorkflowSaveRestoreTypes.WorkflowOnly);
+            }
+            Assert.True(untitled.Count == 0, "no string for " + string.Join(" ", untitled));
+
+            var doc = new XmlDocument();
+            doc.Load(file);
+            var serializer = new XmlSerializer(typeof(ChildWindowSaved), new XmlRootAttribute("ChildWindow"));
+            var fromFile = doc.SelectNodes("//ChildWindow").Cast<XmlNode>().Select(n => (ChildWindowSaved)serializer.Deserialize(new XmlNodeReader(n))).ToList();
+            using (var restored = Workflow.LoadFromFile(file, app, WorkflowSaveRestoreTypes.WorkflowOnly, null, null))
+            {
+                var windows = Page(restored).ChildWindows.ToList();
+                Assert.Equal(saved.Select(t => t.Item1 + " " + t.Item2), windows.Select(w => w.ItemType + " " + w.SubTypeProps.SelectedSubType));
+                Assert.Equal(windows.Count, fromFile.Count);
+                // The licence gives every restored window grayscale; behind it, the run type read back is the one saved
+                for (int i = 0; i < windows.Count; i++)
+                {
+                    if (fromFile[i].Properties.FindNode("RunType") == null)
+                        continue; // a window that keeps no run type (ECDIS check: always ColorChecker)
+                    BehindLicence(windows[i]);
+                    windows[i].RunTypeProp.RestoreData(fromFile[i]);
+                    Assert.Equal(saved[i].Item3, windows[i].RunTypeProp.CurrentRunType);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using System.Linq;
+using Cal.CalIO;
+using Cal.CalIO.Simulation;
+using CalAppPlatform;
+using CalMAN_Workflow;
+using Xunit;
+
+namespace CalMAN.Tests
+{
+    // METER, SOURCE and OPTIONS action strings run by their agents on a blank workflow with the simulated devices found.
+    public class MeterAgentTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "calman_meteragent_" + Guid.NewGuid().ToString("N"));
+        private readonly MainForm main;
+        private readonly CalAppContext app;
+        private readonly CalContext ctx;
+        private readonly SimulatedDisplayModel screen = SimulatedDisplayModel.Bench;
+
+        public MeterAgentTests()
+        {
+            // The program's own start: the devices found, the app context, a blank workflow (its context on those devices).
+            Directory.CreateDirectory(folder);
+            ConfigurationManager.DataFolderOverride = folder;
+            main = Program.CreateShell(new string[0]);
+            app = main.AppContext;
+            ctx = app.CurrentIOContext;
+            Assert.True(new Reset_Full(ctx.DisplayResponse).DoExecutePublic());
+            ctx.MeterResponse.TrySetProperty("ReadTimeMs", "1");
+        }
+
+        public void Dispose()
+        {
+            ctx.SourceResponse?.TrySetProperty("HDRMetaDataMode", "Off");
+            screen.HdrMode = HDRMetadataModes.Off;
+            main.Dispose();
+            UI_Provider.Provider = null;
+            ConfigurationManager.DataFolderOverride = null;
+            AppLogger.Logger.LogFolder = null;
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        // As AppActionQueue runs one action: decoded, then given to its agent.
+        private void Run(string actionString)
+        {
+            var action = new DecodedAppAction(actionString, new AppActionContainer(), app, ctx, null);
+            switch (action.Agent)
+            {
+                case ActionAgents.METER: MeterActionAgent.ExecuteMeterCommand(action); break;
+                case ActionAgents.SOURCE: SourceActionAgent.ExecuteSourceCommand(action); break;
+                case ActionAgents.OPTIONS: OptionsActionAgent.ExecuteOptionsCommand(action); break;
+            }
+        }
+
+        private MeasureDataPoint Single { get { return ctx.Data.GrayScaleData.CurrentSingleMeasure; } }
+
+        [Fact]
+        public void PeakAndAnchorSearchesFindTheGreyLevelsOnTheDisplay()
+        {
+            // SDR gamma 2.2: the peak is full white; the anchor is the 8-bit level nearest the white target.
+            ctx.Options.WhiteLevelTarget = 100;
+            Run("METER.PeakSearch");
+            Assert.Equal(1, Single.StimulusPercent, 6);
+            double peak = Single.Y_Absolute;
+            Run("METER.AnchorSearch");
+            int code = (int)Math.Round(Single.StimulusPercent * 255);
+            Func<int, double> y = c => screen.BlackNits + (peak - screen.BlackNits) * Math.Pow(c / 255.0, screen.Gamma);
+            Assert.True(Math.Abs(y(code) - 100) <= Math.Min(Math.Abs(y(code - 1) - 100), Math.Abs(y(code + 1) - 100)), "code " + code);
+            Assert.Equal(y(code), Single.Y_Absolute, 1);
+
+            // HDR10: PQ clips at the panel's peak, first reached near PQ 0.526 (code 135); among the grayscale points at 60 %.
+            Run("SOURCE.SET_HDR_MODE(HDR10)");
+            Run("METER.PeakSearch");
+            Assert.Equal(135, (int)Math.Round(Single.StimulusPercent * 255));
+            Run("METER.GrayScalePeakSearch");
+            Assert.Equal(0.6, Single.StimulusPercent, 6);
+            Assert.Equal(ctx.Data.GrayScaleData.PatternCursor, Single.PatternIndex);
+            Assert.Equal(peak, Single.Y_Absolute, 1);
+        }
+
+        [Fact]
+        public void ColourVolumeReadsFillTheCubeWithTheirPatterns()
+        {
+            // 160 patterns hold a 6-level shell (152), scaled to 50 %; a whole shell gives the measured volume.
+            Run("METER.READ_CUBE_VOLUME_SHELL(160,50)");
+            CubeDataSet cube = ctx.Data.CubeData;
+            Assert.Equal(152, cube.Measurements.Count);
+            Assert.All(cube.Measurements, p => Assert.True(p.IsSet));
+            Assert.Equal(0.5, cube.Measurements.Max(p => p.RedStimulus), 9);
+            Assert.Contains(cube.Measurements, p => Math.Abs(p.GreenStimulus - 0.2) < 1e-9);
+            Assert.True(cube.InnerGamut.Volume > 0);
+            // Saved and restored (a calibration file), the read patterns come back with their readings.
+            var saved = cube.GetSerializedData();
+            cube.SetPatterns(null, null);
+            cube.RestoreSerializedData(saved);
+            Assert.Equal(152, cube.Measurements.Count(p => p.IsSet));
+            Assert.True(cube.InnerGamut.Volume > 0);
+
+            // Ramps: black and 4 steps to each of 7 colours fit in 30.
+            Run("METER.READ_CUBE_VOLUME_RAMPS(30)");
+            Assert.Equal(29, cube.Measurements.Count(p => p.IsSet));
+            Assert.Equal(0.75, cube.Measurements.First(p => p.GreenStimulus == 0 && p.BlueStimulus == 0 && p.RedStimulus > 0.7).RedStimulus, 9);
+        }
+
+        [Fact]
+        public void SubsetReadsTakeWholeSweepsAndParametersAreResolved()
+        {
+            // A saturation sweep goes from white to its colour: CMY reads the cyan, magenta and yellow sweeps whole.
+            Run("METER.READGAMUTSATURATION(CMY)");
+            var sat = ctx.Data.GamutSaturationData;
+            Assert.Equal(15, sat.Measurements.Count(p => p.IsSet));
+            Assert.All(sat.Measurements.Where(p => p.IsSet), p => Assert.True(new[] { p.RedStimulus, p.GreenStimulus, p.BlueStimulus }.Count(v => v == 1) >= 2));
+
+            Run("OPTIONS.SetHistoryCount(7)");
+            Run("OPTIONS.SetProperty(Gamma,2.4)");
+            Assert.Equal(7, ctx.Options.HistoryPointCount);
+            Assert.Equal(2.4, ctx.Options.Gamma, 9);
+        }
+
+        [Fact]
+        public void DisconnectAllLeavesNoDevices()
+        {
+            Run("SOURCE.DisconnectAll");
+            Run("METER.DisconnectAll");
+            Assert.Empty(app.TheContextManager.ConnectedSourceResponses);
+            Assert.Empty(app.TheContextManager.ConnectedMeterResponses);
+            Assert.Null(ctx.SourceResponse);
+            Assert.Null(ctx.MeterResponse);
+        }
+    }
+}

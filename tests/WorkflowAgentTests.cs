@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading;
+using Cal.CalIO;
+using CalAppPlatform;
+using CalMAN.Stubs;
+using CalMAN_Workflow;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CalMAN.Tests
+{
+    // WORKFLOW and APPLICATION_SHELL actions run through the action queue on a workflow with the simulated hardware.
+    public class WorkflowAgentTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "WfAgent_" + Guid.NewGuid().ToString("N"));
+        readonly ContextManager manager = new ContextManager();
+        readonly CalAppContext app;
+
+        // The shell's UI services, headless: each system image is one byte standing for itself; no dialogs.
+        class HeadlessUI : RealProxy
+        {
+            public HeadlessUI() : base(typeof(IUI_Provider)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var c = (IMethodCallMessage)msg;
+                object[] args = c.Args;
+                Type t = ((System.Reflection.MethodInfo)c.MethodBase).ReturnType;
+                object result = t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null;
+                if (c.MethodName == nameof(IUI_Provider.GetDefaultImage))
+                {
+                    args[1] = new[] { (byte)(int)args[0] };
+                    args[2] = args[0].ToString();
+                    result = true;
+                }
+                else if (c.MethodName == nameof(IUI_Provider.ConvertToUI_Image) || c.MethodName == nameof(IUI_Provider.ConvertUI_ImageToBytes))
+                {
+                    result = args[0];
+                }
+                return new ReturnMessage(result, args, args.Length, c.LogicalCallContext, c);
+            }
+        }
+
+        public WorkflowAgentTests()
+        {
+            UI_Provider.Provider = (IUI_Provider)new HeadlessUI().GetTransparentProxy();
+            CalUISync.Instance.Capture(null);
+            Directory.CreateDirectory(folder);
+            manager.FindSource(0, ConnectionMethod.HDMI, "");
+            manager.FindDisplay(0, ConnectionMethod.USB, "");
+            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
+            app.NewWorkflow();
+        }
+
+        public void Dispose()
+        {
+            app.CurrentWorkflow.Dispose();
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        void Run(string action)
+        {
+            using (var done = new ManualResetEvent(false))
+            {
+                AppActions.PerfomButtonAction(action, new AppActionContainer(), app, app.CurrentIOContext, null);
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("WORKFLOW.NOACTION", app, null, o => done.Set()));
+                Assert.True(done.WaitOne(60000), action);
+            }
+        }
+
+        string Field(string key)
+        {
+            return app.CurrentWorkflow.UserFieldSource.UserFields.First(f => f.Key == key).Value;
+        }
+
+        [Fact]
+        public void NavigationPassesHiddenLayoutsOnly_AndUserFieldsAreSetFromActionsCsvAndCalculation()
+        {
+            LayoutCategory category = app.CurrentWorkflow.LayoutCategories[0];
+            Layout first = category.Layouts[0], second = category.AddNewLayout(), third = category.AddNewLayout();
+            // A layout's own default statement compares the grayscale RGB triplet with itself: shown.
+            ILogicComponent statement = second.VisibilityProp.Statement;
+            Assert.Equal("(Grayscale.RGB_Triplet = Grayscale.RGB_Triplet)", statement.ToString());
+            Assert.True(statement.IsDefault && statement.IsTrue);
+            Run("WORKFLOW.NEXT");
+            Assert.Same(second, category.SelectedLayout);
+            second.VisibilityProp.Statement = new ConstantLogicComponent(false);
+            Run("WORKFLOW.PREVIOUS");
+            Assert.Same(first, category.SelectedLayout);
+            Run("WORKFLOW.NEXT");
+            Assert.Same(third, category.SelectedLayout);
+
+            var fields = app.CurrentWorkflow.UserFieldSource.UserFields;
+            fields.Add(new StringUserField("WF_File") { Value = "wfA" });
+            fields.Add(new StringUserField("Name"));
+            fields.Add(new NumericUserField("Num"));
+            Run("WORKFLOW.SetUserField(Name, Bob);WORKFLOW.AppendUserField(Name, _x)");
+            Assert.Equal("Bob_x", Field("Name"));
+            // The row whose WF_File column holds the value of USER.WF_File fills the fields (an absolute path of this system).
+            string csv = Path.Combine(folder, "fields.csv");
+            File.WriteAllText(csv, "WF_File,Name,Num\nwfB,no,1\nwfA,FromCsv,12.5\n");
+            Run("WORKFLOW.SET_USERFIELDS_CSV(USER.WF_File, " + csv + ", COMMA)");
+            Assert.Equal("FromCsv", Field("Name"));
+            Run("APPLICATION_SHELL.Calculate(Num, {0}*2+1, USER.Num)");
+            Assert.Equal(26, double.Parse(Field("Num")));
+        }
+
+        [Fact]
+        public void JsonExportWritesEachContextAsItsDataPointsWithoutSharedHardwareOrRepeatedViews()
+        {
+            Assert.NotNull(app.CurrentIOContext.DisplayResponse);
+            string path = Path.Combine(folder, "export");
+            Run("WORKFLOW.EXPORT_JSON(" + path + ")");
+            var file = new FileInfo(path + ".json");
+            Assert.InRange(file.Length, 1000, 4000000);
+            JObject json = JObject.Parse(File.ReadAllText(file.FullName));
+            JToken context = json["Workflow"]["LayoutCategories"][0]["Layouts"][0]["History"][0]["calContext"];
+            JToken grayscale = context["Data"]["GrayScaleData"];
+            Assert.Equal(app.CurrentIOContext.Data.GrayScaleData.Measurements.Count, grayscale["Measurements"].Count());
+            Assert.Equal("0, 0, 0", (string)grayscale["Measurements"][0]["RGB_Triplet"]);
+            Assert.All(new[] { "DisplayResponse", "DisplayData", "MeterData", "SourceData" }, k => Assert.Null(context[k]));
+            Assert.Null(context["Data"]["DataSets"]);
+            Assert.Null(grayscale["FilteredPoints"]);
+        }
+    }
+}
