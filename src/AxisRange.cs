@@ -26,29 +26,13 @@ namespace CalMAN_Workflow
         public double? Min
         {
             get { return _Min; }
-            set
-            {
-                if (_Min != value)
-                {
-                    _Min = value;
-                    OnPropertyChanged("Min");
-                    OnPropertyChanged("MinOnly");
-                }
-            }
+            set { SetBound(ref _Min, value, "Min"); }
         }
 
         public double? Max
         {
             get { return _Max; }
-            set
-            {
-                if (_Max != value)
-                {
-                    _Max = value;
-                    OnPropertyChanged("Max");
-                    OnPropertyChanged("MaxOnly");
-                }
-            }
+            set { SetBound(ref _Max, value, "Max"); }
         }
 
         public RangeAxisMinMaxPair MinMaxPair
@@ -65,6 +49,17 @@ namespace CalMAN_Workflow
                 OnPropertyChanged("Min");
                 OnPropertyChanged("Max");
                 OnPropertyChanged("MinMaxPair");
+            }
+        }
+
+        // A single edit of one bound: raises its name and name + "Only".
+        private void SetBound(ref double? field, double? value, string name)
+        {
+            if (field != value)
+            {
+                field = value;
+                OnPropertyChanged(name);
+                OnPropertyChanged(name + "Only");
             }
         }
 

@@ -7,21 +7,16 @@ namespace CalMAN_Workflow
     /// </summary>
     public class BoundBoolFieldValue : FieldValueBase
     {
-        private readonly object _Source;
-        private readonly PropertyInfo _Property;
-
         public BoundBoolFieldValue(object source, PropertyInfo property, bool isReadOnly) : base(source, property, isReadOnly)
         {
-            _Source = source;
-            _Property = property;
         }
 
         public bool ValueAsBool
         {
-            get { return (_Property.GetValue(_Source) as bool?) == true; }
+            get { return (BoundValue as bool?) == true; }
             set
             {
-                if (!IsReadOnly && value != ValueAsBool && TryWrite(_Source, _Property, value))
+                if (!IsReadOnly && value != ValueAsBool && TryWrite(value))
                 {
                     OnSourceValueChanged();
                 }

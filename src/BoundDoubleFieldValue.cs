@@ -9,13 +9,8 @@ namespace CalMAN_Workflow
     /// </summary>
     public class BoundDoubleFieldValue : FieldValueBase, INumericFieldValue
     {
-        private readonly object _Source;
-        private readonly PropertyInfo _Property;
-
         public BoundDoubleFieldValue(object source, PropertyInfo property, bool isReadOnly) : base(source, property, isReadOnly)
         {
-            _Source = source;
-            _Property = property;
             Precision = 4;
         }
 
@@ -25,7 +20,7 @@ namespace CalMAN_Workflow
         {
             get
             {
-                object value = _Property.GetValue(_Source);
+                object value = BoundValue;
                 return value == null ? double.NaN : Convert.ToDouble(value, CultureInfo.InvariantCulture);
             }
         }
@@ -40,7 +35,7 @@ namespace CalMAN_Workflow
             set
             {
                 if (!IsReadOnly && double.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out double number) && number != ValueAsDouble
-                    && TryWrite(_Source, _Property, number))
+                    && TryWrite(number))
                 {
                     OnSourceValueChanged();
                 }

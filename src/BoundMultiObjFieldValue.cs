@@ -11,19 +11,15 @@ namespace CalMAN_Workflow
     /// </summary>
     public class BoundMultiObjFieldValue : FieldValueBase
     {
-        private readonly object _ValueSource;
-        private readonly PropertyInfo _ValueProperty;
         private readonly object _OptionsSource;
         private readonly PropertyInfo _OptionsProperty;
 
         public BoundMultiObjFieldValue(object valueSource, PropertyInfo valueProperty, object optionsSource, PropertyInfo optionsProperty)
             : base(valueSource, valueProperty, false)
         {
-            _ValueSource = valueSource;
-            _ValueProperty = valueProperty;
             _OptionsSource = optionsSource;
             _OptionsProperty = optionsProperty;
-            if (_ValueSource is IUserFields field && field.IsReadOnly)
+            if (_BoundSource is IUserFields field && field.IsReadOnly)
             {
                 ReadOnlyField = true;
             }
@@ -42,10 +38,10 @@ namespace CalMAN_Workflow
 
         public override string ValueAsString
         {
-            get { return _ValueProperty.GetValue(_ValueSource)?.ToString(); }
+            get { return BoundValue?.ToString(); }
             set
             {
-                if (!IsReadOnly && !ReadOnlyField && value != ValueAsString && Options.Contains(value) && TryWrite(_ValueSource, _ValueProperty, value))
+                if (!IsReadOnly && !ReadOnlyField && value != ValueAsString && Options.Contains(value) && TryWrite(value))
                 {
                     OnPropertyChanged("ValueAsString");
                 }

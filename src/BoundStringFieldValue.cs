@@ -7,21 +7,16 @@ namespace CalMAN_Workflow
     /// </summary>
     public class BoundStringFieldValue : FieldValueBase
     {
-        private readonly object _Source;
-        private readonly PropertyInfo _Property;
-
         public BoundStringFieldValue(object source, PropertyInfo property, bool isReadOnly) : base(source, property, isReadOnly)
         {
-            _Source = source;
-            _Property = property;
         }
 
         public override string ValueAsString
         {
-            get { return _Property.GetValue(_Source)?.ToString(); }
+            get { return BoundValue?.ToString(); }
             set
             {
-                if (!IsReadOnly && value != ValueAsString && TryWrite(_Source, _Property, value))
+                if (!IsReadOnly && value != ValueAsString && TryWrite(value))
                 {
                     OnPropertyChanged("ValueAsString");
                 }

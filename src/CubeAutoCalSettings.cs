@@ -1,5 +1,3 @@
-using System;
-using System.ComponentModel;
 using Cal.CalIO;
 using CalAppPlatform;
 
@@ -9,15 +7,12 @@ namespace CalMAN_Workflow
     /// The 3D LUT (cube) part of the AutoCal setup: which patch set or LUT size to calibrate with, the signal range, and
     /// whether to force the legacy (non-CGT) cube calibration.
     /// </summary>
-    public class CubeAutoCalSettings : INotifyPropertyChanged, IAutoCalSetting
+    public class CubeAutoCalSettings : AutoCalSettingBase
     {
-        private bool _IsCancled = true;
         private bool _ForceLegacy;
         private CalibrationRange _CurrentRange = CalibrationRange.FullRange;
         private CubeCalibrationTypes _CubeCalType = CubeCalibrationTypes.Hybrid_5;
         private string _CubeCalString;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public CubeAutoCalSettings(DisplayHardwareResponse display)
         {
@@ -27,14 +22,6 @@ namespace CalMAN_Workflow
                 _ForceLegacy = display.Display.CubeSetup_ForceLegacy;
             }
             _CubeCalString = _CubeCalType.ToString();
-        }
-
-        public bool IsValidHardware { get; private set; }
-
-        public bool IsCancled
-        {
-            get { return _IsCancled; }
-            set { if (value != _IsCancled) { _IsCancled = value; OnPropertyChanged(nameof(IsCancled)); } }
         }
 
         public bool ForceLegacy
@@ -81,19 +68,13 @@ namespace CalMAN_Workflow
         /// <summary>
         /// The legacy (non-CGT) cube calibration: measures the display and writes its 3D LUT toward the context's targets.
         /// </summary>
-        public ICalCommand GetCommand(CalAppContext theAppContext, CalContext IO_Context)
+        public override ICalCommand GetCommand(CalAppContext theAppContext, CalContext IO_Context)
         {
-            if (!theAppContext.LicensedFeatures.CurrentPermissions.Features.AutomatedControl)
+            if (!CheckAutoCalLicense(theAppContext))
             {
-                UI_IUserInteraction.ShowUserMessage(Localizer.LOC("LICENSE_UNLICENSED_AUTOCAL"), "", System.Windows.Forms.MessageBoxIcon.Asterisk);
                 return null;
             }
             return new ContextIOCommand(new CubeLUT_AutoCal(IO_Context.DisplayResponse, IO_Context.Options), IO_Context);
-        }
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

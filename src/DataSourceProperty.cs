@@ -64,30 +64,23 @@ namespace CalMAN_Workflow
         public override string PathString
         {
             get { return _PathString; }
-            set
-            {
-                value = value ?? "";
-                if (_PathString != value)
-                {
-                    _PathString = value;
-                    OnPropertyChanged("PathString");
-                    ResolveContexts();
-                }
-            }
+            set { SetPath(ref _PathString, value, "PathString"); }
         }
 
         public override string MultiPathString
         {
             get { return _MultiPathString; }
-            set
+            set { SetPath(ref _MultiPathString, value, "MultiPathString"); }
+        }
+
+        private void SetPath(ref string field, string value, string name)
+        {
+            value = value ?? "";
+            if (field != value)
             {
-                value = value ?? "";
-                if (_MultiPathString != value)
-                {
-                    _MultiPathString = value;
-                    OnPropertyChanged("MultiPathString");
-                    ResolveContexts();
-                }
+                field = value;
+                OnPropertyChanged(name);
+                ResolveContexts();
             }
         }
 

@@ -1024,13 +1024,13 @@ namespace CalMAN_Workflow
         private static bool DoCGT_SET_MATRIX_1DLUT(IAppAction action)
         {
             string cgtCSVName = action.CurrentAppContext.ConfigManager.CGTPatchSets["Lightning_LUT"];
-            cgtCSVName = Path.GetDirectoryName(action.CurrentAppContext.ConfigManager.LoaderFileInfo.DisplaysXmlPath) + "\\" + cgtCSVName + ".csv";
+            cgtCSVName = Path.Combine(Path.GetDirectoryName(action.CurrentAppContext.ConfigManager.LoaderFileInfo.DisplaysXmlPath), cgtCSVName + ".csv");
 
             action.IO_Context.Options.CGT_Patchset_CSV = cgtCSVName;
             action.CurrentAppContext.SetRunType(RunType.CreateValidation);
             MeterActionAgent.ExecuteMeterCommand(new DecodedAppAction("METER.READALL", new AppActionContainer(), action.CurrentAppContext, action.IO_Context));
 
-            string inputFile = Path.GetTempPath() + "\\" + Path.GetFileNameWithoutExtension(cgtCSVName) + ".mdff";
+            string inputFile = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(cgtCSVName) + ".mdff");
             string mdffFile = "";
             AppLogger.LogMessage(LoggingCategory.ThreadedWorkManager, "Calling MarshalMeasurementsToMDFF (" + inputFile);
             bool retVal = Utility.MarshalMeasurementsToMDFF(inputFile, action.IO_Context, ref mdffFile);
@@ -1096,13 +1096,13 @@ namespace CalMAN_Workflow
         private static bool DoCGT_SET_MATRIX_MDFF(IAppAction action)
         {
             string cgtCSVName = action.CurrentAppContext.ConfigManager.CGTPatchSets["Matrix_LUT"];
-            cgtCSVName = Path.GetDirectoryName(action.CurrentAppContext.ConfigManager.LoaderFileInfo.DisplaysXmlPath) + "\\" + cgtCSVName + ".csv";
+            cgtCSVName = Path.Combine(Path.GetDirectoryName(action.CurrentAppContext.ConfigManager.LoaderFileInfo.DisplaysXmlPath), cgtCSVName + ".csv");
 
             action.IO_Context.Options.CGT_Patchset_CSV = cgtCSVName;
             action.CurrentAppContext.SetRunType(RunType.CreateValidation);
             MeterActionAgent.ExecuteMeterCommand(new DecodedAppAction("METER.READALL", new AppActionContainer(), action.CurrentAppContext, action.IO_Context));
 
-            string inputFile = Path.GetTempPath() + "\\" + Path.GetFileNameWithoutExtension(cgtCSVName) + ".mdff";
+            string inputFile = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(cgtCSVName) + ".mdff");
             string mdffFile = "";
             AppLogger.LogMessage(LoggingCategory.ThreadedWorkManager, "Calling MarshalMeasurementsToMDFF (" + inputFile);
             bool retVal = Utility.MarshalMeasurementsToMDFF(inputFile, action.IO_Context, ref mdffFile);
@@ -1509,7 +1509,7 @@ namespace CalMAN_Workflow
             // I should really be able to get a full path to a patchset at this point
             if (!File.Exists(cgtCSVName))
             {
-                cgtCSVName = Path.GetDirectoryName(Bootstrapper.Instance.ConfigManager.LoaderFileInfo.DisplaysXmlPath) + "\\" + cgtCSVName + ".csv";
+                cgtCSVName = Path.Combine(Path.GetDirectoryName(Bootstrapper.Instance.ConfigManager.LoaderFileInfo.DisplaysXmlPath), cgtCSVName + ".csv");
             }
 
             IOManager.Instance.StartBlockingIO(ParentAction.IO_Context, new BlockingIOEventArg(ParentAction.IO_Context.DisplayResponse.DisplayName));

@@ -13,11 +13,16 @@ namespace CalMAN_Workflow
         private string _FieldToolTip;
         private INotifyPropertyChanged _Source;
         private readonly string _SourcePropertyName;
+        // The source object and property the value is bound to (null when not bound).
+        protected readonly object _BoundSource;
+        protected readonly PropertyInfo _BoundProperty;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected FieldValueBase(object source, PropertyInfo sourceProperty, bool isReadOnly)
         {
+            _BoundSource = source;
+            _BoundProperty = sourceProperty;
             IsReadOnly = isReadOnly || (sourceProperty != null && !sourceProperty.CanWrite);
             _SourcePropertyName = sourceProperty?.Name;
             _Source = source as INotifyPropertyChanged;
@@ -62,16 +67,21 @@ namespace CalMAN_Workflow
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
+        protected object BoundValue
+        {
+            get { return _BoundProperty.GetValue(_BoundSource); }
+        }
+
         /// <summary>
-        /// Converts text to the source property's type and writes it; false if read only or not convertible.
+        /// Converts text to the bound property's type and writes it; false if read only or not convertible.
         /// </summary>
-        protected static bool TryWrite(object source, PropertyInfo property, object value)
+        protected bool TryWrite(object value)
         {
             try
             {
-                Type target = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                Type target = Nullable.GetUnderlyingType(_BoundProperty.PropertyType) ?? _BoundProperty.PropertyType;
                 object converted = target.IsEnum ? Enum.Parse(target, value.ToString(), true) : Convert.ChangeType(value, target, System.Globalization.CultureInfo.CurrentCulture);
-                property.SetValue(source, converted);
+                _BoundProperty.SetValue(_BoundSource, converted);
                 return true;
             }
             catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is ArgumentException || ex is OverflowException)

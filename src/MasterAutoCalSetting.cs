@@ -22,6 +22,7 @@ namespace CalMAN_Workflow
             Luminance_Setup = new LuminanceAutoCalSettings(context.DisplayResponse, context.Options);
             TwoPoint_Setup = new TwoPointAutoCalSettings(context.DisplayResponse, context.Options);
             Grayscale_Setup = new GrayscaleAutoCalSettings(context.DisplayResponse);
+            Gamut_Setup = new GamutAutoCalSettings(context.DisplayResponse);
             CubeSetup = new CubeAutoCalSettings(context.DisplayResponse);
             ICC_Setup = new CreateICC_Settings(context.DisplayResponse, context.Options, action);
 
@@ -35,6 +36,7 @@ namespace CalMAN_Workflow
         public LuminanceAutoCalSettings Luminance_Setup { get; private set; }
         public TwoPointAutoCalSettings TwoPoint_Setup { get; private set; }
         public GrayscaleAutoCalSettings Grayscale_Setup { get; private set; }
+        public GamutAutoCalSettings Gamut_Setup { get; private set; }
         public CubeAutoCalSettings CubeSetup { get; private set; }
         public CreateICC_Settings ICC_Setup { get; private set; }
 
@@ -44,11 +46,11 @@ namespace CalMAN_Workflow
         public bool SupressFinalMessage { get; set; }
 
         /// <summary>
-        /// The parts in the order they run: luminance first, then the grayscale (two-point, then the 1D LUT), the cube and the profile.
+        /// The parts in the order they run: luminance first, then the grayscale (two-point, then the 1D LUT), the CMS, the cube and the profile.
         /// </summary>
         public IEnumerable<IAutoCalSetting> AllSettings
         {
-            get { return new IAutoCalSetting[] { Luminance_Setup, TwoPoint_Setup, Grayscale_Setup, CubeSetup, ICC_Setup }; }
+            get { return new IAutoCalSetting[] { Luminance_Setup, TwoPoint_Setup, Grayscale_Setup, Gamut_Setup, CubeSetup, ICC_Setup }; }
         }
 
         /// <summary>
@@ -72,6 +74,8 @@ namespace CalMAN_Workflow
                     }
                 case DisplayActions.SET_LUMINANCE: return Luminance_Setup;
                 case DisplayActions.SETALLGRAYSCALE: return Grayscale_Setup;
+                case DisplayActions.SETALLGAMUT:
+                case DisplayActions.SETALLGAMUT_SAT: return Gamut_Setup;
                 case DisplayActions.SET_CUTS_AND_GAINS: return TwoPoint_Setup;
                 case DisplayActions.SETALLCUBE:
                 case DisplayActions.SETALLCUBE_LIGHTING:

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using Cal.CalIO;
 using CalAppPlatform;
 using Newtonsoft.Json;
@@ -43,9 +42,8 @@ namespace CalMAN_Workflow
         {
             IsInternationalized = savedData.IsInternationalized;
             FormatVersion = savedData.FormatVersion;
-            Version version;
-            RestoredUIVersion = Version.TryParse(savedData.UIVersion, out version) ? version : null;
-            RestoredIOVersion = Version.TryParse(savedData.IOVersion, out version) ? version : null;
+            RestoredUIVersion = Workflow.ParseVersion(savedData.UIVersion);
+            RestoredIOVersion = Workflow.ParseVersion(savedData.IOVersion);
             RestoredDLLVersion = savedData.DLLVersion;
             OriginalWindowWidth = savedData.OriginalWindowWidth > 0 ? savedData.OriginalWindowWidth : DefaultCanvasWidth;
             OriginalWindowHeight = savedData.OriginalWindowHeight > 0 ? savedData.OriginalWindowHeight : DefaultCanvasHeight;
@@ -85,26 +83,14 @@ namespace CalMAN_Workflow
 
         public static ReportWorkflow LoadFromFile(string path, CalAppContext mainAppContext, WorkflowSaveRestoreTypes restoreType, IWorkflowStatusSplash splash, LanguageXML lxml)
         {
-            XML_ReportWorkflow xmlData;
-            using (StreamReader reader = new StreamReader(path))
-            {
-                xmlData = (XML_ReportWorkflow)new XmlSerializer(typeof(XML_ReportWorkflow)).Deserialize(reader);
-            }
-            ReportWorkflow report = new ReportWorkflow(xmlData, mainAppContext, restoreType, splash, lxml);
+            ReportWorkflow report = new ReportWorkflow(Workflow.ReadFile<XML_ReportWorkflow>(path), mainAppContext, restoreType, splash, lxml);
             report.SetSavedPath(new FileInfo(path));
             return report;
         }
 
         public void SaveToFile(string path, WorkflowSaveRestoreTypes saveType)
         {
-            XML_ReportWorkflow xmlData = GetSaveData(saveType);
-            string fullPath = Path.GetFullPath(path);
-            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
-            using (StreamWriter writer = new StreamWriter(fullPath))
-            {
-                new XmlSerializer(typeof(XML_ReportWorkflow)).Serialize(writer, xmlData);
-            }
-            SetSavedPath(new FileInfo(fullPath));
+            SetSavedPath(Workflow.WriteFile(path, GetSaveData(saveType)));
             ResetSaveState();
         }
 

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using Cal.CalIO;
 using CalAppPlatform;
 
@@ -8,12 +7,9 @@ namespace CalMAN_Workflow
     /// The two-point (cuts and gains) grayscale part of the AutoCal setup: the grayscale levels to balance and the
     /// dE to stop at.
     /// </summary>
-    public class TwoPointAutoCalSettings : INotifyPropertyChanged, IAutoCalSetting
+    public class TwoPointAutoCalSettings : AutoCalSettingBase
     {
-        private bool _IsCancled = true;
         private double _DeltaETarget = 0.5;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public TwoPointAutoCalSettings(DisplayHardwareResponse display, IOptions options)
         {
@@ -23,14 +19,7 @@ namespace CalMAN_Workflow
         }
 
         public IOptions Options { get; private set; }
-        public bool IsValidHardware { get; private set; }
         public CalLevels Levels { get; set; }
-
-        public bool IsCancled
-        {
-            get { return _IsCancled; }
-            set { if (value != _IsCancled) { _IsCancled = value; OnPropertyChanged(nameof(IsCancled)); } }
-        }
 
         public double DeltaETarget
         {
@@ -38,7 +27,7 @@ namespace CalMAN_Workflow
             set { if (value != _DeltaETarget) { _DeltaETarget = value; OnPropertyChanged(nameof(DeltaETarget)); } }
         }
 
-        public ICalCommand GetCommand(CalAppContext theAppContext, CalContext IO_Context)
+        public override ICalCommand GetCommand(CalAppContext theAppContext, CalContext IO_Context)
         {
             return Generate2PointCommand(theAppContext, IO_Context, Levels, DeltaETarget, false);
         }
@@ -48,9 +37,8 @@ namespace CalMAN_Workflow
         /// </summary>
         public static ICalCommand Generate2PointCommand(CalAppContext theAppContext, CalContext IO_Context, CalLevels levels, double deltaETarget, bool isUniformity)
         {
-            if (!theAppContext.LicensedFeatures.CurrentPermissions.Features.AutomatedControl)
+            if (!CheckAutoCalLicense(theAppContext))
             {
-                UI_IUserInteraction.ShowUserMessage(Localizer.LOC("LICENSE_UNLICENSED_AUTOCAL"), "", System.Windows.Forms.MessageBoxIcon.Asterisk);
                 return null;
             }
 
@@ -64,11 +52,6 @@ namespace CalMAN_Workflow
                 };
             }
             return new ContextIOCommand(twoPointCmd, IO_Context);
-        }
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -188,10 +188,27 @@ namespace CalMAN_Workflow
 
         public static XML_Workflow ReadWorkflowFile(string path)
         {
+            return ReadFile<XML_Workflow>(path);
+        }
+
+        // Reading and writing of a workflow or report file (T: its XML type); WriteFile gives the file written.
+        internal static T ReadFile<T>(string path)
+        {
             using (StreamReader reader = new StreamReader(path))
             {
-                return (XML_Workflow)new XmlSerializer(typeof(XML_Workflow)).Deserialize(reader);
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
             }
+        }
+
+        internal static FileInfo WriteFile<T>(string path, T xmlData)
+        {
+            string fullPath = Path.GetFullPath(path);
+            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+            using (StreamWriter writer = new StreamWriter(fullPath))
+            {
+                new XmlSerializer(typeof(T)).Serialize(writer, xmlData);
+            }
+            return new FileInfo(fullPath);
         }
 
         /// <summary>
@@ -206,14 +223,7 @@ namespace CalMAN_Workflow
 
         public void SaveToFile(string path, WorkflowSaveRestoreTypes saveType)
         {
-            XML_Workflow xmlData = GetSaveData(saveType);
-            string fullPath = Path.GetFullPath(path);
-            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
-            using (StreamWriter writer = new StreamWriter(fullPath))
-            {
-                new XmlSerializer(typeof(XML_Workflow)).Serialize(writer, xmlData);
-            }
-            SetSavedPath(new FileInfo(fullPath));
+            SetSavedPath(WriteFile(path, GetSaveData(saveType)));
             if (saveType == WorkflowSaveRestoreTypes.WorkflowAndData)
             {
                 IsDataDirty = false;
@@ -271,7 +281,7 @@ namespace CalMAN_Workflow
             SavedFile = null;
         }
 
-        private static Version ParseVersion(string text)
+        internal static Version ParseVersion(string text)
         {
             Version version;
             return Version.TryParse(text, out version) ? version : null;

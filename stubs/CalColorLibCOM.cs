@@ -13,7 +13,7 @@ namespace CalWinCOM
     // grayscale tone response) and writes what its callers push to the display: a 3D LUT (.3dl/.cube), a 1D LUT (.1dl),
     // a pre-matrix-post LUT (.pmp), an ICC profile (.icc/.icm) or a CSV of measured and target results. Targets come from
     // the command line it was given: "/supermatrix <gamut>" (Rec709, sRGB, DCI_P3, P3_D65, BT2020), "/supergamma <exponent>",
-    // "/3dlut <size>", "/limited".
+    // "/3dlut <size>", "/limited". Given a 3D LUT (.3dl/.cube) instead of an MDFF, it retargets that LUT to the command's size.
     // MDFF text: "MDFF 1", "DataRange <1 full|2 SMPTE|3 SMPTE+>", then one line per patch "R G B [X Y Z]" (stimulus 0..1).
     public class CalColorLibCOM
     {
@@ -90,7 +90,22 @@ namespace CalWinCOM
             if (command == null || string.IsNullOrEmpty(outFile) || !GetTarget(out target, out gamma))
                 return false;
             DisplayModel display = null;
-            if (!string.IsNullOrEmpty(inFile))
+            CubeLUT_Control source = null;
+            string inExt = Path.GetExtension(inFile ?? "").ToLowerInvariant();
+            if (inExt == ".3dl" || inExt == ".cube")
+            {
+                // Retargeting a 3D LUT: it is resampled to the command's cube size and written in the output's format.
+                source = new CubeLUT_Control(2);
+                try
+                {
+                    source.LoadFromFile(inFile);
+                }
+                catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is FormatException)
+                {
+                    return false;
+                }
+            }
+            else if (!string.IsNullOrEmpty(inFile))
             {
                 if (!File.Exists(inFile) || (display = DisplayModel.Fit(ReadMDFF(inFile))) == null)
                     return false;
@@ -103,10 +118,11 @@ namespace CalWinCOM
                     : IccProfile(display.Matrix, display.Response));
                 return true;
             }
-            if (display == null)
+            if (display == null && (source == null || (ext != ".3dl" && ext != ".cube")))
                 return false;
-            Func<double[], double[]> drive = rgb => display.Drive(target.RGB_to_XYZ, rgb.Select(v => Math.Pow(v, gamma)).ToArray());
-            bool limited = command.Contains("/limited");
+            Func<double[], double[]> drive = source != null ? (Func<double[], double[]>)source.Apply
+                : rgb => display.Drive(target.RGB_to_XYZ, rgb.Select(v => Math.Pow(v, gamma)).ToArray());
+            bool limited = source == null && command.Contains("/limited");
             Func<double, double> level = d => limited ? (16 + 219 * d) / 255.0 : d;
             var sb = new StringBuilder();
             switch (ext)

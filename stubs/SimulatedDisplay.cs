@@ -155,6 +155,31 @@ namespace Cal.CalIO.Simulation
             return true;
         }
 
+        // Readings sent to the panel ("R G B X Y Z", stimulus 0..1: CGT_DV, validation results): it calibrates itself toward its
+        // own target (its first CGT command) with the colour engine, composing the engine's LUT with the cube the readings went through.
+        public override bool ReceiveMeasurements(RunType runType, double[][] points)
+        {
+            string mdff = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SimDisplay_received.mdff");
+            string lut = System.IO.Path.ChangeExtension(mdff, CGTCommands[0].Format);
+            var engine = new CalWinCOM.CalColorLibCOM();
+            CalWinCOM.CalColorLibCOM.WriteMDFF(mdff, points, 1);
+            if (!engine.SetCGTCommand(CGTCommands[0].Command) || !engine.ExecuteCGT(mdff, lut))
+            {
+                return false;
+            }
+            var fix = new CubeLUT_Control(2);
+            fix.LoadFromFile(lut);
+            double[] nodes = new double[fix.Nodes.Length];
+            for (int n = 0; n < nodes.Length; n += 3)
+            {
+                double[] v = Cube_LUT.Apply(new[] { fix.Nodes[n], fix.Nodes[n + 1], fix.Nodes[n + 2] });
+                Array.Copy(v, 0, nodes, n, 3);
+            }
+            Cube_LUT.SetNodes(fix.Size, nodes, lut);
+            Write3DLUT();
+            return true;
+        }
+
         double[][] Sample(GrayscaleLUT lut)
         {
             if (lut.LUT.Count < 2)

@@ -10,29 +10,22 @@ using Xunit;
 
 namespace CalMAN.Tests
 {
-    // The CGT calibrations as a workflow runs them: the display action reads the patch set (Config/<name>.csv), the colour engine
-    // stand-in makes a LUT from the readings and the simulated display loads it.
+    // The CGT calibrations as a workflow runs them: the display action reads the shipped patch set (Config/<name>.csv beside the
+    // program), the colour engine stand-in makes a LUT from the readings and the simulated display loads it.
     public class CgtTests : IDisposable
     {
+        readonly HeadlessUI ui = new HeadlessUI();
         readonly string folder = Path.Combine(Path.GetTempPath(), "CalMAN_CgtTests_" + Guid.NewGuid().ToString("N"));
         readonly CalAppContext app;
         readonly CalContext ctx;
 
         public CgtTests()
         {
-            UI_Provider.Provider = (IUI_Provider)new OutsideTests.HeadlessUI().GetTransparentProxy();
-            CalUISync.Instance.Capture(null);
-            string config = Path.Combine(folder, "program", "Config");
-            Directory.CreateDirectory(config);
-            int[] levels = { 0, 25, 50, 75, 100 };
-            foreach (string set in new[] { "Hybrid_5", "Lightning_LUT" })
-                File.WriteAllLines(Path.Combine(config, set + ".csv"), new[] { "R,G,B" }.Concat(
-                    from r in levels from g in levels from b in levels select r + "," + g + "," + b));
             var manager = new ContextManager();
             Assert.NotEmpty(manager.GetMetersSerial(0, 0));
             manager.FindSource(0, ConnectionMethod.HDMI, "");
             manager.FindDisplay(0, ConnectionMethod.USB, "");
-            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(Path.Combine(folder, "data"), Path.Combine(folder, "program"))), manager, new LicenseServerStandIn());
+            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
             app.NewWorkflow();
             ctx = app.CurrentIOContext;
             ctx.SourceResponse.HDRMetaDataMode = HDRMetadataModes.Off;
@@ -43,6 +36,7 @@ namespace CalMAN.Tests
         {
             new Reset_Full(ctx.DisplayResponse).DoExecutePublic();
             try { Directory.Delete(folder, true); } catch (IOException) { }
+            ui.Dispose();
         }
 
         void Run(string action)
@@ -57,20 +51,23 @@ namespace CalMAN.Tests
         // Mean dE2000 of the patch set, the targets scaled to the white measured now.
         double MeanDeltaE()
         {
-            ctx.Options.CGT_Patchset_CSV = Path.Combine(folder, "program", "Config", "Hybrid_5.csv");
+            ctx.Options.CGT_Patchset_CSV = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "Hybrid_5.csv");
             Run("METER.READLUMINANCE");
             app.SetRunType(RunType.CGT);
             Run("METER.READALL");
             var points = ctx.Data.CGTData.Measurements.ToList();
-            Assert.Equal(125, points.Count);
+            Assert.Equal(141, points.Count);
             Assert.All(points, p => Assert.True(p.IsSet));
             return points.Average(p => p.dE2000);
         }
 
-        // The engine's 3D LUT (Hybrid_5 patch set), and its pre-matrix-post LUT (Lightning_LUT), which the display bakes into its cube.
+        // The engine's 3D LUT (Hybrid_5 patch set), and its pre-matrix-post LUT (Lightning_LUT), which the display bakes into its cube;
+        // readings sent to the display (Matrix_LUT's as MDFF, or the validation results), from which it makes its own cube.
         [Theory]
         [InlineData("DISPLAYACTION.SETALLCUBE(true, true)", "Hybrid_5.3dl")]
         [InlineData("DISPLAYACTION.CGT_SET_MATRIX_1DLUT", "Lightning_LUT.pmp")]
+        [InlineData("DISPLAYACTION.CGT_SET_MATRIX_MDFF", "SimDisplay_received.3dl")]
+        [InlineData("DISPLAYACTION.CreateValidation(Matrix_LUT, true, true);DISPLAYACTION.SendValidation", "SimDisplay_received.3dl")]
         public void CalibrationBringsDetunedDisplayToTarget(string action, string result)
         {
             ctx.Options.GamutCoordinates = new CalGamut("Rec709", false, false, null, false);
@@ -84,12 +81,34 @@ namespace CalMAN.Tests
             ctx.DisplayResponse.CMS.GreenControl.Hue = 30;
             double before = MeanDeltaE();
 
-            Run(action);
+            foreach (string step in action.Split(';'))
+                Run(step);
             Assert.False(ctx.DisplayResponse.Cube_LUT.IsIdentity);
             Assert.EndsWith(result, ctx.DisplayResponse.Cube_LUT.Source);
             double after = MeanDeltaE();
             Assert.True(before > 3, "before " + before);
             Assert.True(after < before / 3 && after < 1.2, string.Format("mean dE2000 before {0:0.00}, after {1:0.00}", before, after));
+        }
+
+        // The display's ICC profile (made by the program: the engine makes none for this display), a foreign 3D LUT retargeted
+        // to the display's cube size, and a shipped patch set added as a user colour set.
+        [Fact]
+        public void ProfileRetargetAndColorSet()
+        {
+            Run("DISPLAYACTION.CREATE_ICC(true, Sim profile, true, true)");
+            byte[] icc = ctx.DisplayResponse.Display.IccProfile;
+            Assert.Equal("acsp", System.Text.Encoding.ASCII.GetString(icc, 36, 4));
+
+            string cube = Path.Combine(folder, "invert.cube");
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(cube, new[] { "LUT_3D_SIZE 2" }.Concat(Enumerable.Range(0, 8).Select(n => (1 - n % 2) + " " + (1 - n / 2 % 2) + " " + (1 - n / 4))));
+            Run("DISPLAYACTION.CGT_RETARGET_3DL(" + cube + ")");
+            CubeLUT_Control lut = ctx.DisplayResponse.Cube_LUT;
+            Assert.Equal(17, lut.Size);
+            Assert.Equal(new[] { 0.75, 0.5, 0.0 }, lut.Apply(new[] { 0.25, 0.5, 1.0 }).Select(v => Math.Round(v, 3)));
+
+            Run("DATASET.AddCustomColorSet(Matrix_LUT, FullRange)");
+            Assert.Equal(45, app.ConfigManager.ColorSets.Single(c => c.Name == "Matrix_LUT").Patches.Count());
         }
     }
 }

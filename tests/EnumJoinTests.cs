@@ -14,15 +14,15 @@ using Xunit;
 namespace CalMAN.Tests
 {
     // Enums joined from other versions, through the program's windows: each sub-type a chart window offers plots its own
-    // quantity under a title of the string table, each run type selects its own data set, both come back from a workflow file.
+    // quantity under a title of the string table, each run type selects its own data set (the file round trip: WindowsTests).
     public class EnumJoinTests : IDisposable
     {
+        readonly HeadlessUI ui = new HeadlessUI();
         readonly string folder = Path.Combine(Path.GetTempPath(), "CalMAN_EnumJoin_" + Guid.NewGuid().ToString("N"));
         readonly CalAppContext app;
 
         public EnumJoinTests()
         {
-            using (new WorkflowTests()) { } // its headless UI services (system images, no dialogs), if none is set yet
             Directory.CreateDirectory(folder);
             app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), new ContextManager(), new LicenseServerStandIn());
         }
@@ -30,6 +30,7 @@ namespace CalMAN.Tests
         public void Dispose()
         {
             try { Directory.Delete(folder, true); } catch (IOException) { }
+            ui.Dispose();
         }
 
         static DataHistory Page(Workflow workflow)
@@ -42,7 +43,7 @@ namespace CalMAN.Tests
         static ChildWindow Add(DataHistory page, ChildWindowTypes type) => page.AddNewChart(new ChildWindowSaved { ItemType = type, Width = 400 }, false);
 
         // Behind the licence (the stand-in disables every run type): the window offers every run type it asks for.
-        static void BehindLicence(ChildWindow window)
+        internal static void BehindLicence(ChildWindow window)
         {
             BindingOperations.ClearBinding(window.RunTypeProp, RunTypeProperty.CurrentRunTypeLicensesProperty);
             window.RunTypeProp.SetValue(RunTypeProperty.CurrentRunTypeLicensesProperty, null);
@@ -114,63 +115,28 @@ namespace CalMAN.Tests
         }
 
         [Fact]
-        public void SubTypesAndRunTypesComeBackByValueFromWorkflowFile_AndChartTitlesAreStrings()
+        public void ChartTitlesOfSubTypesAreStringsUnderEveryNameOfTheValue()
         {
             var keys = new HashSet<string>(File.ReadAllLines(Path.Combine(Localizer.StringTableFolder, "Strings.en.txt")).Where(l => !l.StartsWith("#")).Select(l => l.Split('=')[0]));
             var untitled = new SortedSet<string>();
-            var saved = new List<Tuple<ChildWindowTypes, ChartSubType, RunType>>();
-            string file = Path.Combine(folder, "joins.cwfx");
             using (var workflow = new Workflow(app))
             {
                 DataHistory page = Page(workflow);
-                foreach (ChildWindowTypes type in Enum.GetValues(typeof(ChildWindowTypes)).Cast<ChildWindowTypes>().Distinct()
-                    .Where(t => t <= ChildWindowTypes.CC_ADDITIVITY || t == ChildWindowTypes.DISPLAY_DATAGRID || t == ChildWindowTypes.HARDWARE_SETTINGS))
+                foreach (ChildWindowTypes type in Enum.GetValues(typeof(ChildWindowTypes)).Cast<ChildWindowTypes>().Distinct().Where(t => t <= ChildWindowTypes.CC_ADDITIVITY))
                 {
-                    ChildWindow probe = Add(page, type);
-                    page.RemoveChildWindow(probe);
-                    ChartSubType[] offered = probe.SubTypeProps.AvailableSubTypes;
+                    if (!(Add(page, type) is BaseChartWindow chart))
+                        continue;
+                    ChartSubType[] offered = chart.SubTypeProps.AvailableSubTypes;
                     // A chart's title, when it is the table's text of the sub-type's name, has a key for every name of the value
-                    foreach (ChartSubType s in offered.Skip(1).Concat(offered.Take(1)).Where(s => probe is BaseChartWindow))
+                    foreach (ChartSubType s in offered.Skip(1).Concat(offered.Take(1)))
                     {
-                        probe.SubTypeProps.SelectedSubType = s;
-                        if (probe.ChartTitle == Localizer.LOC(s.ToString()))
+                        chart.SubTypeProps.SelectedSubType = s;
+                        if (chart.ChartTitle == Localizer.LOC(s.ToString()))
                             untitled.UnionWith(Enum.GetNames(typeof(ChartSubType)).Where(n => n.EnumTryParse(out ChartSubType v) && v == s && !keys.Contains(n)));
                     }
-                    BehindLicence(probe);
-                    RunType[] runTypes = probe.RunTypeProp.SupportedRunTypes;
-                    for (int i = 0; i < offered.Length && offered.Length > 1; i++)
-                    {
-                        ChildWindow window = Add(page, type);
-                        window.SubTypeProps.SelectedSubType = offered[i];
-                        BehindLicence(window);
-                        if (runTypes.Length > 0)
-                            window.RunTypeProp.CurrentRunType = runTypes[i % runTypes.Length];
-                        saved.Add(Tuple.Create(type, offered[i], window.RunTypeProp.CurrentRunType));
-                    }
                 }
-                workflow.SaveToFile(file, WorkflowSaveRestoreTypes.WorkflowOnly);
             }
             Assert.True(untitled.Count == 0, "no string for " + string.Join(" ", untitled));
-
-            var doc = new XmlDocument();
-            doc.Load(file);
-            var serializer = new XmlSerializer(typeof(ChildWindowSaved), new XmlRootAttribute("ChildWindow"));
-            var fromFile = doc.SelectNodes("//ChildWindow").Cast<XmlNode>().Select(n => (ChildWindowSaved)serializer.Deserialize(new XmlNodeReader(n))).ToList();
-            using (var restored = Workflow.LoadFromFile(file, app, WorkflowSaveRestoreTypes.WorkflowOnly, null, null))
-            {
-                var windows = Page(restored).ChildWindows.ToList();
-                Assert.Equal(saved.Select(t => t.Item1 + " " + t.Item2), windows.Select(w => w.ItemType + " " + w.SubTypeProps.SelectedSubType));
-                Assert.Equal(windows.Count, fromFile.Count);
-                // The licence gives every restored window grayscale; behind it, the run type read back is the one saved
-                for (int i = 0; i < windows.Count; i++)
-                {
-                    if (fromFile[i].Properties.FindNode("RunType") == null)
-                        continue; // a window that keeps no run type (ECDIS check: always ColorChecker)
-                    BehindLicence(windows[i]);
-                    windows[i].RunTypeProp.RestoreData(fromFile[i]);
-                    Assert.Equal(saved[i].Item3, windows[i].RunTypeProp.CurrentRunType);
-                }
-            }
         }
     }
 }

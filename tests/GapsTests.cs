@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Text;
 using System.Threading;
 using Cal.CalIO;
@@ -17,27 +15,13 @@ namespace CalMAN.Tests
     // Hardware search actions through the action queue; legacy cube auto-cal and table ICC profile on the simulator.
     public class GapsTests : IDisposable
     {
+        readonly HeadlessUI ui = new HeadlessUI();
         readonly string folder = Path.Combine(Path.GetTempPath(), "Gaps_" + Guid.NewGuid().ToString("N"));
         readonly ContextManager manager = new ContextManager();
         readonly CalAppContext app;
 
-        // The shell's UI services, headless: every call answers its return type's default.
-        class HeadlessUI : RealProxy
-        {
-            public HeadlessUI() : base(typeof(IUI_Provider)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var c = (IMethodCallMessage)msg;
-                Type t = ((System.Reflection.MethodInfo)c.MethodBase).ReturnType;
-                return new ReturnMessage(t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null, c.Args, c.ArgCount, c.LogicalCallContext, c);
-            }
-        }
-
         public GapsTests()
         {
-            UI_Provider.Provider = (IUI_Provider)new HeadlessUI().GetTransparentProxy();
-            CalUISync.Instance.Capture(null);
             Directory.CreateDirectory(folder);
             // As at the program's start: source and display found before the app context follows the manager.
             manager.FindSource(0, ConnectionMethod.HDMI, "");
@@ -49,6 +33,7 @@ namespace CalMAN.Tests
         {
             new Reset_Full(manager.DisplayResponse).DoExecutePublic();
             try { Directory.Delete(folder, true); } catch (IOException) { }
+            ui.Dispose();
         }
 
         void Run(string action)

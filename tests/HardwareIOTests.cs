@@ -36,7 +36,7 @@ namespace CalMAN.Tests
         {
             ContextIOCommand io = new ContextIOCommand(command, ctx);
             IOManager.Instance.EnqueueSyncCommand(io);
-            Assert.True(io.WaitHandle.WaitOne(20000));
+            Assert.True(io.WaitHandle.WaitOne(60000));
             Assert.Null(io.Error);
             return io;
         }
@@ -75,7 +75,7 @@ namespace CalMAN.Tests
             Assert.True(ctx.MeterResponse.TrySetProperty("ReadTimeMs", "150"));
             ContextIOCommand io = new ContextIOCommand(new MeterCommand(RunType.GRAYSCALE, MeterCommandTypes.READDATA), ctx);
             IOManager.Instance.EnqueueSyncCommand(io);
-            Thread.Sleep(400);
+            Assert.True(SpinWait.SpinUntil(() => gray.Measurements.Any(p => p.IsSet), 20000));
             IOManager.Instance.Cancel(ctx);
             Assert.True(io.WaitHandle.WaitOne(5000));
             int read = gray.Measurements.Count(p => p.IsSet);

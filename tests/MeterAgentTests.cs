@@ -12,6 +12,7 @@ namespace CalMAN.Tests
     // METER, SOURCE and OPTIONS action strings run by their agents on a blank workflow with the simulated devices found.
     public class MeterAgentTests : IDisposable
     {
+        private readonly HeadlessUI ui = new HeadlessUI(); // put back after the shell
         private readonly string folder = Path.Combine(Path.GetTempPath(), "calman_meteragent_" + Guid.NewGuid().ToString("N"));
         private readonly MainForm main;
         private readonly CalAppContext app;
@@ -35,10 +36,10 @@ namespace CalMAN.Tests
             ctx.SourceResponse?.TrySetProperty("HDRMetaDataMode", "Off");
             screen.HdrMode = HDRMetadataModes.Off;
             main.Dispose();
-            UI_Provider.Provider = null;
             ConfigurationManager.DataFolderOverride = null;
             AppLogger.Logger.LogFolder = null;
             try { Directory.Delete(folder, true); } catch (IOException) { }
+            ui.Dispose();
         }
 
         // As AppActionQueue runs one action: decoded, then given to its agent.

@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using Cal.CalIO;
 using CalAppPlatform;
@@ -17,39 +15,13 @@ namespace CalMAN.Tests
     // loader settings point the web endpoints at the stand-in server on 127.0.0.1.
     public class OutsideTests : IDisposable
     {
+        readonly HeadlessUI ui = new HeadlessUI();
         readonly string folder = Path.Combine(Path.GetTempPath(), "CalMAN_OutsideTests_" + Guid.NewGuid().ToString("N"));
         readonly EndpointStandInServer server = new EndpointStandInServer();
         readonly CalAppContext app;
 
-        // Headless UI services: a system image is one byte standing for itself; images pass through unconverted.
-        internal class HeadlessUI : RealProxy
-        {
-            public HeadlessUI() : base(typeof(IUI_Provider)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                object[] args = call.Args;
-                Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
-                object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-                if (call.MethodName == nameof(IUI_Provider.GetDefaultImage))
-                {
-                    args[1] = new[] { (byte)(int)args[0] };
-                    args[2] = args[0].ToString();
-                    result = true;
-                }
-                else if (call.MethodName == nameof(IUI_Provider.ConvertToUI_Image) || call.MethodName == nameof(IUI_Provider.ConvertUI_ImageToBytes))
-                {
-                    result = args[0];
-                }
-                return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
-            }
-        }
-
         public OutsideTests()
         {
-            UI_Provider.Provider = (IUI_Provider)new HeadlessUI().GetTransparentProxy();
-            CalUISync.Instance.Capture(null);
             string program = Path.Combine(folder, "program");
             Directory.CreateDirectory(Path.Combine(program, "Config"));
             File.WriteAllText(Path.Combine(program, "Config", "Loader.xml"), "<Loader><ShortLinkEndpoint>" + server.Url + "shortlink</ShortLinkEndpoint>"
@@ -62,6 +34,7 @@ namespace CalMAN.Tests
         {
             server.Dispose();
             try { Directory.Delete(folder, true); } catch (IOException) { }
+            ui.Dispose();
         }
 
         void Run(string action)
@@ -80,8 +53,7 @@ namespace CalMAN.Tests
             var field = new StringUserField("ReportLink");
             app.CurrentWorkflow.UserFieldSource.UserFields.Add(field);
             Run("WORKFLOW.REQUEST_SHORT_LINK(" + longLink + ", ReportLink)");
-            for (int i = 0; i < 200 && string.IsNullOrEmpty(field.Value); i++)
-                Thread.Sleep(50);
+            SpinWait.SpinUntil(() => !string.IsNullOrEmpty(field.Value), 30000);
             Assert.Equal(server.Url + "s/" + EndpointStandInServer.ShortCode(longLink), field.Value);
 
             string json = "{\"display\":\"SD0001\",\"dE\":[0.4,1.2]}";

@@ -13,6 +13,7 @@ namespace CalMAN.Tests
     // The shell through its own classes: the start opens a workflow, the tree selects a layout, design mode adds a window.
     public class ShellTests : IDisposable
     {
+        private readonly HeadlessUI ui = new HeadlessUI(); // put back after the shell
         private readonly string temp = Path.Combine(Path.GetTempPath(), "calman_shell_" + Guid.NewGuid().ToString("N"));
         private MainForm main;
 
@@ -28,6 +29,7 @@ namespace CalMAN.Tests
             ConfigurationManager.DataFolderOverride = null;
             AppLogger.Logger.LogFolder = null;
             try { Directory.Delete(temp, true); } catch (IOException) { }
+            ui.Dispose();
         }
 
         private static TreeNode NodeOf(TreeView tree, object tag)
@@ -48,6 +50,8 @@ namespace CalMAN.Tests
             Assert.Single(blank.LayoutCategories);
             Assert.NotNull(main.Page.Page);
             Assert.Same(blank.LayoutCategories[0].Layouts[0].SelectedHistory, main.Page.Page);
+            // The standard buttons are captioned by their localized tool tips, not their action strings.
+            Assert.Contains(main.Toolbar.Controls.OfType<Button>(), b => b.Text == Localizer.LOC("BUTTON_READ_SERIES"));
 
             // A second layout, chosen in the tree, becomes the workflow's selected layout and its page is shown.
             LayoutCategory category = blank.LayoutCategories[0];

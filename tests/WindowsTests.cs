@@ -1,11 +1,12 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Serialization;
 using Cal.CalDB;
 using Cal.CalIO;
 using Cal.CalIO.Simulation;
@@ -17,30 +18,14 @@ using W = CalMAN_Workflow.ChildWindowTypes;
 
 namespace CalMAN.Tests
 {
-    // The child windows on a page, with reads through the simulated devices (behind the licence: every run type on).
+    // The child windows on a page, with reads through the simulated devices; each window made behind its licence filter.
     public class WindowsTests : IDisposable
     {
+        readonly HeadlessUI ui = new HeadlessUI();
         readonly string folder = Path.Combine(Path.GetTempPath(), "CalMAN_Windows_" + Guid.NewGuid().ToString("N"));
         readonly CalAppContext app;
         readonly DataHistory page;
         readonly CalContext ctx;
-
-        // Headless UI services (as WorkflowTests): a system image is one byte; anything else answers its default
-        class HeadlessUI : RealProxy
-        {
-            public HeadlessUI() : base(typeof(IUI_Provider)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                object[] args = call.Args;
-                Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
-                bool image = call.MethodName == nameof(IUI_Provider.GetDefaultImage);
-                if (image) { args[1] = new[] { (byte)(int)args[0] }; args[2] = args[0].ToString(); }
-                object result = image ? true : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-                return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
-            }
-        }
 
         class AnswerOK : IUserInteraction
         {
@@ -50,14 +35,10 @@ namespace CalMAN.Tests
 
         public WindowsTests()
         {
-            if (UI_Provider.Provider == null)
-                UI_Provider.Provider = (IUI_Provider)new HeadlessUI().GetTransparentProxy();
             Directory.CreateDirectory(folder);
             var manager = new ContextManager();
             manager.GetMetersSerial(0, 0); manager.FindSource(0, ConnectionMethod.HDMI, ""); manager.FindDisplay(0, ConnectionMethod.USB, "");
             app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
-            typeof(ApplicationLicensing).GetProperty("CurrentPermissions").SetValue(app.LicensedFeatures,
-                new LicensePermissions(new LicenseFeatures(), new RunTypeLicenses(Enum.GetValues(typeof(RunType)).Cast<RunType>())));
             app.NewWorkflow();
             page = (DataHistory)app.CurrentWorkflow.LayoutCategories[0].Layouts[0].History[0];
             app.CurrentWorkflow.RestoreQueue.LoadPageNow(page);
@@ -69,6 +50,7 @@ namespace CalMAN.Tests
             UI_IUserInteraction.Handler = new MessageBoxInteraction();
             app.CurrentWorkflow.Dispose();
             try { Directory.Delete(folder, true); } catch (IOException) { }
+            ui.Dispose();
         }
 
         void Read(RunType run, MeterCommandTypes type = MeterCommandTypes.READDATA)
@@ -78,8 +60,12 @@ namespace CalMAN.Tests
             Assert.True(io.WaitHandle.WaitOne(60000));
         }
 
-        ChildWindow Add(W type, int at = 0) =>
-            page.AddNewChart(new ChildWindowSaved { ItemType = type, Left = 10 + at, Top = 20 + at, Width = 300, Height = 200 }, false);
+        ChildWindow Add(W type, int at = 0)
+        {
+            ChildWindow window = page.AddNewChart(new ChildWindowSaved { ItemType = type, Left = 10 + at, Top = 20 + at, Width = 300, Height = 200 }, false);
+            EnumJoinTests.BehindLicence(window);
+            return window;
+        }
 
         static string State(ChildWindow w) => string.Join("|", w.GetType().Name, w.BaseProps.Left, w.BaseProps.Top, w.SubTypeProps.SelectedSubType,
             w.RunTypeProp.CurrentRunType, string.Join(",", w.CheckBoxProps.CheckBoxes.Select(c => c.CheckBoxType + "=" + c.IsRequested)));
@@ -89,24 +75,46 @@ namespace CalMAN.Tests
         [Fact]
         public void WindowsAreMadeWithoutData_AndComeBackFromTheFileAsLeft()
         {
-            // Unread points (NaN) break no window. Buttons and graphics stay transparent; a text window leaves edit mode.
-            var states = Enum.GetValues(typeof(W)).Cast<W>().Distinct()
-                .Where(t => t != W.CUSTOMERDATABASE && t != W.EDITOR).Select((t, i) =>
+            // A window of each type for each sub-type it offers (enum values joined from other versions come back by value), each
+            // on another run type, its check boxes changed. Unread points (NaN) break no window. Buttons and graphics stay
+            // transparent; a text window leaves edit mode.
+            var states = new List<string>();
+            foreach (W type in Enum.GetValues(typeof(W)).Cast<W>().Distinct().Where(t => t != W.CUSTOMERDATABASE && t != W.EDITOR))
             {
-                ChildWindow w = Add(t, i);
-                w.RunTypeProp.CurrentRunType = w.RunTypeProp.SupportedRunTypes.Last();
-                w.SubTypeProps.SelectedSubType = w.SubTypeProps.AvailableSubTypes.Last();
-                foreach (CheckBoxProperty box in w.CheckBoxProps.CheckBoxes.Where(b => b.CheckBoxType != CheckBoxTypes.TRANSPARENT_BACKGROUND && b.CheckBoxType != CheckBoxTypes.TEXT_EDITMODE))
-                    box.IsRequested = !box.IsRequested;
-                return State(w);
-            }).ToList();
+                ChildWindow first = Add(type, states.Count);
+                ChartSubType[] offered = first.SubTypeProps.AvailableSubTypes;
+                for (int i = 0; i < Math.Max(1, offered.Length); i++)
+                {
+                    ChildWindow w = i == 0 ? first : Add(type, states.Count);
+                    RunType[] runs = w.RunTypeProp.SupportedRunTypes;
+                    if (runs.Length > 0 && w.Properties.Contains(w.RunTypeProp)) // else it keeps its own (ECDIS check: ColorChecker)
+                        w.RunTypeProp.CurrentRunType = runs[(runs.Length - 1 + i) % runs.Length];
+                    if (offered.Length > 0)
+                        w.SubTypeProps.SelectedSubType = offered[offered.Length - 1 - i];
+                    foreach (CheckBoxProperty box in w.CheckBoxProps.CheckBoxes.Where(b => b.CheckBoxType != CheckBoxTypes.TRANSPARENT_BACKGROUND && b.CheckBoxType != CheckBoxTypes.TEXT_EDITMODE))
+                        box.IsRequested = !box.IsRequested;
+                    states.Add(State(w));
+                }
+            }
 
             string path = Path.Combine(folder, "windows.cwfx");
             app.CurrentWorkflow.SaveToFile(path, WorkflowSaveRestoreTypes.WorkflowOnly);
             app.LoadWorkFlowFromFile(path);
             DataHistoryReportPageBase back = app.CurrentWorkflow.LayoutCategories[0].Layouts[0].History[0];
             app.CurrentWorkflow.RestoreQueue.LoadPageNow(back);
-            Assert.Equal(states, back.ChildWindows.Select(State).ToList());
+            // The licence gives each restored window its first licensed run type; behind it, the run type read back is the one saved
+            var doc = new XmlDocument();
+            doc.Load(path);
+            var serializer = new XmlSerializer(typeof(ChildWindowSaved), new XmlRootAttribute("ChildWindow"));
+            var saved = doc.SelectNodes("//ChildWindow").Cast<XmlNode>().Select(n => (ChildWindowSaved)serializer.Deserialize(new XmlNodeReader(n))).ToList();
+            var windows = back.ChildWindows.ToList();
+            Assert.Equal(windows.Count, saved.Count);
+            for (int i = 0; i < windows.Count; i++)
+            {
+                EnumJoinTests.BehindLicence(windows[i]);
+                windows[i].RunTypeProp.RestoreData(saved[i]);
+            }
+            Assert.Equal(states, windows.Select(State).ToList());
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using Cal.CalIO;
 using CalAppPlatform;
@@ -16,39 +14,13 @@ namespace CalMAN.Tests
     // WORKFLOW and APPLICATION_SHELL actions run through the action queue on a workflow with the simulated hardware.
     public class WorkflowAgentTests : IDisposable
     {
+        readonly HeadlessUI ui = new HeadlessUI();
         readonly string folder = Path.Combine(Path.GetTempPath(), "WfAgent_" + Guid.NewGuid().ToString("N"));
         readonly ContextManager manager = new ContextManager();
         readonly CalAppContext app;
 
-        // The shell's UI services, headless: each system image is one byte standing for itself; no dialogs.
-        class HeadlessUI : RealProxy
-        {
-            public HeadlessUI() : base(typeof(IUI_Provider)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var c = (IMethodCallMessage)msg;
-                object[] args = c.Args;
-                Type t = ((System.Reflection.MethodInfo)c.MethodBase).ReturnType;
-                object result = t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null;
-                if (c.MethodName == nameof(IUI_Provider.GetDefaultImage))
-                {
-                    args[1] = new[] { (byte)(int)args[0] };
-                    args[2] = args[0].ToString();
-                    result = true;
-                }
-                else if (c.MethodName == nameof(IUI_Provider.ConvertToUI_Image) || c.MethodName == nameof(IUI_Provider.ConvertUI_ImageToBytes))
-                {
-                    result = args[0];
-                }
-                return new ReturnMessage(result, args, args.Length, c.LogicalCallContext, c);
-            }
-        }
-
         public WorkflowAgentTests()
         {
-            UI_Provider.Provider = (IUI_Provider)new HeadlessUI().GetTransparentProxy();
-            CalUISync.Instance.Capture(null);
             Directory.CreateDirectory(folder);
             manager.FindSource(0, ConnectionMethod.HDMI, "");
             manager.FindDisplay(0, ConnectionMethod.USB, "");
@@ -60,6 +32,7 @@ namespace CalMAN.Tests
         {
             app.CurrentWorkflow.Dispose();
             try { Directory.Delete(folder, true); } catch (IOException) { }
+            ui.Dispose();
         }
 
         void Run(string action)

@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Xml;
 using Cal.CalIO;
 using CalAppPlatform;
@@ -15,42 +12,12 @@ namespace CalMAN.Tests
 {
     public class WorkflowTests : IDisposable
     {
+        private readonly HeadlessUI _UI = new HeadlessUI();
         private readonly string _Folder = Path.Combine(Path.GetTempPath(), "CalMAN_WorkflowTests_" + Guid.NewGuid().ToString("N"));
         private readonly CalAppContext _App;
 
-        // The shell's UI services, answered headless: each system image is one byte standing for itself; no dialogs
-        private class HeadlessUI : RealProxy
-        {
-            public HeadlessUI() : base(typeof(IUI_Provider)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                object[] args = call.Args;
-                Type type = ((MethodInfo)call.MethodBase).ReturnType;
-                object result = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-                switch (call.MethodName)
-                {
-                    case nameof(IUI_Provider.GetDefaultImage):
-                        args[1] = new[] { (byte)(int)args[0] };
-                        args[2] = args[0].ToString();
-                        result = true;
-                        break;
-                    case nameof(IUI_Provider.ConvertToUI_Image):
-                    case nameof(IUI_Provider.ConvertUI_ImageToBytes):
-                        result = args[0];
-                        break;
-                }
-                return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
-            }
-        }
-
         public WorkflowTests()
         {
-            if (UI_Provider.Provider == null)
-            {
-                UI_Provider.Provider = (IUI_Provider)new HeadlessUI().GetTransparentProxy();
-            }
             Directory.CreateDirectory(_Folder);
             var config = new ConfigurationManager(_Folder, AppDomain.CurrentDomain.BaseDirectory);
             _App = new CalAppContext(new Bootstrapper(config), new ContextManager(), new LicenseServerStandIn());
@@ -59,6 +26,7 @@ namespace CalMAN.Tests
         public void Dispose()
         {
             try { Directory.Delete(_Folder, true); } catch (IOException) { }
+            _UI.Dispose();
         }
 
         [Fact]

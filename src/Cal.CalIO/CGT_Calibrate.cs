@@ -103,8 +103,7 @@ namespace Cal.CalIO
             {
                 if (DriftTrack && i % DriftInterval == 0)
                 {
-                    IOSteps.ShowStimulus(context, 1, 1, 1);
-                    double white = IOSteps.Read(context).Y;
+                    double white = IOSteps.ShowAndRead(context, 1, 1, 1).Y;
                     firstWhite = i == 0 ? white : firstWhite;
                     scale = white > 0 ? firstWhite / white : 1;
                 }

@@ -54,7 +54,8 @@ namespace Cal.CalIO
 
         public static IEnumerable<InputCubeFormat> InputCubeFormats { get { return _InputCubeFormats; } }
 
-        // Patch-set name -> CSV file name (without extension), for the CSV files beside the displays configuration.
+        // Patch-set name -> CSV file name (without extension), for the CSV files beside the displays configuration (the
+        // program's Config folder: Hybrid_5, Lightning_LUT, Matrix_LUT, MatrixRamp ship there).
         public Dictionary<string, string> CGTPatchSets
         {
             get
@@ -69,6 +70,9 @@ namespace Cal.CalIO
                         sets[name] = name;
                     }
                 }
+                // CubeCalibrationTypes.Lighting_LUT: the other spelling of Lightning_LUT.
+                if (sets.ContainsKey("Lightning_LUT") && !sets.ContainsKey("Lighting_LUT"))
+                    sets["Lighting_LUT"] = sets["Lightning_LUT"];
                 return sets;
             }
         }

@@ -1,17 +1,13 @@
 using System;
 using System.Linq;
 using System.Threading;
-using CalAppPlatform;
 
 namespace Cal.CalIO
 {
     // A context command queued for one or more contexts, with an optional completion callback.
-    public class ContextIOCommand : ICalCommand
+    public class ContextIOCommand : CalCommandBase
     {
-        readonly SendOrPostCallback callback;
-        readonly object callbackState;
         readonly int[] generations;
-        int finished;
 
         public ContextIOCommand(CalContextCommand command, CalContext context)
             : this(command, new[] { context }, null, null)
@@ -39,6 +35,7 @@ namespace Cal.CalIO
         }
 
         ContextIOCommand(CalContextCommand command, CalContext[] contexts, SendOrPostCallback callback, object state)
+            : base(callback, state)
         {
             if (command == null)
             {
@@ -47,84 +44,44 @@ namespace Cal.CalIO
             Command = command;
             Contexts = (contexts ?? new CalContext[0]).Where(c => c != null).ToArray();
             generations = Contexts.Select(c => c.CancelGeneration).ToArray();
-            this.callback = callback;
-            callbackState = state;
-            WaitHandle = new ManualResetEvent(false);
-            IsLastCommand = CalCommandOrderPosition.Last;
         }
 
         public CalContextCommand Command { get; private set; }
         public CalContext[] Contexts { get; private set; }
-        public CalCommandOrderPosition IsLastCommand { get; set; }
-        public ManualResetEvent WaitHandle { get; private set; }
-        // The error the command ended with, if any.
-        public Exception Error { get; private set; }
         public bool WasCancelled { get; private set; }
 
-        public bool IsFor(CalContext context)
+        public override bool IsFor(CalContext context)
         {
             return Contexts.Contains(context);
         }
 
-        public void Run()
+        protected override void Execute()
         {
-            try
+            for (int i = 0; i < Contexts.Length; i++)
             {
-                for (int i = 0; i < Contexts.Length; i++)
+                CalContext ctx = Contexts[i];
+                if (ctx.CancelGeneration != generations[i])
                 {
-                    CalContext ctx = Contexts[i];
-                    if (ctx.CancelGeneration != generations[i])
-                    {
-                        WasCancelled = true;
-                        continue;
-                    }
-                    ctx.BeginIO();
-                    try
-                    {
-                        Command.Run(ctx);
-                        WasCancelled |= ctx.IOCancled;
-                    }
-                    finally
-                    {
-                        ctx.EndIO(IsLastCommand == CalCommandOrderPosition.Last);
-                    }
+                    WasCancelled = true;
+                    continue;
                 }
-            }
-            catch (Exception e)
-            {
-                Error = e;
-                AppLogger.WriteExceptionMessage(e);
-            }
-            finally
-            {
-                Finish(true);
-            }
-        }
-
-        public void Drop()
-        {
-            WasCancelled = true;
-            Finish(false);
-        }
-
-        void Finish(bool ran)
-        {
-            if (Interlocked.Exchange(ref finished, 1) == 1)
-            {
-                return;
-            }
-            if (ran && callback != null)
-            {
+                ctx.BeginIO();
                 try
                 {
-                    callback(callbackState);
+                    Command.Run(ctx);
+                    WasCancelled |= ctx.IOCancled;
                 }
-                catch (Exception e)
+                finally
                 {
-                    AppLogger.WriteExceptionMessage(e);
+                    ctx.EndIO(IsLastCommand == CalCommandOrderPosition.Last);
                 }
             }
-            WaitHandle.Set();
+        }
+
+        public override void Drop()
+        {
+            WasCancelled = true;
+            base.Drop();
         }
     }
 }

@@ -48,7 +48,16 @@ namespace Cal.CalIO
                     if (!driversLoaded)
                     {
                         driversLoaded = true;
-                        foreach (Type t in typeof(ContextManager).Assembly.GetTypes().Where(t => typeof(IDeviceDriver).IsAssignableFrom(t)
+                        Type[] types;
+                        try
+                        {
+                            types = typeof(ContextManager).Assembly.GetTypes();
+                        }
+                        catch (System.Reflection.ReflectionTypeLoadException exc)
+                        {
+                            types = exc.Types.Where(t => t != null).ToArray(); // the types that load (some need WPF, absent under Mono)
+                        }
+                        foreach (Type t in types.Where(t => typeof(IDeviceDriver).IsAssignableFrom(t)
                             && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null))
                         {
                             drivers.Add((IDeviceDriver)Activator.CreateInstance(t));

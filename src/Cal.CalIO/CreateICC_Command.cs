@@ -30,12 +30,7 @@ namespace Cal.CalIO
         protected internal override void Execute(CalContext context)
         {
             bool table = context.Options != null && context.Options.UI_Options != null && context.Options.UI_Options.ICC_Type == ICC_Types.TABLE;
-            Func<double, double, double, double[]> read = (r, g, b) =>
-            {
-                IOSteps.ShowStimulus(context, r, g, b);
-                MeterReading m = IOSteps.Read(context);
-                return new[] { m.X, m.Y, m.Z };
-            };
+            Func<double, double, double, double[]> read = (r, g, b) => IOSteps.ShowAndReadXYZ(context, r, g, b);
             double[] black = read(0, 0, 0);
             double[] white = read(1, 1, 1);
             double[][] prim = { read(1, 0, 0), read(0, 1, 0), read(0, 0, 1) };

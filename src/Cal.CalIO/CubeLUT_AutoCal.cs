@@ -31,7 +31,7 @@ namespace Cal.CalIO
             {
                 disp.Display.Reset3D();
             }
-            double[] black = Read(context, 0, 0, 0);
+            double[] black = IOSteps.ShowAndReadXYZ(context, 0, 0, 0);
             double[][][] ramps = new double[3][][];
             for (int c = 0; c < 3; c++)
             {
@@ -41,7 +41,7 @@ namespace Cal.CalIO
                 {
                     double[] rgb = new double[3];
                     rgb[c] = i / (double)(RampSteps - 1);
-                    ramps[c][i] = Read(context, rgb[0], rgb[1], rgb[2]);
+                    ramps[c][i] = IOSteps.ShowAndReadXYZ(context, rgb[0], rgb[1], rgb[2]);
                 }
             }
             IOSteps.ShowBlack(context);
@@ -89,13 +89,6 @@ namespace Cal.CalIO
                 disp.Cube_LUT.SetNodes(n, nodes, "AutoCal");
                 disp.Display.Write3DLUT();
             }
-        }
-
-        static double[] Read(CalContext ctx, double r, double g, double b)
-        {
-            IOSteps.ShowStimulus(ctx, r, g, b);
-            MeterReading m = IOSteps.Read(ctx);
-            return new[] { m.X, m.Y, m.Z };
         }
 
         // The drive (0..1) whose measured channel output is the linear value, between the ramp steps.

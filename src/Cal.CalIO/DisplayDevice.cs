@@ -11,11 +11,14 @@ namespace Cal.CalIO
         readonly List<DynamicControl> controls = new List<DynamicControl>();
         readonly List<DatapointSetDescription> pointSets = new List<DatapointSetDescription>();
         DatapointSetDescription dataPoints;
+        // The 3D LUT size of the hardware: a loaded LUT of another size is replaced by an identity of this size on reset.
+        readonly int nativeCubeSize;
 
         protected DisplayDevice(CMS_ControlTypes cmsType, int cubeSize)
         {
             ActiveGrayscaleLUT = new GrayscaleLUT();
             Pre1DLUT = new GrayscaleLUT();
+            nativeCubeSize = cubeSize;
             Cube_LUT = new CubeLUT_Control(cubeSize);
             CMS = new CMS_Controls(cmsType);
             Pattern3DLUT = new PatternAdaptive3D_Spline(cubeSize);
@@ -195,7 +198,7 @@ namespace Cal.CalIO
 
         public bool Reset3D()
         {
-            Cube_LUT.Reset(Cube_LUT.Size);
+            Cube_LUT.Reset(nativeCubeSize);
             Write3DLUT();
             return true;
         }

@@ -23,6 +23,8 @@ namespace Cal.CalIO
                 Address = address,
                 DisplayInfo = display.Manufacturer + " " + display.Model
             };
+            // The program profiles the display itself (CreateICC_Command) when the colour engine makes no ICC profile for it.
+            LEGACY_ICC = !display.CGTCommands.Any(c => c.Command != null && c.Command.Contains("/iccprofile"));
         }
 
         public DisplayDevice Display { get; private set; }

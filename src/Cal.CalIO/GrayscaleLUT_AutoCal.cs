@@ -38,8 +38,7 @@ namespace Cal.CalIO
             bool video = opt.IsVideoLevels;
             var points = disp.ActiveGrayscaleLUT.LUT.Values.Select(p => new { Point = p, Stimulus = video ? (p.BitLevel - 16) / 219.0 : p.BitLevel / 255.0 })
                 .Where(p => p.Stimulus > 0 && p.Stimulus <= 1).OrderByDescending(p => p.Stimulus).ToList();
-            IOSteps.ShowStimulus(context, 0, 0, 0);
-            double blackY = IOSteps.Read(context).Y;
+            double blackY = IOSteps.ShowAndRead(context, 0, 0, 0).Y;
             double whiteY = double.NaN;
             MaxError = 0;
             foreach (var p in points)
@@ -52,8 +51,7 @@ namespace Cal.CalIO
                 double error = double.NaN;
                 for (int i = 0; i < MaxIterations && !context.IOCancled; i++)
                 {
-                    IOSteps.ShowStimulus(context, p.Stimulus, p.Stimulus, p.Stimulus);
-                    r = IOSteps.Read(context);
+                    r = IOSteps.ShowAndRead(context, p.Stimulus, p.Stimulus, p.Stimulus);
                     double[] m = Matrix3.Multiply(toRgb, new[] { r.X, r.Y, r.Z });
                     // The top point: the brightest gray of the target white the channels can give; below it, the gamma formula.
                     double t = double.IsNaN(whiteY) ? m.Min() : opt.GammaController.GetTargetY(p.Stimulus, whiteY, blackY);
@@ -75,8 +73,7 @@ namespace Cal.CalIO
                 }
                 if (double.IsNaN(whiteY))
                 {
-                    IOSteps.ShowStimulus(context, p.Stimulus, p.Stimulus, p.Stimulus);
-                    r = IOSteps.Read(context);
+                    r = IOSteps.ShowAndRead(context, p.Stimulus, p.Stimulus, p.Stimulus);
                     whiteY = r.Y;
                 }
                 MaxError = Math.Max(MaxError, error);
@@ -94,12 +91,7 @@ namespace Cal.CalIO
 
         void Store(double stimulus, MeterReading r)
         {
-            MeasureDataPoint p = dataSet?.Measurements.FirstOrDefault(m => IOSteps.ColorClass(m) == 'W' && Math.Abs(m.StimulusPercent - stimulus) < 1e-3);
-            if (p != null)
-            {
-                dataSet.PatternCursor = p.PatternIndex;
-                dataSet.SetMeasurement(p.PatternIndex, r);
-            }
+            IOSteps.StoreReading(dataSet, r, m => IOSteps.ColorClass(m) == 'W' && Math.Abs(m.StimulusPercent - stimulus) < 1e-3);
         }
     }
 }

@@ -62,6 +62,19 @@ namespace Cal.CalIO
             ShowStimulus(ctx, 0, 0, 0);
         }
 
+        // Shows the stimulus and reads it (as XYZ: ShowAndReadXYZ).
+        public static MeterReading ShowAndRead(CalContext ctx, double r, double g, double b)
+        {
+            ShowStimulus(ctx, r, g, b);
+            return Read(ctx);
+        }
+
+        public static double[] ShowAndReadXYZ(CalContext ctx, double r, double g, double b)
+        {
+            MeterReading m = ShowAndRead(ctx, r, g, b);
+            return new[] { m.X, m.Y, m.Z };
+        }
+
         public static MeterReading Read(CalContext ctx)
         {
             MeterHardwareResponse meter = ctx.MeterResponse;
@@ -72,6 +85,17 @@ namespace Cal.CalIO
             lock (IOManager.Instance.HardwareLock)
             {
                 return meter.Meter.Measure();
+            }
+        }
+
+        // Stores the reading at the first point of the set that matches, with the cursor moved there (nothing without one).
+        public static void StoreReading(CalDataSet set, MeterReading r, Func<MeasureDataPoint, bool> match)
+        {
+            MeasureDataPoint p = r == null || set == null ? null : set.Measurements.FirstOrDefault(match);
+            if (p != null)
+            {
+                set.PatternCursor = p.PatternIndex;
+                set.SetMeasurement(p.PatternIndex, r);
             }
         }
 

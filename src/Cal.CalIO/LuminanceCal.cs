@@ -49,8 +49,7 @@ namespace Cal.CalIO
                 {
                     dataSet.PatternCursor = white.PatternIndex;
                 }
-                IOSteps.ShowStimulus(context, 1, 1, 1);
-                r = IOSteps.Read(context);
+                r = IOSteps.ShowAndRead(context, 1, 1, 1);
                 FinalY = r.Y;
                 if (Math.Abs(LightnessError(r.Y)) <= deltaE)
                 {

@@ -267,8 +267,7 @@ namespace Cal.CalIO
                 MeterReading r;
                 if (!read.TryGetValue(i, out r))
                 {
-                    IOSteps.ShowStimulus(ctx, levels[i], levels[i], levels[i]);
-                    read[i] = r = IOSteps.Read(ctx);
+                    read[i] = r = IOSteps.ShowAndRead(ctx, levels[i], levels[i], levels[i]);
                     PointsRead++;
                 }
                 return r.Y;

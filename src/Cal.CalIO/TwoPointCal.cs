@@ -72,7 +72,7 @@ namespace Cal.CalIO
 
         MeterReading Balance(CalContext ctx, double level, DynamicControl[] controls, double[,] toRgb, double[] white, Action<double> report)
         {
-            MeterReading r = Read(ctx, level);
+            MeterReading r = IOSteps.ShowAndRead(ctx, level, level, level);
             for (int i = 0; i < MaxIterations && !ctx.IOCancled; i++)
             {
                 double[] e = Error(r, toRgb, white);
@@ -89,7 +89,7 @@ namespace Cal.CalIO
                     double keep = controls[c].Value;
                     double step = (controls[c].Max - controls[c].Min) * 0.02 * (keep + 1 > controls[c].Max ? -1 : 1);
                     Set(controls[c], keep + step);
-                    double[] e2 = Error(Read(ctx, level), toRgb, white);
+                    double[] e2 = Error(IOSteps.ShowAndRead(ctx, level, level, level), toRgb, white);
                     Set(controls[c], keep);
                     j[0, c] = (e2[0] - e[0]) / step;
                     j[1, c] = (e2[1] - e[1]) / step;
@@ -103,16 +103,10 @@ namespace Cal.CalIO
                 double d1 = -(-j[1, 0] * e[0] + j[0, 0] * e[1]) / det;
                 Set(controls[0], controls[0].Value + d0);
                 Set(controls[1], controls[1].Value + d1);
-                r = Read(ctx, level);
+                r = IOSteps.ShowAndRead(ctx, level, level, level);
             }
             report(ChromaDeltaE(r, white));
             return r;
-        }
-
-        static MeterReading Read(CalContext ctx, double level)
-        {
-            IOSteps.ShowStimulus(ctx, level, level, level);
-            return IOSteps.Read(ctx);
         }
 
         static void Set(DynamicControl c, double v)
@@ -142,13 +136,7 @@ namespace Cal.CalIO
 
         void Store(double level, MeterReading r)
         {
-            MeasureDataPoint p = r == null || dataSet == null ? null
-                : dataSet.Measurements.FirstOrDefault(m => IOSteps.ColorClass(m) == 'W' && Math.Abs(m.StimulusPercent - level) < 1e-6);
-            if (p != null)
-            {
-                dataSet.PatternCursor = p.PatternIndex;
-                dataSet.SetMeasurement(p.PatternIndex, r);
-            }
+            IOSteps.StoreReading(dataSet, r, m => IOSteps.ColorClass(m) == 'W' && Math.Abs(m.StimulusPercent - level) < 1e-6);
         }
 
         static double[] Xyz(double x, double y)

@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace CalAppPlatform
@@ -35,9 +37,19 @@ namespace CalAppPlatform
             if (callback == null)
                 return;
             if (IsOnUIThread)
+            {
                 callback(null);
-            else
+                return;
+            }
+            try
+            {
                 uiContext.Send(callback, null);
+            }
+            catch (TargetInvocationException exc) when (exc.InnerException != null)
+            {
+                // Mono's WinForms context wraps what the callback threw: the caller gets the callback's own exception.
+                ExceptionDispatchInfo.Capture(exc.InnerException).Throw();
+            }
         }
 
         // Queues the callback on the UI thread without waiting.

@@ -74,7 +74,8 @@ namespace CalMAN_Workflow
             XMax = axis?.X?.Max ?? (cie != null ? 0.8 : (double?)null);
             YMin = axis?.Y?.Min ?? (cie != null ? 0.0 : (double?)null);
             YMax = axis?.Y?.Max ?? (cie != null ? 0.8 : (double?)null);
-            Background = cie != null && window is CIE_ChartWindow cw && cw.CIEBackground.EffectiveCheck ? cie.BackgroundImage : null;
+            // The view-model draws its background (locus, target gamut, white) whatever the Background box says.
+            Background = cie?.BackgroundImage;
             Invalidate();
         }
 

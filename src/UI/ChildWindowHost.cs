@@ -74,7 +74,9 @@ namespace CalMAN_Workflow
             bool design = page.IsDesignMode;
             header.Visible = design;
             grip.Visible = design && !Window.BaseProps.IsLocked;
-            header.Text = Window.ElementName;
+            // The chart title, else (no title, or only the no-sub-type text "NA") the window's name.
+            bool untitled = string.IsNullOrEmpty(Window.ChartTitle) || Window.ChartTitle == CalAppPlatform.Localizer.LOC(ChartSubType.NOSUBTYPE.ToString());
+            header.Text = untitled ? Window.ElementName : Window.ChartTitle;
             ILogicComponent visible = Window.VisibilityProp?.Statement;
             Visible = design || visible == null || visible.IsTrue;
         }

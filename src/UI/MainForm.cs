@@ -32,6 +32,7 @@ namespace CalMAN_Workflow
         public MainForm(CalAppContext appContext)
         {
             AppContext = appContext;
+            OfferedValuesConverter.Register();
             Text = "CalMAN";
             Size = new Size(1280, 800);
             WorkflowTree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
@@ -114,7 +115,8 @@ namespace CalMAN_Workflow
             var item = new ToolStripMenuItem(text);
             foreach (ChildWindowTypes type in Enum.GetValues(typeof(ChildWindowTypes)).Cast<ChildWindowTypes>().Distinct())
             {
-                item.DropDownItems.Add(type.ToString(), null, (s, e) => AddChildWindow(type, at));
+                // One entry per value (aliases share it), named from the string table.
+                item.DropDownItems.Add(Localizer.LOC(type.ToString()), null, (s, e) => AddChildWindow(type, at));
             }
             return item;
         }
@@ -367,6 +369,17 @@ namespace CalMAN_Workflow
             if (properties != null)
             {
                 propertiesPanel.Controls.Add(new Label { Text = element.ToString(), AutoSize = true, Font = new Font(Font, FontStyle.Bold) });
+                if (element is ChildWindow window)
+                {
+                    // The window's title (its design-mode header and, with ShowTitle, its chart title).
+                    var title = new TextBox { Width = 320 };
+                    ChildWindowViews.Follow(window, title, () => { if (!title.Focused) title.Text = window.ChartTitle ?? string.Empty; });
+                    EventHandler commit = (s, e) => { if (title.Text.Trim().Length > 0) window.ChartTitle = title.Text.Trim(); };
+                    title.Leave += commit;
+                    title.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) commit(s, e); };
+                    propertiesPanel.Controls.Add(new Label { Text = "Title", AutoSize = true });
+                    propertiesPanel.Controls.Add(title);
+                }
                 foreach (PropertiesControlVM property in properties.OrderBy(p => p.DisplayOrder))
                 {
                     propertiesPanel.Controls.Add(new Label { Text = property.GetType().Name, AutoSize = true });

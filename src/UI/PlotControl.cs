@@ -178,6 +178,11 @@ namespace CalMAN_Workflow
                 {
                     g.FillEllipse(b, screen[i].Value.X - 3, screen[i].Value.Y - 3, 6, 6);
                 }
+                if (Background != null)
+                {
+                    // a dark ring keeps light points visible on a light background image
+                    g.DrawEllipse(Pens.Black, screen[i].Value.X - 4, screen[i].Value.Y - 4, 8, 8);
+                }
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace CalAppPlatform.Events
 {
@@ -34,7 +36,17 @@ namespace CalAppPlatform.Events
             lock (sync)
                 targets = handlers.Where(h => h.Key.IsInstanceOfType(message)).Select(h => h.Value).ToList();
             foreach (var target in targets)
-                target.DynamicInvoke(message);
+            {
+                try
+                {
+                    target.DynamicInvoke(message);
+                }
+                catch (TargetInvocationException exc) when (exc.InnerException != null)
+                {
+                    // the handler's own exception, not the reflection wrapper
+                    ExceptionDispatchInfo.Capture(exc.InnerException).Throw();
+                }
+            }
         }
     }
 }

@@ -1,0 +1,75 @@
+using System;
+using System.Threading;
+using CalAppPlatform;
+
+namespace Cal.CalIO
+{
+    // The queue side of a command: its order position, the wait handle, the error it ended with and the completion
+    // callback, called once after the command ran (never when it was dropped).
+    public abstract class CalCommandBase : ICalCommand
+    {
+        readonly SendOrPostCallback callback;
+        readonly object callbackState;
+        int finished;
+
+        protected CalCommandBase(SendOrPostCallback callback, object state)
+        {
+            this.callback = callback;
+            callbackState = state;
+            WaitHandle = new ManualResetEvent(false);
+            IsLastCommand = CalCommandOrderPosition.Last;
+        }
+
+        public CalCommandOrderPosition IsLastCommand { get; set; }
+        public ManualResetEvent WaitHandle { get; private set; }
+        // The error the command ended with, if any.
+        public Exception Error { get; private set; }
+
+        public abstract bool IsFor(CalContext context);
+
+        // The command's own work, on the IO thread.
+        protected abstract void Execute();
+
+        public void Run()
+        {
+            try
+            {
+                Execute();
+            }
+            catch (Exception e)
+            {
+                Error = e;
+                AppLogger.WriteExceptionMessage(e);
+            }
+            finally
+            {
+                Finish(true);
+            }
+        }
+
+        public virtual void Drop()
+        {
+            Finish(false);
+        }
+
+        void Finish(bool ran)
+        {
+            if (Interlocked.Exchange(ref finished, 1) == 1)
+            {
+                return;
+            }
+            if (ran && callback != null)
+            {
+                try
+                {
+                    callback(callbackState);
+                }
+                catch (Exception e)
+                {
+                    AppLogger.WriteExceptionMessage(e);
+                }
+            }
+            WaitHandle.Set();
+        }
+    }
+}

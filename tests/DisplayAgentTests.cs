@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Cal.CalIO;
+using Cal.CalIO.Simulation;
+using CalAppPlatform;
+using CalMAN.Stubs;
+using CalMAN_Workflow;
+using Xunit;
+
+namespace CalMAN.Tests
+{
+    // DISPLAYACTION and DATASET commands through the app action queue on the simulated devices, and the grayscale and gamut
+    // auto-cals behind the (unlicensed) AutoCal check.
+    public class DisplayAgentTests : IDisposable
+    {
+        readonly HeadlessUI ui = new HeadlessUI();
+        readonly string folder = Path.Combine(Path.GetTempPath(), "DisplayAgent_" + Guid.NewGuid().ToString("N"));
+        readonly ContextManager manager = new ContextManager();
+        readonly CalAppContext app;
+        readonly CalContext ctx;
+        readonly DisplayHardwareResponse display;
+
+        public DisplayAgentTests()
+        {
+            Directory.CreateDirectory(folder);
+            manager.GetMetersSerial(0, 0);
+            manager.FindSource(0, ConnectionMethod.HDMI, "");
+            display = manager.FindDisplay(0, ConnectionMethod.USB, "");
+            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
+            ctx = manager.GetNewContext(new OptionsMaster("Display agent"));
+            ctx.SourceResponse.HDRMetaDataMode = HDRMetadataModes.Off;
+            Assert.True(new Reset_Full(display).DoExecutePublic());
+        }
+
+        public void Dispose()
+        {
+            SimulatedDisplayModel.Bench.Gamma = 2.2;
+            new Reset_Full(display).DoExecutePublic();
+            manager.RemoveContext(ctx);
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+            ui.Dispose();
+        }
+
+        void Act(string action)
+        {
+            using (var done = new ManualResetEvent(false))
+            {
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction(action, new AppActionContainer(), app, ctx, o => done.Set()));
+                Assert.True(done.WaitOne(60000), action);
+            }
+        }
+
+        void Run(CalContextCommand command)
+        {
+            var io = new ContextIOCommand(command, ctx);
+            IOManager.Instance.EnqueueSyncCommand(io);
+            Assert.True(io.WaitHandle.WaitOne(60000));
+            Assert.Null(io.Error);
+        }
+
+        double Average_dE(RunType runType, CalDataSet set)
+        {
+            set.ClearData();
+            Run(new MeterCommand(runType, MeterCommandTypes.READDATA));
+            return set.Measurements.Where(p => p.IsSet && p.StimulusPercent > 0.05).Average(p => p.dE2000);
+        }
+
+        DynamicControl Control(string key)
+        {
+            return display.AvailableControls.First(c => c.Key == key);
+        }
+
+        [Fact]
+        public void DisplayActions_WriteControlsLutsAndConfig_ThenResetRestoresDisplay()
+        {
+            Act("DISPLAYACTION.SetDDC(Contrast, 40)");
+            Assert.Equal(40, SimulatedDisplayModel.Bench.Contrast);
+            Assert.True(Control("Contrast").IsDirty);
+            Act("DISPLAYACTION.COMMITDISPLAYCONTROLS");
+            Assert.False(Control("Contrast").IsDirty);
+            Act("DISPLAYACTION.SET_ABSOLUTE_BRIGHTNESS(0, 30, 60.4)");
+            Assert.Equal(50, Control(display.LuminanceKey).Value, 6);
+
+            // A loaded 3D LUT of another size; the reset gives the hardware's own identity cube back.
+            int size = display.Cube_LUT.Size;
+            string cube = Path.Combine(folder, "invert.cube");
+            File.WriteAllLines(cube, new[] { "LUT_3D_SIZE 2" }.Concat(Enumerable.Range(0, 8).Select(n => (1 - n % 2) + " " + (1 - n / 2 % 2) + " " + (1 - n / 4))));
+            Act("DISPLAYACTION.LOAD_3D(" + cube + ")");
+            Assert.False(display.Cube_LUT.IsIdentity);
+            Act("DISPLAYACTION.RESET_3D");
+            Assert.True(display.Cube_LUT.IsIdentity);
+            Assert.Equal(size, display.Cube_LUT.Size);
+
+            Act("DISPLAYACTION.SPIKE_1D_LUT(anchor)");
+            GrayscaleLUTPoint mid = display.ActiveGrayscaleLUT.LUT.Values.ElementAt((display.ActiveGrayscaleLUT.LUT.Count - 1) / 2);
+            Assert.Equal(new[] { mid.RGB_Info.Max, mid.RGB_Info.Min, mid.RGB_Info.Max }, new[] { mid.Red, mid.Green, mid.Blue });
+            Act("DISPLAYACTION.SaveConfig(" + folder + ", saved)");
+            string saved = Directory.GetFiles(folder, "saved_*.ccex").Single();
+
+            Act("DISPLAYACTION.FullReset");
+            Assert.Equal(50, SimulatedDisplayModel.Bench.Contrast);
+            Assert.Equal(mid.RGB_Info.Default, mid.Red);
+            Act("DISPLAYACTION.RestoreConfig(" + saved + ")");
+            Assert.Equal(40, Control("Contrast").Value);
+            Assert.Equal(mid.RGB_Info.Max, mid.Blue);
+
+            Act("DATASET.Clear");
+            Assert.DoesNotContain(ctx.Data.GrayScaleData.Measurements, p => p.IsSet);
+        }
+
+        [Fact]
+        public void GrayscaleAutoCal_BalancesEveryLutPointToTarget_AndStaysBehindLicence()
+        {
+            Control("BlueGain").Value = 85;
+            Control("RedOffset").Value = 4;
+            SimulatedDisplayModel.Bench.Gamma = 2.4;
+            double before = Average_dE(RunType.GRAYSCALE, ctx.Data.GrayScaleData);
+            Assert.True(before > 3, "the display starts off target: " + before);
+
+            // Unlicensed: the action asks for the grayscale part and gets no command.
+            Act("DISPLAYACTION.SETALLGRAYSCALE(true, true)");
+            Assert.Equal(before, Average_dE(RunType.GRAYSCALE, ctx.Data.GrayScaleData), 6);
+
+            var calibrate = new GrayscaleLUT_AutoCal(display, ctx.Data.GrayScaleData, ctx.Options);
+            Run(calibrate);
+            Assert.True(calibrate.MaxError < 0.01);
+            double after = Average_dE(RunType.GRAYSCALE, ctx.Data.GrayScaleData);
+            Assert.True(after < 0.3, "after the AutoCal: " + after);
+            MeasureDataPoint half = ctx.Data.GrayScaleData.Measurements.First(p => p.StimulusPercent >= 0.5);
+            Assert.Equal(2.2, half.GammaPoint, 1);
+        }
+
+        [Fact]
+        public void GamutAutoCal_BringsPrimariesBackThroughCms()
+        {
+            display.CMS.RedControl.Hue = 20;
+            display.CMS.GreenControl.Saturation = -30;
+            CalDataSet gamut = ctx.Data.GamutData;
+            Assert.True(Average_dE(RunType.GAMUT, gamut) > 2);
+
+            Run(new CMS_AutoCal(display, gamut, ctx.Options));
+            Assert.All(gamut.Measurements.Where(p => p.IsSet), p => Assert.True(p.dE2000 < 0.5, p.RedStimulus + "," + p.GreenStimulus + "," + p.BlueStimulus + ": " + p.dE2000));
+            Assert.True(Average_dE(RunType.GAMUT, gamut) < 0.1);
+        }
+    }
+}
