@@ -69,9 +69,20 @@ namespace CalWinCOM
             return true;
         }
 
+        // A PQ patch set fitted to the display: the patches (PQ signals) are spread over the signal range up to the PQ code of
+        // the display's measured peak (the largest Y of the results CSV of a Matrix_LUT read), where signals above it add nothing.
         public bool GenerateMDFF_PQ(string csvFile, string mdffFile, string lchvFile)
         {
-            throw new NotImplementedException("PQ-optimised patch sets need the CGT engine's LCHV analysis, which the stand-in lacks.");
+            if (!File.Exists(lchvFile) || !GenerateMDFF(csvFile, mdffFile))
+                return false;
+            double peak = File.ReadAllLines(lchvFile).Skip(1).Select(l => Numbers(l.Split(','))).Where(v => v.Length >= 6).Select(v => v[4]).DefaultIfEmpty(0).Max();
+            if (peak <= 0)
+                return false;
+            double code = Formulas.PQ_FromLuminance(peak);
+            var patches = ReadMDFF(mdffFile).Select(p => p.Take(3).Select(v => v * code).ToArray())
+                .GroupBy(p => string.Join(" ", p.Select(v => v.ToString("0.######", C)))).Select(g => g.First());
+            WriteMDFF(mdffFile, patches, dataRange);
+            return true;
         }
 
         public bool SetCGTCommand(string cgtCommand)

@@ -109,6 +109,13 @@ namespace CalMAN.Tests
 
             Run("DATASET.AddCustomColorSet(Matrix_LUT, FullRange)");
             Assert.Equal(45, app.ConfigManager.ColorSets.Single(c => c.Name == "Matrix_LUT").Patches.Count());
+
+            // PQ optimised: the patches are fitted under the PQ code of the peak the validation read measured.
+            Run("DISPLAYACTION.CreateValidation(Matrix_LUT, true, true)");
+            ctx.DisplayResponse.PatchsetPQOptimization = true;
+            Run("DATASET.AddCustomColorSet(Matrix_LUT, FullRange)");
+            double top = app.ConfigManager.ColorSets.Single(c => c.Name == "Matrix_LUT").Patches.Max(p => p.Max());
+            Assert.InRange(top, 0.45, 0.6);
         }
     }
 }
