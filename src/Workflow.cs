@@ -299,22 +299,6 @@ namespace CalMAN_Workflow
             OnWorkflowReordred();
             return category;
         }
-
-        public bool RemoveCategory(LayoutCategory category)
-        {
-            if (_LayoutCategories.Count <= 1 || !_LayoutCategories.Contains(category)) return false;
-
-            int index = _LayoutCategories.IndexOf(category);
-            _LayoutCategories.Remove(category);
-            RemoveChildComponentEvents(category, false);
-            if (category == _SelectedCategory)
-            {
-                SelectedCategory = _LayoutCategories[Math.Min(index, _LayoutCategories.Count - 1)];
-            }
-            OnWorkflowReordred();
-            category.Dispose();
-            return true;
-        }
         #endregion
 
         #region Navigation

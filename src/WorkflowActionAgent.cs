@@ -976,7 +976,8 @@ namespace CalMAN_Workflow
             return true;
         }
 
-        // Saves a workflow image as a file of the chosen type: the shell's System.Drawing image with its encoder, else the WPF image.
+        // Saves a workflow image as a file of the chosen type: the shell's System.Drawing image with its encoder, else the WPF image
+        // (a method of its own: Mono has no WPF, and a method naming WPF types fails as a whole when it is first run).
         private static void SaveWorkflowImageAsFile(WorkflowImage img, Preferences.SaveImageTypeOptions saveOption, string savePath, string fileName)
         {
             if (img.NativeImage is Image drawingImage)

@@ -1,11 +1,11 @@
+// Stand-in for RoboHelp's context-sensitive help API (an outside library): opens the help (the loader setting "HelpURL")
+// in the system's browser, at the topic's anchor for a context call.
 using System;
 using System.Diagnostics;
 using System.IO;
 
 namespace RoboHelpAPI
 {
-    // Stand-in for RoboHelp's context-sensitive help API (an outside library): opens the help (the loader setting "HelpURL")
-    // in the system's browser, at the topic's anchor for a context call.
     public class CSH_API
     {
         // WinHelp-style commands Cal_Help sends.

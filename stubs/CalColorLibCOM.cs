@@ -1,3 +1,10 @@
+// Stand-in for the CGT colour engine (CalColorLibCOM, an outside COM library). It reads MDFF files (patches, and for a
+// calibration their measured XYZ), fits a plain display model (a 3x3 matrix from linear RGB to XYZ plus black, and the
+// grayscale tone response) and writes what its callers push to the display: a 3D LUT (.3dl/.cube), a 1D LUT (.1dl),
+// a pre-matrix-post LUT (.pmp), an ICC profile (.icc/.icm) or a CSV of measured and target results. Targets come from
+// the command line it was given: "/supermatrix <gamut>" (Rec709, sRGB, DCI_P3, P3_D65, BT2020), "/supergamma <exponent>",
+// "/3dlut <size>", "/limited". Given a 3D LUT (.3dl/.cube) instead of an MDFF, it retargets that LUT to the command's size.
+// MDFF text: "MDFF 1", "DataRange <1 full|2 SMPTE|3 SMPTE+>", then one line per patch "R G B [X Y Z]" (stimulus 0..1).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,13 +15,6 @@ using Cal.CalIO;
 
 namespace CalWinCOM
 {
-    // Stand-in for the CGT colour engine (CalColorLibCOM, an outside COM library). It reads MDFF files (patches, and for a
-    // calibration their measured XYZ), fits a plain display model (a 3x3 matrix from linear RGB to XYZ plus black, and the
-    // grayscale tone response) and writes what its callers push to the display: a 3D LUT (.3dl/.cube), a 1D LUT (.1dl),
-    // a pre-matrix-post LUT (.pmp), an ICC profile (.icc/.icm) or a CSV of measured and target results. Targets come from
-    // the command line it was given: "/supermatrix <gamut>" (Rec709, sRGB, DCI_P3, P3_D65, BT2020), "/supergamma <exponent>",
-    // "/3dlut <size>", "/limited". Given a 3D LUT (.3dl/.cube) instead of an MDFF, it retargets that LUT to the command's size.
-    // MDFF text: "MDFF 1", "DataRange <1 full|2 SMPTE|3 SMPTE+>", then one line per patch "R G B [X Y Z]" (stimulus 0..1).
     public class CalColorLibCOM
     {
         // The EOTFs the engine calibrates to, by GammaFormulas value; a display's CGT commands name one of them.

@@ -1,3 +1,9 @@
+// Stand-in for the web endpoints (an outside service): the link shortener, telemetry and binary upload, on
+// http://127.0.0.1:<port>/ for tries and tests. Point the settings at it: ShortLinkEndpoint = Url + "shortlink",
+// TelemetryEndpoint = Url + "telemetry", UploadEndpoint = Url + "upload".
+//   POST /shortlink {"longUrl": u}  -> {"shortUrl": Url + "s/" + the first 10 characters of u's SHA-256 (base 32)}
+//   GET  /s/<code>                  -> 302 to the long URL it was made from
+//   POST /telemetry?event=..., POST /upload/<name> -> kept in Received, answered "OK"
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,12 +17,6 @@ using Newtonsoft.Json.Linq;
 
 namespace CalMAN.Stubs
 {
-    // Stand-in for the web endpoints (an outside service): the link shortener, telemetry and binary upload, on
-    // http://127.0.0.1:<port>/ for tries and tests. Point the settings at it: ShortLinkEndpoint = Url + "shortlink",
-    // TelemetryEndpoint = Url + "telemetry", UploadEndpoint = Url + "upload".
-    //   POST /shortlink {"longUrl": u}  -> {"shortUrl": Url + "s/" + the first 10 characters of u's SHA-256 (base 32)}
-    //   GET  /s/<code>                  -> 302 to the long URL it was made from
-    //   POST /telemetry?event=..., POST /upload/<name> -> kept in Received, answered "OK"
     public class EndpointStandInServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();

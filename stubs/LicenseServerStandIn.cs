@@ -1,9 +1,9 @@
+// Stand-in for the licence server (an outside service). It always refuses: the program then runs with the unlicensed
+// permissions (every feature flag false, every run type licence disabled). It grants nothing, for any product or workstation.
 using CalAppPlatform;
 
 namespace CalMAN.Stubs
 {
-    // Stand-in for the licence server (an outside service). It always refuses: the program then runs with the unlicensed
-    // permissions (every feature flag false, every run type licence disabled). It grants nothing, for any product or workstation.
     public class LicenseServerStandIn : ILicenseServer
     {
         public LicenseResponse RequestLicense(string productName, string workstationName)

@@ -1,6 +1,6 @@
 // Stand-in for a spectro-radiometer aimed at the screen: it measures XYZ and the spectrum of what the simulated screen
-// emits for the pattern now shown, with a small sensor dark offset, optional deterministic noise (off by default) and a
-// read time; ambient reads give the illuminance of the simulated room light.
+// emits for the pattern now shown, with a small sensor dark offset and a read time; ambient reads give the illuminance
+// of the simulated room light.
 using System;
 using System.Threading;
 using CalAppPlatform;
@@ -17,7 +17,6 @@ namespace Cal.CalIO.Simulation
         };
 
         readonly SimulatedDisplayModel screen;
-        uint noiseState = 12345;
 
         public SimulatedMeter(SimulatedDisplayModel screen)
             : base(Modes)
@@ -40,8 +39,6 @@ namespace Cal.CalIO.Simulation
 
         // Time one read takes (ms).
         public int ReadTimeMs { get; set; }
-        // Relative noise of a read (0 = none); the noise sequence is the same from every start.
-        public double NoiseLevel { get; set; }
         // Illuminance of the room light at the sensor (lux).
         public double AmbientLux { get; set; }
         // Sensor offset (cd/m2 in Y) the dark calibration removes.
@@ -55,12 +52,7 @@ namespace Cal.CalIO.Simulation
             }
             double[] xyz = screen.EmitXYZ();
             double[] spectrum = screen.EmitSpectrum();
-            double n = 1 + NoiseLevel * Noise();
-            for (int i = 0; i < spectrum.Length; i++)
-            {
-                spectrum[i] *= n;
-            }
-            return new MeterReading(xyz[0] * n + SensorOffset * 0.95, xyz[1] * n + SensorOffset, xyz[2] * n + SensorOffset * 1.09)
+            return new MeterReading(xyz[0] + SensorOffset * 0.95, xyz[1] + SensorOffset, xyz[2] + SensorOffset * 1.09)
             {
                 Spectrum = spectrum,
                 StartNM = 380,
@@ -75,14 +67,7 @@ namespace Cal.CalIO.Simulation
 
         public override double ReadAmbientLux()
         {
-            return AmbientLux * (1 + NoiseLevel * Noise());
-        }
-
-        // Deterministic noise in -1..1 (a linear congruential sequence).
-        double Noise()
-        {
-            noiseState = noiseState * 1664525 + 1013904223;
-            return (noiseState / (double)uint.MaxValue) * 2 - 1;
+            return AmbientLux;
         }
     }
 }

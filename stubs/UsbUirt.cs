@@ -1,6 +1,5 @@
-// Stand-in for a USB-UIRT infrared transceiver. It has no IR receiver: a learn started with BeginLearnDVDCommand waits
-// for the code of the remote's button, handed in through Receive (what the receiver would pick up), stores it in the
-// command and calls back with the command; CancelCurrentLearn ends the learn and calls back with null.
+// Stand-in for a USB-UIRT infrared transceiver. It has no IR receiver: a learn started with BeginLearnDVDCommand picks up
+// no code and waits until CancelCurrentLearn ends it, calling back with null (the command keeps its IR code).
 using System;
 
 namespace Cal.CalIO
@@ -10,11 +9,6 @@ namespace Cal.CalIO
         readonly object sync = new object();
         DVDCommand learning;
         Action<object> finished;
-
-        public bool IsLearning
-        {
-            get { lock (sync) { return learning != null; } }
-        }
 
         public void BeginLearnDVDCommand(DVDCommand command, Action<object> learnFinished)
         {
@@ -32,20 +26,6 @@ namespace Cal.CalIO
 
         public void CancelCurrentLearn()
         {
-            End(null);
-        }
-
-        // An IR code reaches the receiver; it is learned when a learn is running.
-        public void Receive(string irCode)
-        {
-            if (!string.IsNullOrEmpty(irCode))
-            {
-                End(irCode);
-            }
-        }
-
-        void End(string irCode)
-        {
             DVDCommand command;
             Action<object> callback;
             lock (sync)
@@ -55,15 +35,10 @@ namespace Cal.CalIO
                 learning = null;
                 finished = null;
             }
-            if (command == null)
+            if (command != null)
             {
-                return;
+                callback?.Invoke(null);
             }
-            if (irCode != null)
-            {
-                command.IRCode = irCode;
-            }
-            callback?.Invoke(irCode != null ? command : null);
         }
     }
 }

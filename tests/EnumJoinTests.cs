@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml;
-using System.Xml.Serialization;
 using Cal.CalIO;
 using CalAppPlatform;
-using CalBinding;
 using CalMAN.Stubs;
 using CalMAN_Workflow;
 using Xunit;
@@ -14,7 +11,7 @@ using Xunit;
 namespace CalMAN.Tests
 {
     // Enums joined from other versions, through the program's windows: each sub-type a chart window offers plots its own
-    // quantity under a title of the string table, each run type selects its own data set (the file round trip: WindowsTests).
+    // quantity under a title of the string table (the file round trip: WindowsTests).
     public class EnumJoinTests : IDisposable
     {
         readonly HeadlessUI ui = new HeadlessUI();
@@ -42,13 +39,6 @@ namespace CalMAN.Tests
 
         static ChildWindow Add(DataHistory page, ChildWindowTypes type) => page.AddNewChart(new ChildWindowSaved { ItemType = type, Width = 400 }, false);
 
-        // Behind the licence (the stand-in disables every run type): the window offers every run type it asks for.
-        internal static void BehindLicence(ChildWindow window)
-        {
-            BindingOperations.ClearBinding(window.RunTypeProp, RunTypeProperty.CurrentRunTypeLicensesProperty);
-            window.RunTypeProp.SetValue(RunTypeProperty.CurrentRunTypeLicensesProperty, null);
-        }
-
         // What the measured series plots (X path, Y path and CIE diagram; the 3D chart's axes), checked to give numbers.
         static string Plotted(BaseChartWindow window, ChartSubType subType)
         {
@@ -68,7 +58,7 @@ namespace CalMAN.Tests
         }
 
         [Fact]
-        public void EveryOfferedSubTypePlotsItsOwnQuantity_AndEveryRunTypeItsOwnDataSet()
+        public void EveryOfferedSubTypePlotsItsOwnQuantity()
         {
             var prefs = (AppColorspaceSettings)app.CurrentAppSettings.UI_Preferences.UI_OptionsSource;
             ChartSubType preferred = prefs.ChartDeltaESubTypeDefault;
@@ -97,19 +87,25 @@ namespace CalMAN.Tests
                         plotted.Remove(ChartSubType.GS_DELTA_E);
                     }
                     Assert.True(plotted.Count == plotted.Values.Distinct().Count(), string.Join("; ", plotted));
+                }
+            }
+        }
 
-                    window.SubTypeProps.SelectedSubType = offered[0];
-                    BehindLicence(window);
-                    RunType[] runTypes = window.RunTypeProp.SupportedRunTypes;
-                    Assert.True(runTypes.Length >= 2, type + " offers its run types");
-                    var sets = new List<string>();
-                    foreach (RunType run in runTypes)
-                    {
-                        window.RunTypeProp.CurrentRunType = run;
-                        sets.Add(window.CurrentChartVM.MeasuredBindings[0].DataPath.Split('.')[2]);
-                        Assert.Same(window.CurrentDataset, typeof(CalData).GetProperty(sets.Last()).GetValue(window.Data));
-                    }
-                    Assert.True(runTypes.Length == sets.Distinct().Count(), string.Join(" ", runTypes.Zip(sets, (r, d) => r + ":" + d)));
+        [Fact]
+        public void EveryOfferedRunTypeSelectsItsOwnDataSet()
+        {
+            // Read behind the licence (which offers none): the run types each chart window asks for, and the data set each names
+            var requested = typeof(RunTypeProperty).GetProperty("RequestedSupportedRunTypes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            using (var workflow = new Workflow(app))
+            {
+                DataHistory page = Page(workflow);
+                foreach (ChildWindowTypes type in Enum.GetValues(typeof(ChildWindowTypes)).Cast<ChildWindowTypes>().Distinct().Where(t => t <= ChildWindowTypes.CC_ADDITIVITY))
+                {
+                    if (!(Add(page, type) is BaseChartWindow chart))
+                        continue;
+                    var offered = (RunType[])requested.GetValue(chart.RunTypeProp);
+                    var sets = offered.Select(r => CalData.GetDataSets(chart.Data, r)).ToArray();
+                    Assert.True(!sets.Contains(null) && sets.Distinct().Count() == offered.Length, type + ": " + string.Join(",", offered));
                 }
             }
         }

@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using System.Xml;
-using System.Xml.Serialization;
 using Cal.CalDB;
 using Cal.CalIO;
 using Cal.CalIO.Simulation;
@@ -18,7 +16,7 @@ using W = CalMAN_Workflow.ChildWindowTypes;
 
 namespace CalMAN.Tests
 {
-    // The child windows on a page, with reads through the simulated devices; each window made behind its licence filter.
+    // The child windows on a page, with reads through the simulated devices (unlicensed: each window keeps its first run type).
     public class WindowsTests : IDisposable
     {
         readonly HeadlessUI ui = new HeadlessUI();
@@ -62,9 +60,7 @@ namespace CalMAN.Tests
 
         ChildWindow Add(W type, int at = 0)
         {
-            ChildWindow window = page.AddNewChart(new ChildWindowSaved { ItemType = type, Left = 10 + at, Top = 20 + at, Width = 300, Height = 200 }, false);
-            EnumJoinTests.BehindLicence(window);
-            return window;
+            return page.AddNewChart(new ChildWindowSaved { ItemType = type, Left = 10 + at, Top = 20 + at, Width = 300, Height = 200 }, false);
         }
 
         static string State(ChildWindow w) => string.Join("|", w.GetType().Name, w.BaseProps.Left, w.BaseProps.Top, w.SubTypeProps.SelectedSubType,
@@ -75,9 +71,9 @@ namespace CalMAN.Tests
         [Fact]
         public void WindowsAreMadeWithoutData_AndComeBackFromTheFileAsLeft()
         {
-            // A window of each type for each sub-type it offers (enum values joined from other versions come back by value), each
-            // on another run type, its check boxes changed. Unread points (NaN) break no window. Buttons and graphics stay
-            // transparent; a text window leaves edit mode.
+            // A window of each type for each sub-type it offers (enum values joined from other versions come back by value), its
+            // check boxes changed (its run type is the licence's to give). Unread points (NaN) break no window. Buttons and
+            // graphics stay transparent; a text window leaves edit mode.
             var states = new List<string>();
             foreach (W type in Enum.GetValues(typeof(W)).Cast<W>().Distinct().Where(t => t != W.CUSTOMERDATABASE && t != W.EDITOR))
             {
@@ -86,9 +82,6 @@ namespace CalMAN.Tests
                 for (int i = 0; i < Math.Max(1, offered.Length); i++)
                 {
                     ChildWindow w = i == 0 ? first : Add(type, states.Count);
-                    RunType[] runs = w.RunTypeProp.SupportedRunTypes;
-                    if (runs.Length > 0 && w.Properties.Contains(w.RunTypeProp)) // else it keeps its own (ECDIS check: ColorChecker)
-                        w.RunTypeProp.CurrentRunType = runs[(runs.Length - 1 + i) % runs.Length];
                     if (offered.Length > 0)
                         w.SubTypeProps.SelectedSubType = offered[offered.Length - 1 - i];
                     foreach (CheckBoxProperty box in w.CheckBoxProps.CheckBoxes.Where(b => b.CheckBoxType != CheckBoxTypes.TRANSPARENT_BACKGROUND && b.CheckBoxType != CheckBoxTypes.TEXT_EDITMODE))
@@ -102,19 +95,7 @@ namespace CalMAN.Tests
             app.LoadWorkFlowFromFile(path);
             DataHistoryReportPageBase back = app.CurrentWorkflow.LayoutCategories[0].Layouts[0].History[0];
             app.CurrentWorkflow.RestoreQueue.LoadPageNow(back);
-            // The licence gives each restored window its first licensed run type; behind it, the run type read back is the one saved
-            var doc = new XmlDocument();
-            doc.Load(path);
-            var serializer = new XmlSerializer(typeof(ChildWindowSaved), new XmlRootAttribute("ChildWindow"));
-            var saved = doc.SelectNodes("//ChildWindow").Cast<XmlNode>().Select(n => (ChildWindowSaved)serializer.Deserialize(new XmlNodeReader(n))).ToList();
-            var windows = back.ChildWindows.ToList();
-            Assert.Equal(windows.Count, saved.Count);
-            for (int i = 0; i < windows.Count; i++)
-            {
-                EnumJoinTests.BehindLicence(windows[i]);
-                windows[i].RunTypeProp.RestoreData(saved[i]);
-            }
-            Assert.Equal(states, windows.Select(State).ToList());
+            Assert.Equal(states, back.ChildWindows.Select(State).ToList());
         }
 
         [Fact]
@@ -133,13 +114,14 @@ namespace CalMAN.Tests
                 Assert.True(y.Max == null || y.Min <= min && max <= y.Max, type + " axis holds its values");
             }
 
-            var spectrum = (SpectrumWindow)Add(W.SPECTRUM);
-            spectrum.RunTypeProp.CurrentRunType = RunType.GAMUT;
-            CalDataSet gamut = ctx.Data.GamutData;
-            gamut.PatternCursor = gamut.Measurements.First(p => p.Label == "White").PatternIndex;
-            Assert.Equal("White", gamut.GetCurrentSingleMeasure().Label);
-            double peak = Bound(spectrum.CurrentChartVM.MeasuredBindings.Single()).Cast<WaveLengthData>().Max(w => w.Intensity);
-            Assert.InRange(peak, spectrum.AxisProp.Y.Max.Value / 10, spectrum.AxisProp.Y.Max.Value);
+            var spectrum = (SpectrumWindow)Add(W.SPECTRUM); // on the grayscale set
+            CalDataSet grays = ctx.Data.GrayScaleData;
+            double Peak() => Bound(spectrum.CurrentChartVM.MeasuredBindings.Single()).Cast<WaveLengthData>().Max(w => w.Intensity);
+            grays.PatternCursor = grays.Measurements.First(p => p.StimulusPercent > 0).PatternIndex;
+            double dark = Peak();
+            grays.PatternCursor = grays.Measurements.Last().PatternIndex;
+            Assert.Equal(1, grays.GetCurrentSingleMeasure().StimulusPercent, 6);
+            Assert.InRange(Peak(), Math.Max(spectrum.AxisProp.Y.Max.Value / 10, 5 * dark), spectrum.AxisProp.Y.Max.Value);
         }
 
         [Fact]

@@ -17,8 +17,6 @@ namespace Cal.CalIO
         // Application preferences (the application assigns them at start).
         public static IUI_OptionsSource UI_OptionsSource { get; set; }
 
-        public static readonly PropertyInfo Is8BitProp = Prop(nameof(Is8Bit));
-        public static readonly PropertyInfo IsVideoLevelsProp = Prop(nameof(IsVideoLevels));
         public static readonly PropertyInfo SelectedGrayscaleLevelsProp = Prop(nameof(SelectedGrayscaleLevels));
         public static readonly PropertyInfo GamutLevelProp = Prop(nameof(GamutLevel));
         public static readonly PropertyInfo GamutBitProp = Prop(nameof(GamutBit));
@@ -31,7 +29,6 @@ namespace Cal.CalIO
         public static readonly PropertyInfo WhiteLevelTargetProp = Prop(nameof(WhiteLevelTarget));
         public static readonly PropertyInfo UseMeasuredBlackProp = Prop(nameof(UseMeasuredBlack));
         public static readonly PropertyInfo BlackLevelTargetProp = Prop(nameof(BlackLevelTarget));
-        public static readonly PropertyInfo AmbientOffset_YProp = Prop(nameof(AmbientOffset_Y));
         public static readonly PropertyInfo UniformityRowsProp = Prop(nameof(UniformityRows));
         public static readonly PropertyInfo UniformityColumnsProp = Prop(nameof(UniformityColumns));
         public static readonly PropertyInfo UniformityRunTypeProp = Prop(nameof(UniformityRunType));

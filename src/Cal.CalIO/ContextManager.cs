@@ -38,7 +38,7 @@ namespace Cal.CalIO
 
         #region Drivers
 
-        // Every device driver of the program: the IDeviceDriver classes of this assembly plus registered ones.
+        // Every device driver of the program: the IDeviceDriver classes of this assembly.
         public static IList<IDeviceDriver> Drivers
         {
             get
@@ -64,18 +64,6 @@ namespace Cal.CalIO
                         }
                     }
                     return drivers.ToList();
-                }
-            }
-        }
-
-        public static void RegisterDriver(IDeviceDriver driver)
-        {
-            IList<IDeviceDriver> current = Drivers;
-            lock (drivers)
-            {
-                if (!drivers.Contains(driver))
-                {
-                    drivers.Add(driver);
                 }
             }
         }

@@ -16,7 +16,6 @@ namespace Cal.CalIO
             if (lines.Length < 2 || !lines[0].StartsWith("MDFF", StringComparison.Ordinal))
                 throw new InvalidDataException("Not an MDFF file: " + mdffPath);
             Name = Path.GetFileNameWithoutExtension(mdffPath);
-            Randomize = randomize;
             short range;
             DataRange = short.TryParse(lines[1].Replace("DataRange", "").Trim(), out range) ? range : (short)1;
             Patches = new List<double[]>();
@@ -35,7 +34,6 @@ namespace Cal.CalIO
         }
 
         public string Name { get; private set; }
-        public bool Randomize { get; private set; }
         // 1 full range, 2 SMPTE (video levels), 3 SMPTE with super-whites.
         public short DataRange { get; private set; }
         // Stimulus of each patch, red, green, blue 0..1.

@@ -52,7 +52,7 @@ namespace Cal.CalIO
         public string LuminanceKey { get; protected set; }
         public bool IsVideo { get; set; }
         public bool CubeSetup_ForceLegacy { get; set; }
-        // Debug hook: log each completed pattern.
+        // Debug hook (the DebugHook shell action): log each pattern the source has shown (IOSteps.Show).
         public bool CGT { get; set; }
         public int ColorAdjustmentPoint { get; protected set; }
 

@@ -43,12 +43,6 @@ namespace Cal.CalIO
             get { return blockingCount > 0; }
         }
 
-        // Commands waiting in the queue (not counting the running one).
-        public int PendingCount
-        {
-            get { lock (queueLock) { return queue.Count; } }
-        }
-
         public void EnqueueSyncCommand(ICalCommand command)
         {
             if (command == null)

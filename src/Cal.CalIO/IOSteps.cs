@@ -50,6 +50,11 @@ namespace Cal.CalIO
             {
                 src.ShowPattern(pattern, showType);
             }
+            DisplayHardwareResponse disp = ctx.DisplayResponse;
+            if (disp != null && disp.Display.CGT)
+            {
+                CalAppPlatform.AppLogger.LogMessage(CalAppPlatform.LoggingCategory.IO, "Pattern done: " + pattern.Description + " (" + showType + ")");
+            }
         }
 
         public static bool ShowPoint(CalContext ctx, MeasureDataPoint point)

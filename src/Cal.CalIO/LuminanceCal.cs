@@ -4,7 +4,8 @@ using System.Linq;
 namespace Cal.CalIO
 {
     // Auto-cal of the display's luminance control: shows white, reads, and moves the control (proportionally to the
-    // luminance error) until the white is within deltaE (as lightness difference L*) of targetY; the last reading is stored.
+    // luminance error) until the white is within deltaE (by the chosen formula, both whites at the target white's chromaticity)
+// of targetY; the last reading is stored.
     public class LuminanceCal : CalContextCommand
     {
         const int MaxIterations = 15;
@@ -29,8 +30,6 @@ namespace Cal.CalIO
         }
 
         public DeltaEFormulas Formula { get; private set; }
-        public bool Succeeded { get; private set; }
-        public double FinalY { get; private set; }
 
         protected internal override void Execute(CalContext context)
         {
@@ -50,10 +49,8 @@ namespace Cal.CalIO
                     dataSet.PatternCursor = white.PatternIndex;
                 }
                 r = IOSteps.ShowAndRead(context, 1, 1, 1);
-                FinalY = r.Y;
-                if (Math.Abs(LightnessError(r.Y)) <= deltaE)
+                if (LuminanceDeltaE(r.Y) <= deltaE)
                 {
-                    Succeeded = true;
                     break;
                 }
                 double next = r.Y > 0 ? control.Value * targetY / r.Y : control.Max;
@@ -73,12 +70,22 @@ namespace Cal.CalIO
             }
         }
 
-        // CIE L* of Y against the target white, minus 100.
-        double LightnessError(double y)
+        // The difference (by Formula) of a white of luminance y from the target white of targetY.
+        double LuminanceDeltaE(double y)
         {
+            GamutPoint wp = options?.GamutCoordinates?.White;
+            double[] w = Formulas.WhiteXYZ(wp != null && wp.y > 0 ? wp.x : 0.3127, wp != null && wp.y > 0 ? wp.y : 0.3290);
             double t = y / targetY;
-            double f = t > 216.0 / 24389 ? Math.Pow(t, 1 / 3.0) : (24389.0 / 27 * t + 16) / 116;
-            return 116 * f - 16 - 100;
+            DeltaEs d = new DeltaEs(new XnYnZn(w[0], 1, w[2]), new XnYnZn(w[0] * t, t, w[2] * t), wp, targetY);
+            switch (Formula)
+            {
+                case DeltaEFormulas.dE76_LUV: return d.dE76_LUV;
+                case DeltaEFormulas.dE94: return d.dE94;
+                case DeltaEFormulas.dE2000: return d.dE2000;
+                case DeltaEFormulas.dE_ICtCp: return d.dE_ICtCp_240;
+                case DeltaEFormulas.dEITP: return d.dEITP;
+                default: return d.dE76_Lab;
+            }
         }
     }
 }

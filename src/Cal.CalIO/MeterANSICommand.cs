@@ -19,8 +19,6 @@ namespace Cal.CalIO
             positions = colRowPositions;
         }
 
-        public int PatchesRead { get; private set; }
-
         protected internal override void Execute(CalContext context)
         {
             UniformityDataSet set = context.Data.UniformityData;
@@ -48,7 +46,6 @@ namespace Cal.CalIO
                 {
                     set.SetSingleMeasurement(r);
                 }
-                PatchesRead++;
             }
         }
     }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Cal.CalIO
 {
-    // An ObservableCollection that adds, removes or replaces many items with one Reset notification.
+    // An ObservableCollection that adds or replaces many items with one Reset notification.
     public class ObservableRangeCollection<T> : ObservableCollection<T>
     {
         public ObservableRangeCollection()
@@ -22,14 +22,6 @@ namespace Cal.CalIO
             CheckReentrancy();
             foreach (var item in items)
                 Items.Add(item);
-            RaiseReset();
-        }
-
-        public void RemoveRange(IEnumerable<T> items)
-        {
-            CheckReentrancy();
-            foreach (var item in items.ToList())
-                Items.Remove(item);
             RaiseReset();
         }
 

@@ -41,11 +41,5 @@ namespace Cal.CalIO
             }
             return new RunTypeLicenses(enabled);
         }
-
-        public bool IsLicensed(RunType runType)
-        {
-            RunTypeLicense license;
-            return LicensedRunTypes.TryGetValue(runType, out license) && license.Enabled;
-        }
     }
 }

@@ -87,7 +87,8 @@ namespace Cal.CalIO
                 for (int c = 0; c < 2; c++)
                 {
                     double keep = controls[c].Value;
-                    double step = (controls[c].Max - controls[c].Min) * 0.02 * (keep + 1 > controls[c].Max ? -1 : 1);
+                    double step = (controls[c].Max - controls[c].Min) * 0.02;
+                    step = keep + step > controls[c].Max ? -step : step;
                     Set(controls[c], keep + step);
                     double[] e2 = Error(IOSteps.ShowAndRead(ctx, level, level, level), toRgb, white);
                     Set(controls[c], keep);

@@ -35,15 +35,6 @@ namespace CalAppPlatform
             }
         }
 
-        public int GetCounter(string counterName)
-        {
-            lock (counterSync)
-            {
-                int count;
-                return ReadCounters().TryGetValue(counterName, out count) ? count : 0;
-            }
-        }
-
         private Dictionary<string, int> ReadCounters()
         {
             var counters = new Dictionary<string, int>();

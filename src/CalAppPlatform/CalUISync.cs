@@ -51,16 +51,5 @@ namespace CalAppPlatform
                 ExceptionDispatchInfo.Capture(exc.InnerException).Throw();
             }
         }
-
-        // Queues the callback on the UI thread without waiting.
-        public void DoPostAsync_(SendOrPostCallback callback)
-        {
-            if (callback == null)
-                return;
-            if (uiContext == null)
-                callback(null);
-            else
-                uiContext.Post(callback, null);
-        }
     }
 }

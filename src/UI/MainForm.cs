@@ -24,6 +24,7 @@ namespace CalMAN_Workflow
         private readonly ToolStripStatusLabel hardwareStatus = new ToolStripStatusLabel();
         private readonly ToolStripMenuItem designItem = new ToolStripMenuItem("Design mode");
         private readonly Timer statusTimer = new Timer { Interval = 500 };
+        private string blockingStatus;
         private SidePanelType rightPanelType = SidePanelType.PROPERTIES;
         private bool leftPinned = true, rightPinned;
         private bool updatingTree;
@@ -62,6 +63,8 @@ namespace CalMAN_Workflow
             appContext.ShellDialogRequest += AppContext_ShellDialogRequest;
             appContext.DesignMode.PropertyChanged += AppDesignMode_PropertyChanged;
             statusTimer.Tick += (s, e) => UpdateStatus();
+            IOManager.Instance.BlockingIO_StatusChanged += (text, isError) => blockingStatus = text;
+            IOManager.Instance.BlockingIO_Changed += (s, e) => { if (!e.IsBlocking) blockingStatus = null; };
             statusTimer.Start();
             RightPanelType = SidePanelType.PROPERTIES;
         }
@@ -464,7 +467,7 @@ namespace CalMAN_Workflow
         {
             ContextManager manager = AppContext.TheContextManager;
             bool busy = manager.HardwareInIO || Page.Hosts.Any(h => (h.Window as ActionButtonWindow)?.InAction == true);
-            ioStatus.Text = busy ? "Running actions..." : "Ready";
+            ioStatus.Text = IOManager.Instance.IsBlocking ? (blockingStatus ?? "Working with the display...") : busy ? "Running actions..." : "Ready";
             hardwareStatus.Text = string.Format("Meter: {0}  Source: {1}  Display: {2}", DeviceName(manager.MeterResponse), DeviceName(manager.SourceResponse), DeviceName(manager.DisplayResponse));
             if (SelectedPage != Page.Page)
             {

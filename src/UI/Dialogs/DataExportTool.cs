@@ -28,9 +28,8 @@ namespace CalMAN_Workflow
             AddRow(rows, "", dataHeaders);
             AddRow(rows, "", runTypeHeaders);
             AddRow(rows, "Run types", runTypes);
-            // The licensed run types (the tab's own where none is licensed).
-            RunType[] offered = logic.RunTypeProp.SupportedRunTypes.Length > 0 ? logic.RunTypeProp.SupportedRunTypes : new[] { logic.RunTypeProp.CurrentRunType };
-            foreach (RunType rt in offered.Distinct()) runTypes.Items.Add(rt);
+            // The licensed run types.
+            foreach (RunType rt in logic.RunTypeProp.SupportedRunTypes.Distinct()) runTypes.Items.Add(rt);
             AddButton("Cancel", DialogResult.Cancel);
             AddButton("Export...", DialogResult.None).Click += (s, e) =>
             {
