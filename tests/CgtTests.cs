@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Cal.CalIO;
 using CalAppPlatform;
-using CalMAN.Stubs;
 using CalMAN_Workflow;
 using Xunit;
 
@@ -23,9 +22,7 @@ namespace CalMAN.Tests
         {
             var manager = new ContextManager();
             Assert.NotEmpty(manager.GetMetersSerial(0, 0));
-            manager.FindSource(0, ConnectionMethod.HDMI, "");
-            manager.FindDisplay(0, ConnectionMethod.USB, "");
-            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
+            app = TestApp.Start(folder, manager);
             app.NewWorkflow();
             ctx = app.CurrentIOContext;
             ctx.SourceResponse.HDRMetaDataMode = HDRMetadataModes.Off;

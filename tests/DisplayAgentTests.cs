@@ -5,7 +5,6 @@ using System.Threading;
 using Cal.CalIO;
 using Cal.CalIO.Simulation;
 using CalAppPlatform;
-using CalMAN.Stubs;
 using CalMAN_Workflow;
 using Xunit;
 
@@ -24,11 +23,9 @@ namespace CalMAN.Tests
 
         public DisplayAgentTests()
         {
-            Directory.CreateDirectory(folder);
             manager.GetMetersSerial(0, 0);
-            manager.FindSource(0, ConnectionMethod.HDMI, "");
-            display = manager.FindDisplay(0, ConnectionMethod.USB, "");
-            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
+            app = TestApp.Start(folder, manager);
+            display = manager.DisplayResponse;
             ctx = manager.GetNewContext(new OptionsMaster("Display agent"));
             ctx.SourceResponse.HDRMetaDataMode = HDRMetadataModes.Off;
             Assert.True(new Reset_Full(display).DoExecutePublic());

@@ -6,7 +6,6 @@ using System.Threading;
 using Cal.CalIO;
 using Cal.CalIO.Simulation;
 using CalAppPlatform;
-using CalMAN.Stubs;
 using CalMAN_Workflow;
 using Xunit;
 
@@ -22,11 +21,7 @@ namespace CalMAN.Tests
 
         public GapsTests()
         {
-            Directory.CreateDirectory(folder);
-            // As at the program's start: source and display found before the app context follows the manager.
-            manager.FindSource(0, ConnectionMethod.HDMI, "");
-            manager.FindDisplay(0, ConnectionMethod.USB, "");
-            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
+            app = TestApp.Start(folder, manager);
         }
 
         public void Dispose()

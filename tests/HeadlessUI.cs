@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using Cal.CalIO;
+using CalMAN.Stubs;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -46,6 +49,18 @@ namespace CalMAN.Tests
         {
             UI_Provider.Provider = before;
             CalUISync.Instance.Capture(null);
+        }
+    }
+    // As at the program's start: the simulated source and display are found before the app context (on a data folder of
+    // the test's own) follows the context manager.
+    internal static class TestApp
+    {
+        internal static CalAppContext Start(string folder, ContextManager manager)
+        {
+            Directory.CreateDirectory(folder);
+            manager.FindSource(0, ConnectionMethod.HDMI, "");
+            manager.FindDisplay(0, ConnectionMethod.USB, "");
+            return new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
         }
     }
 }

@@ -9,7 +9,6 @@ using Cal.CalDB;
 using Cal.CalIO;
 using Cal.CalIO.Simulation;
 using CalAppPlatform;
-using CalMAN.Stubs;
 using CalMAN_Workflow;
 using Xunit;
 using W = CalMAN_Workflow.ChildWindowTypes;
@@ -33,10 +32,9 @@ namespace CalMAN.Tests
 
         public WindowsTests()
         {
-            Directory.CreateDirectory(folder);
             var manager = new ContextManager();
-            manager.GetMetersSerial(0, 0); manager.FindSource(0, ConnectionMethod.HDMI, ""); manager.FindDisplay(0, ConnectionMethod.USB, "");
-            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
+            manager.GetMetersSerial(0, 0);
+            app = TestApp.Start(folder, manager);
             app.NewWorkflow();
             page = (DataHistory)app.CurrentWorkflow.LayoutCategories[0].Layouts[0].History[0];
             app.CurrentWorkflow.RestoreQueue.LoadPageNow(page);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Cal.CalIO;
 using CalAppPlatform;
-using CalMAN.Stubs;
 using CalMAN_Workflow;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -21,10 +20,7 @@ namespace CalMAN.Tests
 
         public WorkflowAgentTests()
         {
-            Directory.CreateDirectory(folder);
-            manager.FindSource(0, ConnectionMethod.HDMI, "");
-            manager.FindDisplay(0, ConnectionMethod.USB, "");
-            app = new CalAppContext(new Bootstrapper(new ConfigurationManager(folder, AppDomain.CurrentDomain.BaseDirectory)), manager, new LicenseServerStandIn());
+            app = TestApp.Start(folder, manager);
             app.NewWorkflow();
         }
 
