@@ -1761,6 +1761,10 @@ namespace CalMAN_Workflow
                     if (IO_Context.DisplayResponse.SupportsGains)
                     {
                         command = TwoPointAutoCalSettings.Generate2PointCommand(appContext, IO_Context, IO_Context.Options.SelectedGrayscaleLevels, 0.1, true);
+                        if (command == null)
+                        {
+                            return false; // AutoCal is not licensed: the user has been told
+                        }
                         command.IsLastCommand = CalCommandOrderPosition.Not_Last;
                         IOManager.Instance.EnqueueSyncCommand(command);
 

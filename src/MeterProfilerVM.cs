@@ -78,6 +78,7 @@ namespace CalMAN_Workflow
                     break;
                 case "MeterResponse":
                     TargetContext.MeterResponse = contextManager.MeterResponse;
+                    SetDefaultMeters(false); // the reference context followed the old current meter: back to the spectrometer
                     break;
             }
         }
@@ -467,7 +468,7 @@ namespace CalMAN_Workflow
         /// Queues the meter reads for a profiling run
         /// </summary>
         /// <param name="runAsObject">chooses single pass (both), validate, dual pass (reference)</param>
-        private void ExecuteReadCommand(ProfilerRun runAsObject)
+        public void ExecuteReadCommand(ProfilerRun runAsObject)
         {
             var localRun = runAsObject;
 

@@ -52,7 +52,7 @@ namespace Cal.CalIO.Simulation
             Write1DLUT();
         }
 
-        public override bool IsSimulated { get { return true; } }
+        public override bool IsSimulated { get { return false; } }
         public override double LutOutputMax { get { return 1023; } }
 
         protected override void WriteControl(DynamicControl control, double value)

@@ -1,6 +1,8 @@
-// Stand-in for the device drivers that search serial ports, USB and the network: it "finds" the simulated meter,
-// pattern generator and display, all attached to the one simulated screen. Found through ContextManager's find paths.
+// Stand-in for the device drivers that search serial ports, USB and the network: it "finds" the simulated meters (the
+// spectro-radiometer first, then the colorimeter), pattern generator and display, all attached to the one simulated
+// screen. Found through ContextManager's find paths.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Cal.CalIO.Simulation
 {
@@ -8,6 +10,7 @@ namespace Cal.CalIO.Simulation
     {
         static readonly object sync = new object();
         static SimulatedMeter meter;
+        static SimulatedColorimeter colorimeter;
         static SimulatedPatternGenerator source;
         static SimulatedDisplay display;
 
@@ -15,28 +18,25 @@ namespace Cal.CalIO.Simulation
 
         public IEnumerable<HardwareDevice> Find(int serialMask, ConnectionMethod method, string address)
         {
-            HardwareDevice d;
+            HardwareDevice[] d;
             lock (sync)
             {
                 switch (Kind)
                 {
                     case DeviceKind.Meter:
-                        d = meter ?? (meter = new SimulatedMeter(SimulatedDisplayModel.Bench));
+                        d = new HardwareDevice[] { meter ?? (meter = new SimulatedMeter(SimulatedDisplayModel.Bench)),
+                            colorimeter ?? (colorimeter = new SimulatedColorimeter(SimulatedDisplayModel.Bench)) };
                         break;
                     case DeviceKind.Source:
-                        d = source ?? (source = new SimulatedPatternGenerator(SimulatedDisplayModel.Bench));
+                        d = new[] { source ?? (source = new SimulatedPatternGenerator(SimulatedDisplayModel.Bench)) };
                         break;
                     default:
-                        d = display ?? (display = new SimulatedDisplay(SimulatedDisplayModel.Bench));
+                        d = new[] { display ?? (display = new SimulatedDisplay(SimulatedDisplayModel.Bench)) };
                         break;
                 }
             }
             // Simulated devices answer on any port and to serial mask 0 or one matching their number.
-            if (serialMask != 0 && !d.SerialNumber.EndsWith(serialMask.ToString()))
-            {
-                return new HardwareDevice[0];
-            }
-            return new[] { d };
+            return d.Where(x => serialMask == 0 || x.SerialNumber.EndsWith(serialMask.ToString()));
         }
     }
 

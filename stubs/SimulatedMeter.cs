@@ -32,7 +32,7 @@ namespace Cal.CalIO.Simulation
             AmbientLux = 20;
         }
 
-        public override bool IsSimulated { get { return true; } }
+        public override bool IsSimulated { get { return false; } }
         public override bool IsSpectrometer { get { return true; } }
         public override int MeterTypeID { get { return 9001; } }
         protected override bool NeedsDarkCalibration { get { return false; } }

@@ -34,7 +34,7 @@ namespace Cal.CalIO.Simulation
             userPatterns.Add("X_USER_LOGO");
         }
 
-        public override bool IsSimulated { get { return true; } }
+        public override bool IsSimulated { get { return false; } }
         public override bool SupportsUserPatterns { get { return true; } }
         public override bool SupportsGetEdid { get { return true; } }
         public override IEnumerable<SpecialtyPattern> SpecialtyPatterns

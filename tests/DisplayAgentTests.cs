@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Cal.CalIO;
 using Cal.CalIO.Simulation;
 using CalAppPlatform;
@@ -127,6 +129,45 @@ namespace CalMAN.Tests
             Assert.True(after < 0.3, "after the AutoCal: " + after);
             MeasureDataPoint half = ctx.Data.GrayScaleData.Measurements.First(p => p.StimulusPercent >= 0.5);
             Assert.Equal(2.2, half.GammaPoint, 1);
+        }
+
+        class Said : IUserInteraction
+        {
+            public readonly List<string> Messages = new List<string>();
+            public void ShowUserMessage(string m, string c, MessageBoxIcon i) { Messages.Add(m); }
+            public DialogResult GetUserResponse(string m, string c, MessageBoxButtons b, MessageBoxIcon i) => DialogResult.OK;
+        }
+
+        [Fact]
+        public void WallPanelCalibration_RunsOnTheBenchDisplay_AndBringsPanelWhiteToTarget()
+        {
+            // Luxmeter-metered on the (not simulated) bench display: the wall-panel calibration asks for the AutoCal licence.
+            var said = new Said();
+            UI_IUserInteraction.Handler = said;
+            try
+            {
+                Act("OPTIONS.SetProperty(UniformityRunType,LuxmeterMetered)");
+                Act("DISPLAYACTION.AUTO_CAL_WallPanel(100)");
+            }
+            finally
+            {
+                UI_IUserInteraction.Handler = new MessageBoxInteraction();
+            }
+            Assert.Equal(new[] { Localizer.LOC("LICENSE_UNLICENSED_AUTOCAL") }, said.Messages);
+
+            // Behind the licence: the panel's two-point command on the uniformity data brings an off-white panel to target.
+            Control("BlueGain").Value = 85;
+            Func<MeasureDataPoint> white = () =>
+            {
+                Run(new MeterCommand(RunType.GRAYSCALE, MeterCommandTypes.READDATA));
+                return ctx.Data.GrayScaleData.Measurements.Last();
+            };
+            MeasureDataPoint before = white();
+            Assert.True(Math.Abs(before.y - before.Target_y) > 0.01);
+            Run(new TwoPointCal(display, ctx.Data.UniformityData, ctx.Options.SelectedGrayscaleLevels, ctx.Options, 0.1));
+            MeasureDataPoint after = white();
+            Assert.InRange(after.x - after.Target_x, -0.001, 0.001);
+            Assert.InRange(after.y - after.Target_y, -0.001, 0.001);
         }
 
         [Fact]

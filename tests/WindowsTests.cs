@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Cal.CalDB;
 using Cal.CalIO;
-using Cal.CalIO.Simulation;
 using CalAppPlatform;
 using CalMAN_Workflow;
 using Xunit;
@@ -145,13 +144,25 @@ namespace CalMAN.Tests
             Assert.Equal(Math.Max(rows[0].MinY, rows[1].MinY), rows[2].MinY, 3);
             Assert.True(rows[1].MaxY_Low && !rows[0].MaxY_Low);
 
+            // The found spectrometer is the reference, the colorimeter (its own filter error) the target; reference then target
+            // reads make the profile, and the validation read of the target through it meets the reference's white.
             var profiler = ((MeterProfilerWindow)Add(W.METER_PROFILER)).ProfilerVM;
-            profiler.ReferenceContext.MeterResponse = new MeterHardwareResponse(new SimulatedMeter(SimulatedDisplayModel.Bench), "");
+            Assert.True(profiler.ReferenceContext.MeterResponse.Meter.IsSpectrometer && !profiler.TargetContext.MeterResponse.Meter.IsSpectrometer);
             profiler.AddProfile();
-            MeterDevice target = profiler.TargetContext.MeterResponse.Meter;
-            profiler.SinglePassCreation();
-            Assert.True(SpinWait.SpinUntil(() => target.CalibrationTables.Count > 0, 60000));
-            Assert.Equal(1, target.CurrentProfile.Matrix.Rows[0][1], 3); // both meters see the same display
+            Func<CalContext, MeasureDataPoint> white = c => c.Data.GamutData.GetSingleMeasure(GamutColor.White);
+            Action<ProfilerRun> run = r =>
+            {
+                profiler.ExecuteReadCommand(r);
+                var after = new ContextIOCommand(new MeterCommand(RunType.GAMUT, MeterCommandTypes.NONE), ctx);
+                IOManager.Instance.EnqueueSyncCommand(after);
+                Assert.True(after.WaitHandle.WaitOne(60000));
+            };
+            run(ProfilerRun.Reference);
+            Assert.True(Math.Abs(white(profiler.TargetContext).y - white(profiler.ReferenceContext).y) > 0.01);
+            run(ProfilerRun.Validate);
+            MeasureDataPoint target = white(profiler.TargetContext), reference = white(profiler.ReferenceContext);
+            Assert.InRange(target.x - reference.x, -0.001, 0.001);
+            Assert.InRange(target.y - reference.y, -0.001, 0.001);
 
             var uniformity = (UniformityWindow)Add(W.UNIFORMITY);
             uniformity.SetCollection(1, 0);
