@@ -460,7 +460,7 @@ namespace CalMAN_Workflow
                 DoMeterIO(action, cmd, IO_Context);
                 if (!supressMessagebox)
                 {
-                    UI_IUserInteraction.ShowUserMessage(Localizer.LOC("FILE_WRITTEN").Replace("{0}", resultFileSaveLocation), "", MessageBoxIcon.Asterisk);
+                    UI_IUserInteraction.ShowUserMessage(Localizer.LOC("FILE_WRITTEN").Replace("{0}", cmd.FileLocation), "", MessageBoxIcon.Asterisk);
                 }
                 
             }

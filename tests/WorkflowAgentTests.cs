@@ -1,11 +1,15 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using Cal.CalIO;
 using CalAppPlatform;
 using CalMAN_Workflow;
+using CalMAN_Workflow.SkyExport;
 using Newtonsoft.Json.Linq;
+using System.Xml.Serialization;
 using Xunit;
 
 namespace CalMAN.Tests
@@ -76,6 +80,38 @@ namespace CalMAN.Tests
             Assert.Equal("FromCsv", Field("Name"));
             Run("APPLICATION_SHELL.Calculate(Num, {0}*2+1, USER.Num)");
             Assert.Equal(26, double.Parse(Field("Num")));
+        }
+
+        [Fact]
+        public void DolbyUpdateAndSkyCdfHoldTheMeasuredGamut()
+        {
+            manager.GetMetersSerial(0, 0);
+            string cdf = Path.Combine(folder, "sky.cdf"), dolby = Path.Combine(Path.GetTempPath(), ReadWriteDolbyUpdate.FileName);
+            EventHandler<ShellDialogRequestEventArgs> save = (o, e) => { e.Handled = e.Accepted = true; e.Result = cdf; };
+            app.ShellDialogRequest += save;
+            try
+            {
+                Run("METER.READGAMUT;METER.READ_DOLBY_UPDATE(true,true);WORKFLOW.EXPORT_SKY_CDF");
+                var gamut = app.CurrentIOContext.Data.GamutData.Measurements.Where(p => p.IsSet).ToList();
+                Assert.Equal(8, gamut.Count);
+                // Dolby: white, primaries, secondaries and black at full level, as the gamut series read them.
+                string[][] rows = File.ReadAllLines(dolby).Skip(1).Select(l => l.Split(',')).ToArray();
+                Assert.Equal(gamut.Select(p => p.Label + "," + p.RGB_Triplet.Replace(", ", ",")), rows.Select(r => string.Join(",", r.Take(4))));
+                Func<string, double> num = v => double.Parse(v, CultureInfo.InvariantCulture);
+                Assert.All(gamut.Zip(rows, (p, r) => Math.Abs(p.Y - num(r[5])) + Math.Abs(p.x - num(r[7]))), d => Assert.InRange(d, 0, 1e-4));
+                // Sky CDF: one step, the page with the measurements, holding them.
+                using (var zip = new ZipArchive(File.OpenRead(cdf)))
+                {
+                    var steps = (SkyCalibrationStepXML[])new XmlSerializer(typeof(SkyCalibrationStepXML[])).Deserialize(zip.Entries.Single().Open());
+                    SkyCalibrationStepXML step = steps.Single();
+                    Assert.Equal(gamut.Select(p => p.Label + p.X + p.y), step.Points.Select(p => p.Name + p.X + p.y));
+                }
+            }
+            finally
+            {
+                app.ShellDialogRequest -= save;
+                File.Delete(dolby);
+            }
         }
 
         [Fact]

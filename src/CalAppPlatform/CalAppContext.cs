@@ -186,7 +186,7 @@ namespace CalAppPlatform
         }
 
         // Asks the shell for a dialog; false (and a log line) when no shell shows it.
-        protected bool RequestShellDialog(ShellDialogRequestEventArgs request)
+        internal bool RequestShellDialog(ShellDialogRequestEventArgs request)
         {
             ShellDialogRequest?.Invoke(this, request);
             if (!request.Handled)

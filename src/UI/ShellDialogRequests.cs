@@ -7,9 +7,9 @@ using CalAppPlatform;
 
 namespace CalMAN_Workflow
 {
-    // Answers the app context's dialog requests: file pickers (the subject is the filter), the calibration save, a pick
-    // from a list (find client), the pattern window, and a PropertyGrid editor on the subject for the record editors and
-    // the other windows.
+    // Answers the app context's dialog requests: file pickers (the subject is the filter, a save's first parameter the path it
+    // suggests), the calibration save, a pick from a list (find client), the pattern window, and a PropertyGrid editor on the
+    // subject for the record editors and the other windows.
     public static class ShellDialogRequests
     {
         public static void Handle(IWin32Window owner, ShellDialogRequestEventArgs request)
@@ -26,7 +26,7 @@ namespace CalMAN_Workflow
                     break;
                 case ShellDialogs.SaveFile:
                 case ShellDialogs.SaveCalibration:
-                    string suggested = request.Dialog == ShellDialogs.SaveCalibration ? request.Parameters.FirstOrDefault() as string : null;
+                    string suggested = request.Parameters.FirstOrDefault() as string;
                     using (var save = new SaveFileDialog { Filter = request.Subject as string ?? "Calibration|*" + CalAppContext.CalibrationFileExtension })
                     {
                         if (suggested != null)
