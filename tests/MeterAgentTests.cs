@@ -81,27 +81,36 @@ namespace CalMAN.Tests
         }
 
         [Fact]
-        public void ColourVolumeReadsFillTheCubeWithTheirPatterns()
+        public void ColourVolumeReadsFillTheSetTheCubeVolumeExportsRead()
         {
-            // 160 patterns hold a 6-level shell (152), scaled to 50 %; a whole shell gives the measured volume.
+            // 160 patterns hold a 6-level shell (152), scaled to 50 %, read into the export's set; a whole shell gives the cube's volume.
             Run("METER.READ_CUBE_VOLUME_SHELL(160,50)");
-            CubeDataSet cube = ctx.Data.CubeData;
-            Assert.Equal(152, cube.Measurements.Count);
-            Assert.All(cube.Measurements, p => Assert.True(p.IsSet));
-            Assert.Equal(0.5, cube.Measurements.Max(p => p.RedStimulus), 9);
-            Assert.Contains(cube.Measurements, p => Math.Abs(p.GreenStimulus - 0.2) < 1e-9);
-            Assert.True(cube.InnerGamut.Volume > 0);
+            var set = CalData.GetDataSets(ctx.Data, RunType.COLOR_CHECKER);
+            Assert.Equal(152, set.Measurements.Count);
+            Assert.All(set.Measurements, p => Assert.True(p.IsSet));
+            Assert.Equal(0.5, set.Measurements.Max(p => p.RedStimulus), 9);
+            Assert.Contains(set.Measurements, p => Math.Abs(p.GreenStimulus - 0.2) < 1e-9);
+            Assert.True(ctx.Data.CubeData.InnerGamut.Volume > 0);
             // Saved and restored (a calibration file), the read patterns come back with their readings.
-            var saved = cube.GetSerializedData();
-            cube.SetPatterns(null, null);
-            cube.RestoreSerializedData(saved);
-            Assert.Equal(152, cube.Measurements.Count(p => p.IsSet));
-            Assert.True(cube.InnerGamut.Volume > 0);
+            var saved = set.GetSerializedData();
+            ctx.Data.ColorCheckerData.SetPatterns(null);
+            set.RestoreSerializedData(saved);
+            Assert.Equal(152, set.Measurements.Count(p => p.IsSet));
+            Assert.True(ctx.Data.CubeData.InnerGamut.Volume > 0);
 
-            // Ramps: black and 4 steps to each of 7 colours fit in 30.
+            // Ramps: black and 4 steps to each of 7 colours fit in 30; the rows the exports name hold each point's values.
             Run("METER.READ_CUBE_VOLUME_RAMPS(30)");
-            Assert.Equal(29, cube.Measurements.Count(p => p.IsSet));
-            Assert.Equal(0.75, cube.Measurements.First(p => p.GreenStimulus == 0 && p.BlueStimulus == 0 && p.RedStimulus > 0.7).RedStimulus, 9);
+            Assert.Equal(29, set.Measurements.Count(p => p.IsSet));
+            var red = set.Measurements.First(p => p.GreenStimulus == 0 && p.BlueStimulus == 0 && p.RedStimulus > 0.7);
+            Assert.Equal(0.75, red.RedStimulus, 9);
+            var table = new CollectionPivotTable("Label") { Measurements = set.Measurements }.PivotTable;
+            Func<string, double> row = key => double.Parse((string)table.Rows.Find(key)[red.Label], System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal(RGB_SourcePattern.FromNormalized(0.75, ctx.Options.Is8Bit, ctx.Options.IsVideoLevels), row("RedIndex"));
+            Assert.Equal(0, row("GreenIndex"));
+            Assert.Equal(red.Xn, row("Xn"), 3);
+            Assert.Equal(red.L, row("L"), 3);
+            Formulas.XYZ_to_ICtCp(red.X, red.Y, red.Z, out double i, out double ct, out double cp);
+            Assert.Equal(new[] { i, ct, cp }.Select(v => Math.Round(v, 4)), new[] { row("I"), row("Ct"), row("Cp") });
         }
 
         [Fact]

@@ -1,10 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Cal.CalIO
 {
     // The 24 patches of the ColorChecker Classic (their published 8-bit sRGB values), with a luminance additivity
     // composite: each patch's luminance against the sum of the measured primaries (gamut data) in its proportions.
+    // A colour volume read replaces the patches by its patterns.
     public class ColorCheckerDataSet : XYZ_CalDataSet
     {
         private static readonly (string Label, int R, int G, int B)[] Classic24 =
@@ -24,9 +27,35 @@ namespace Cal.CalIO
 
         public CompositeData CC_CompositeData { get; private set; }
 
+        private List<double[]> _Patterns;
+
         protected override IEnumerable<(string Label, double R, double G, double B)> Patches
         {
-            get { return Classic24.Select(p => (p.Label, p.R / 255d, p.G / 255d, p.B / 255d)); }
+            get
+            {
+                return _Patterns == null ? Classic24.Select(p => (p.Label, p.R / 255d, p.G / 255d, p.B / 255d))
+                    : _Patterns.Select(p => (string.Format(CultureInfo.InvariantCulture, "{0:0.#}/{1:0.#}/{2:0.#}", p[0] * 100, p[1] * 100, p[2] * 100), p[0], p[1], p[2]));
+            }
+        }
+
+        // Replaces the patches by these RGB patterns (a colour volume read); none: back to the 24 patches.
+        public void SetPatterns(IEnumerable<double[]> patterns)
+        {
+            _Patterns = patterns?.ToList();
+            RebuildPoints();
+        }
+
+        // Saved readings of patterns other than the 24 patches (a colour volume read) bring those patterns back.
+        public override void RestoreSerializedData(XML_DataSet data)
+        {
+            _Patterns = null;
+            var patches = Patches.Select(p => new[] { p.R, p.G, p.B }).ToList();
+            var saved = data.Points.Select(p => new[] { p.R, p.G, p.B }).ToList();
+            if (saved.Any(rgb => !patches.Any(p => p.Zip(rgb, (a, b) => Math.Abs(a - b)).Max() < 1e-9)))
+            {
+                _Patterns = saved;
+            }
+            base.RestoreSerializedData(data);
         }
 
         protected override void AfterMeasurementsChanged()

@@ -8,18 +8,17 @@ namespace Cal.CalIO
 {
     // Colour cube: every combination of the channel steps (0, 25, 50, 75, 100 %); a ramp (black to one gamut colour)
     // can be picked to show. Its volumes: the target gamut's (outer) and the measured cube shell's (inner, empty until
-    // the whole shell is read), with their gamut rings.
+    // the whole shell is read; a colour volume read's shell in the colour checker set, else this cube's), with their gamut rings.
     public class CubeDataSet : CalDataSet, IFilterableDataset
     {
-        private static readonly double[] DefaultSteps = { 0, 0.25, 0.5, 0.75, 1 };
-        private double[] _Steps = DefaultSteps;
-        private List<double[]> _Patterns;
+        private static readonly double[] _Steps = { 0, 0.25, 0.5, 0.75, 1 };
         private GamutColor? _Ramp;
 
         private double _ExtraWhiteY = double.NaN;
 
         public CubeDataSet(CalData data) : base(data, RunType.CUBE)
         {
+            data.ChildDataChanged += (s, e) => { if (s == data.ColorCheckerData) UpdateVolumes(_ExtraWhiteY); };
         }
 
         public GamutVolume OuterGamut { get; private set; }
@@ -44,13 +43,22 @@ namespace Cal.CalIO
 
         private GamutVolume MeasuredVolume(double whiteY)
         {
-            int n = _Steps.Length;
-            var nodes = new Dictionary<(int, int, int), MeasureDataPoint>();
-            foreach (var p in Measurements)
+            // the colour checker set's points when they are a cube's shell (n levels: n^3 - (n-2)^3 patterns)
+            var points = Data.ColorCheckerData?.Measurements.ToList() ?? new List<MeasureDataPoint>();
+            var steps = points.SelectMany(p => new[] { p.RedStimulus, p.GreenStimulus, p.BlueStimulus }).Distinct().OrderBy(v => v).ToArray();
+            int n = steps.Length;
+            if (n < 2 || points.Count != n * n * n - (n - 2) * (n - 2) * (n - 2))
             {
-                nodes[(Array.IndexOf(_Steps, p.RedStimulus), Array.IndexOf(_Steps, p.GreenStimulus), Array.IndexOf(_Steps, p.BlueStimulus))] = p;
+                points = Measurements.ToList();
+                steps = _Steps;
+                n = steps.Length;
             }
-            bool shellRead = (_Patterns == null || _Steps != DefaultSteps) && nodes.Where(kv => IsShell(kv.Key, n)).All(kv => kv.Value.IsSet);
+            var nodes = new Dictionary<(int, int, int), MeasureDataPoint>();
+            foreach (var p in points)
+            {
+                nodes[(Array.IndexOf(steps, p.RedStimulus), Array.IndexOf(steps, p.GreenStimulus), Array.IndexOf(steps, p.BlueStimulus))] = p;
+            }
+            bool shellRead = nodes.Where(kv => IsShell(kv.Key, n)).All(kv => kv.Value.IsSet);
             MeasureDataPoint white;
             if (!shellRead || !nodes.TryGetValue((n - 1, n - 1, n - 1), out white) || !(white.Y > 0))
             {
@@ -123,35 +131,6 @@ namespace Cal.CalIO
             }
         }
 
-        // Replaces the cube by these RGB patterns (a colour volume read); shellSteps: the channel levels when the patterns are
-        // a cube's shell (its volume is then made from them), else null. No patterns: back to the 5-level cube.
-        public void SetPatterns(IEnumerable<double[]> patterns, double[] shellSteps)
-        {
-            _Patterns = patterns?.ToList();
-            _Steps = _Patterns != null && shellSteps != null ? shellSteps : DefaultSteps;
-            _Ramp = null;
-            RebuildPoints();
-        }
-
-        // Saved readings of patterns the 5-level cube does not hold (a colour volume read) bring those patterns back.
-        public override void RestoreSerializedData(XML_DataSet data)
-        {
-            var saved = data.Points.Select(p => new[] { p.R, p.G, p.B }).ToList();
-            _Patterns = null;
-            _Steps = DefaultSteps;
-            if (saved.Any(rgb => rgb.Any(v => !DefaultSteps.Contains(v))))
-            {
-                var levels = saved.SelectMany(rgb => rgb).Distinct().OrderBy(v => v).ToArray();
-                int n = levels.Length;
-                _Patterns = saved;
-                if (n >= 2 && saved.Count == n * n * n - (n - 2) * (n - 2) * (n - 2))
-                {
-                    _Steps = levels;
-                }
-            }
-            base.RestoreSerializedData(data);
-        }
-
         public void SetToRamp(GamutColor color)
         {
             _Ramp = color;
@@ -162,15 +141,6 @@ namespace Cal.CalIO
         protected override IEnumerable<MeasureDataPoint> BuildPoints()
         {
             int index = 0;
-            if (_Patterns != null)
-            {
-                foreach (var p in _Patterns)
-                {
-                    yield return new MeasureDataPoint(this, index++,
-                        string.Format(CultureInfo.InvariantCulture, "{0:0.#}/{1:0.#}/{2:0.#}", p[0] * 100, p[1] * 100, p[2] * 100), p[0], p[1], p[2]);
-                }
-                yield break;
-            }
             foreach (var r in _Steps)
             {
                 foreach (var g in _Steps)

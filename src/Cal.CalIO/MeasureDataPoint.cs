@@ -71,6 +71,11 @@ namespace Cal.CalIO
             get { return ((ulong)Code10(RedStimulus) << 32) | ((ulong)Code10(GreenStimulus) << 16) | Code10(BlueStimulus); }
         }
 
+        // The pattern's code value per channel, in the options' bit depth and range.
+        public int RedIndex { get { return Code(RedStimulus); } }
+        public int GreenIndex { get { return Code(GreenStimulus); } }
+        public int BlueIndex { get { return Code(BlueStimulus); } }
+
         // Colour to draw the point with: the pattern's colour.
         public Color PC_Color
         {
@@ -110,6 +115,10 @@ namespace Cal.CalIO
         public double b { get { return Calc.b; } }
         public double U { get { return Calc.U; } }
         public double V { get { return Calc.Vs; } }
+        // ITU-R BT.2100 ICtCp of the measured XYZ (cd/m2).
+        public double I { get { return Calc.I; } }
+        public double Ct { get { return Calc.Ct; } }
+        public double Cp { get { return Calc.Cp; } }
         public double CCT { get { return IsSet ? Formulas.CCT(x, y) : double.NaN; } }
         public double Gamut_Yn { get { return Calc.Gamut_Yn; } }
         public double Linear_Red { get { return Calc.Lin[0]; } }
@@ -291,6 +300,11 @@ namespace Cal.CalIO
             return 100d * Formulas.PQ_FromLuminance(luminance);
         }
 
+        private int Code(double stimulus)
+        {
+            return RGB_SourcePattern.FromNormalized(stimulus, Options.Is8Bit, Options.IsVideoLevels);
+        }
+
         private static int Byte255(double stimulus)
         {
             return (int)Math.Round(Math.Max(0, Math.Min(1, stimulus)) * 255);
@@ -323,7 +337,7 @@ namespace Cal.CalIO
         // The values of one state of reading and options, computed together.
         private class Values
         {
-            public double X, Y, Z, Yw, Yb, Xn, Yn, Zn, x, y, u, v, L, a, b, U, Vs, Gamut_Yn;
+            public double X, Y, Z, Yw, Yb, Xn, Yn, Zn, x, y, u, v, L, a, b, U, Vs, Gamut_Yn, I, Ct, Cp;
             public double TX, TY, TZ, Tx, Ty, Tu, Tv, TL, Ta, Tb, TU, TV, Target_Gamut_Yn;
             public double[] Lin = { double.NaN, double.NaN, double.NaN }, TLin;
             public Differences Full, Comp;
@@ -358,7 +372,7 @@ namespace Cal.CalIO
 
                 if (!p.IsSet)
                 {
-                    X = Y = Z = Xn = Yn = Zn = x = y = u = v = L = a = b = U = Vs = Gamut_Yn = double.NaN;
+                    X = Y = Z = Xn = Yn = Zn = x = y = u = v = L = a = b = U = Vs = Gamut_Yn = I = Ct = Cp = double.NaN;
                     Full = Comp = Differences.None;
                     return;
                 }
@@ -375,6 +389,7 @@ namespace Cal.CalIO
                 Formulas.XYZ_to_Lab(Xn, Yn, Zn, White[0], White[1], White[2], out L, out a, out b);
                 double l;
                 Formulas.XYZ_to_Luv(Xn, Yn, Zn, White[0], White[1], White[2], out l, out U, out Vs);
+                Formulas.XYZ_to_ICtCp(X, Y, Z, out I, out Ct, out Cp);
                 Lin = Formulas.Multiply(toRGB, new[] { Xn, Yn, Zn });
                 var whiteAtLevel = p.Owner.WhiteAtLevelOf(p);
                 double levelWhiteY = whiteAtLevel != null && whiteAtLevel.IsSet ? whiteAtLevel.MeasuredY : whiteTarget * Yw;

@@ -5,7 +5,8 @@ using System.Linq;
 namespace Cal.CalIO
 {
     // A colour volume read: the RGB cube's shell, its ramps, or the patterns of a file (10-bit packed indexes), at a
-    // level (percent IRE) and limited to maxCombos patterns. The patterns replace the cube data set's points and are read.
+    // level (percent IRE) and limited to maxCombos patterns. The patterns replace the colour checker set's points (where the
+    // cube volume exports read; the cube's measured volume is made from a shell there) and are read.
     public class ReadCubeColorVolumeCommand : MeterCommand
     {
         public ReadCubeColorVolumeCommand(ColorVolReadType readType, int maxCombos)
@@ -14,7 +15,7 @@ namespace Cal.CalIO
         }
 
         public ReadCubeColorVolumeCommand(ColorVolReadType readType, int maxCombos, double pctIRE)
-            : base(RunType.CUBE, MeterCommandTypes.READDATA)
+            : base(RunType.COLORCHECKER, MeterCommandTypes.READDATA)
         {
             ReadType = readType;
             MaxCombos = maxCombos;
@@ -36,7 +37,6 @@ namespace Cal.CalIO
         {
             // every channel level is scaled to the percent IRE (all of the range when none is given)
             double scale = double.IsNaN(PercentIRE) ? 1 : Math.Max(0, Math.Min(100, PercentIRE)) / 100;
-            double[] steps = null;
             List<double[]> patterns;
             switch (ReadType)
             {
@@ -47,7 +47,7 @@ namespace Cal.CalIO
                     {
                         n++;
                     }
-                    steps = Enumerable.Range(0, n).Select(i => scale * i / (n - 1)).ToArray();
+                    double[] steps = Enumerable.Range(0, n).Select(i => scale * i / (n - 1)).ToArray();
                     patterns = new List<double[]>();
                     for (int r = 0; r < n; r++)
                     {
@@ -86,9 +86,9 @@ namespace Cal.CalIO
                         .Select(code => scale * RGB_SourcePattern.Normalize((int)(code & 0xFFFF), is8Bit, video)).ToArray()).ToList();
                     break;
             }
-            CubeDataSet cube = ctx.Data.CubeData;
-            cube.SetPatterns(patterns, steps);
-            ReadPoints(ctx, cube, cube.Measurements.Select(p => new KeyValuePair<int, MeasureDataPoint>(-1, p)));
+            ColorCheckerDataSet set = ctx.Data.ColorCheckerData;
+            set.SetPatterns(patterns);
+            ReadPoints(ctx, set, set.Measurements.Select(p => new KeyValuePair<int, MeasureDataPoint>(-1, p)));
         }
 
         static int Shell(int n)

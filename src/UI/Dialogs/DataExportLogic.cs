@@ -36,6 +36,8 @@ namespace CalMAN_Workflow
         public void RestoreSettings(XML_DataExportSettings settings)
         {
             Settings = settings ?? new XML_DataExportSettings();
+            // one run type: the grid shows it, so rows filtered and ordered after this are that run type's
+            if (Settings.SelectedDataTypes?.Length == 1) RunTypeProp.CurrentRunType = Settings.SelectedDataTypes[0];
         }
 
         public string Delimiter
