@@ -220,7 +220,8 @@ namespace CalMAN_Workflow
             {
                 return;
             }
-            foreach (PropertyInfo prop in owner.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).OrderBy(p => p.Name))
+            // the owner's own fields first: a nested object's field of the same key (an options' parent's) does not hide them
+            foreach (PropertyInfo prop in owner.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).OrderBy(p => !IsFieldType(p.PropertyType)).ThenBy(p => p.Name))
             {
                 if (!prop.CanRead || prop.GetIndexParameters().Length > 0)
                 {

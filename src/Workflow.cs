@@ -172,7 +172,7 @@ namespace CalMAN_Workflow
             TitleProp.PropertyChanged += TitleProp_PropertyChanged;
 
             DoPostRestoreWork(splash);
-            IsDataDirty = false;
+            IsDataDirty = restoreType == WorkflowSaveRestoreTypes.WorkflowAndData; // the measurements of a calibration file
         }
         #endregion
 
@@ -224,10 +224,6 @@ namespace CalMAN_Workflow
         public void SaveToFile(string path, WorkflowSaveRestoreTypes saveType)
         {
             SetSavedPath(WriteFile(path, GetSaveData(saveType)));
-            if (saveType == WorkflowSaveRestoreTypes.WorkflowAndData)
-            {
-                IsDataDirty = false;
-            }
             ResetSaveState();
         }
 

@@ -167,6 +167,7 @@ namespace CalMAN_Workflow
                     if (theAppContext.CurrentWorkflow.IsDataDirty)
                     {
                         theAppContext.CurrentWorkflow.ClearData();
+                        theAppContext.ActiveCalibrationSession.CalibrationFileNameFullPath = null;
                     }
                     break;
                 case WorkflowActions.GENERATE_REPORT:

@@ -159,5 +159,17 @@ namespace CalMAN.Tests
             var read = uniformity.UniformityData.UniformityCollections.Where(c => c.Any(p => p.IsSet));
             Assert.Equal(new[] { "1,0" }, read.Select(c => c.Col + "," + c.Row));
         }
+
+        [Fact]
+        public void AnOptionFieldShowsThePagesOwnValue()
+        {
+            ctx.Options.WhiteLevelTarget = 120;
+            Assert.Equal(100, ((BaseOptions)ctx.Options).Parent.WhiteLevelTarget);
+            var field = (DataFieldWindow)Add(W.DATAFIELD);
+            field.FieldChooserProp.SelectedProviderType = DataProviderTypes.OPTION;
+            BaseCalDataSource source = field.FieldChooserProp.MyDataSource;
+            source.CurrentPropertyName = source.PropertyNames.First(n => n.Key == "WhiteLevelTarget");
+            Assert.Equal(120, double.Parse(field.CurrentDataField.ValueAsString));
+        }
     }
 }

@@ -95,5 +95,38 @@ namespace CalMAN.Tests
             Assert.Null(context["Data"]["DataSets"]);
             Assert.Null(grayscale["FilteredPoints"]);
         }
+
+        [Fact]
+        public void ExportedTargetsBringBackTheOptionsGamma()
+        {
+            string file = Path.Combine(folder, "targets.ctfx");
+            app.ShellDialogRequest += (s, e) => { e.Result = file; e.Handled = e.Accepted = true; }; // the file the user picks
+            Run("OPTIONS.SetProperty(Gamma,2.4);OPTIONS.ExportTargets;OPTIONS.SetProperty(Gamma,2.2);OPTIONS.ImportTargets");
+            Assert.Equal(2.4, app.CurrentIOContext.Options.Gamma, 9);
+        }
+
+        [Fact]
+        public void ClearDataClearsAReopenedCalibration_AndTheOverwriteAfterWritesANewFile()
+        {
+            var grays = app.CurrentIOContext.Data.GrayScaleData;
+            grays.SetMeasurement(grays.Measurements.Last().PatternIndex, new MeterReading(95, 100, 108));
+            Run("WORKFLOW.SAVE_DATA(run3, " + folder + ", false)");
+            string saved = app.ActiveCalibrationSession.CalibrationFileNameFullPath, text = File.ReadAllText(saved);
+            app.LoadWorkFlowFromFile(saved);
+            Run("WORKFLOW.CLEAR_DATA;WORKFLOW.SAVE_DATA_OVERWRITE_NOPROMPT");
+            var context = (CalContext)app.CurrentWorkflow.LayoutCategories[0].Layouts[0].History[0].calContext;
+            Assert.DoesNotContain(context.Data.GrayScaleData.Measurements, p => p.IsSet);
+            Assert.Equal(text, File.ReadAllText(saved));
+            Assert.NotEqual(saved, app.ActiveCalibrationSession.CalibrationFileNameFullPath);
+        }
+
+        [Fact]
+        public void LoadReportOpensAReportNamedInTheDocumentsFolder()
+        {
+            var before = app.CurrentReport;
+            before.SaveToFile(Path.Combine(Bootstrapper.GetSpecialPath(CalMAN_Directories.DOCUMENTS), "pick.rpt"), WorkflowSaveRestoreTypes.WorkflowOnly);
+            Run(@"WORKFLOW.Load_Report(%DOCUMENTS%\pick.rpt)");
+            Assert.NotSame(before, app.CurrentReport);
+        }
     }
 }

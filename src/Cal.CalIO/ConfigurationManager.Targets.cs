@@ -7,12 +7,17 @@ namespace Cal.CalIO
         {
             if (options == null)
                 throw new System.ArgumentNullException(nameof(options));
-            return new FullColorspaceTargets
+            var xml = new FullColorspaceTargets
             {
                 Gamut = options.GamutCoordinates,
                 MinY = options.BlackLevelTarget,
                 MaxY = options.WhiteLevelTarget
             }.GetXML();
+            // the gamma the options target (SetFromTargets reads it back from the gamut), not the gamut's own
+            xml.Gamut.GammaFormula = options.GammaFormula;
+            xml.Gamut.GammaExp = options.Gamma;
+            xml.Gamut.CustomGammaData = options.CustomGamma;
+            return xml;
         }
     }
 }

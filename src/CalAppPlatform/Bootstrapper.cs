@@ -44,7 +44,8 @@ namespace CalAppPlatform
             var files = Instance.ConfigManager.UsersFileInfo;
             switch (directory)
             {
-                case CalMAN_Directories.DOCUMENTS: return files.DataFolder;
+                // with its separator at the end: WORKFLOW.Load_Report joins "%DOCUMENTS%\name" to it by concatenation
+                case CalMAN_Directories.DOCUMENTS: return files.DataFolder.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
                 case CalMAN_Directories.Workflow: return files.WorkflowDirPath;
                 case CalMAN_Directories.CustomWorkflow: return files.CustWorkflowDirPath;
                 case CalMAN_Directories.Reports: return files.ReportsDirPath;
