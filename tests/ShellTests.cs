@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using Cal.CalIO;
 using CalAppPlatform;
@@ -10,7 +11,8 @@ using Xunit;
 
 namespace CalMAN.Tests
 {
-    // The shell through its own classes: the start opens a workflow, the tree selects a layout, design mode adds a window.
+    // The shell through its own classes: the start opens a workflow, the tree selects a layout, design mode adds a window;
+    // actions reach its report and dialogs.
     public class ShellTests : IDisposable
     {
         private readonly HeadlessUI ui = new HeadlessUI(); // put back after the shell
@@ -37,6 +39,33 @@ namespace CalMAN.Tests
             Func<TreeNodeCollection, TreeNode> find = null;
             find = nodes => nodes.Cast<TreeNode>().Select(n => n.Tag == tag ? n : find(n.Nodes)).FirstOrDefault(n => n != null);
             return find(tree.Nodes);
+        }
+
+        // As AppActionQueue runs one action: decoded, then given to its agent (here on the shell's thread).
+        private void Run(string actionString)
+        {
+            var action = new DecodedAppAction(actionString, new AppActionContainer(), main.AppContext, main.AppContext.CurrentIOContext, null);
+            switch (action.Agent)
+            {
+                case ActionAgents.WORKFLOW: WorkflowActionAgent.ExecuteWorkflowCommand(action); break;
+                case ActionAgents.OPTIONS: OptionsActionAgent.ExecuteOptionsCommand(action); break;
+                case ActionAgents.DISPLAYACTION: Assert.True(DisplayActionAgent.ExecuteDisplayCommand(action)); break;
+            }
+        }
+
+        // Confirms the next shell dialog shown, after fill when it is a T.
+        private static void ConfirmNext<T>(Action<T> fill) where T : Form
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.OfType<ShellDialog>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Dispose();
+                if (form is T dialog) fill(dialog);
+                form.DialogResult = DialogResult.OK;
+            };
+            timer.Start();
         }
 
         [Fact]
@@ -96,6 +125,63 @@ namespace CalMAN.Tests
             Assert.True(main.Page.RemoveChildWindow(label));
             Assert.DoesNotContain(label, page.ChildWindows);
             Assert.Null(main.Page.FindHost(label));
+        }
+        [Fact]
+        public void ReportPdfShowsThePageWithItsChildWindows()
+        {
+            main = Program.CreateShell(new string[0]);
+            main.Show();
+            main.AddChildWindow(ChildWindowTypes.DATAGRID, new Point(40, 60));
+            Run("WORKFLOW.EXPORT_PRESET_REPORT(SaveToPDF, " + temp + ", page, true)");
+
+            byte[] pdf = File.ReadAllBytes(Path.Combine(temp, "page.pdf"));
+            string text = Encoding.ASCII.GetString(pdf);
+            int start = text.IndexOf("stream\n", text.IndexOf("/DCTDecode")) + 7;
+            using (var image = new Bitmap(new MemoryStream(pdf, start, text.IndexOf("\nendstream", start) - start)))
+            {
+                Assert.Equal(main.Page.Size, image.Size);
+                // Inside the data grid window its (light) cells, not the page's dark background.
+                Color inside = image.GetPixel(40 + ChildWindowHost.DefaultWidth / 2, 60 + ChildWindowHost.DefaultHeight / 2);
+                Assert.True(inside.GetBrightness() > 0.5, inside.ToString());
+                Assert.True(image.GetPixel(10, 10).GetBrightness() < 0.3);
+            }
+        }
+
+        [Fact]
+        public void EditTargetsMakesTheConfirmedGamutThePageTarget()
+        {
+            main = Program.CreateShell(new string[0]);
+            CalContext context = main.AppContext.CurrentIOContext;
+            ConfirmNext<GamutTargetEditorDialog>(dialog =>
+            {
+                dialog.Buttons.Controls.OfType<Button>().First(b => b.Text == "New").PerformClick();
+                // Name, then x and y of white, red, green, blue: red x typed.
+                dialog.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<TextBox>().ElementAt(3).Text = "0.6800";
+            });
+            Run("OPTIONS.EditTargets");
+            CalGamut target = context.Options.GamutCoordinates;
+            Assert.StartsWith("Custom", target.GamutName);
+            Assert.Equal(0.68, target.Red.x, 6);
+        }
+
+        [Fact]
+        public void WallDialogColumnsAndRowsReachTheDisplayAndUniformity()
+        {
+            main = Program.CreateShell(new string[0]);
+            CalContext context = main.AppContext.CurrentIOContext;
+            ConfirmNext<WallConfigWindow>(dialog =>
+            {
+                NumericUpDown[] counts = dialog.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<NumericUpDown>().ToArray();
+                counts[0].Value = 3;
+                counts[1].Value = 2;
+            });
+            Run("DISPLAYACTION.SetupVideoWall");
+            Assert.Equal(3, context.DisplayResponse.WallCols);
+            Assert.Equal(2, context.DisplayResponse.WallRows);
+            Assert.Equal(Enumerable.Range(0, 6), context.DisplayResponse.WallSegments.Select(seg => seg.MonitorID.Value));
+            Run("OPTIONS.SetUniformityFromDisplayWay");
+            Assert.Equal(3, context.Options.UniformityColumns);
+            Assert.Equal(2, context.Options.UniformityRows);
         }
     }
 }

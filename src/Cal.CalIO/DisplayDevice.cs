@@ -215,6 +215,22 @@ namespace Cal.CalIO
             return WriteICC(null);
         }
 
+        // Lays the wall out as cols x rows panels, row by row, each numbered as ResetWall numbers them.
+        public void SetWall(int cols, int rows)
+        {
+            WallCols = cols;
+            WallRows = rows;
+            WallSegments.Clear();
+            for (int r = 0; r < rows; r++)
+            {
+                for (int c = 0; c < cols; c++)
+                {
+                    WallSegments.Add(new DisplayWallSegment(c, r, WallSegments.Count));
+                }
+            }
+            OnPropertyChanged("WallSegments");
+        }
+
         public virtual bool ResetWall()
         {
             for (int i = 0; i < WallSegments.Count; i++)

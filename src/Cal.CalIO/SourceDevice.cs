@@ -28,6 +28,10 @@ namespace Cal.CalIO
             }
         }
 
+        // The generator's network (APPLICATION_SHELL.ShowWifi): its Wi-Fi interface and channel (-1 when not set).
+        public int WifiInterface { get; set; }
+        public int WifiChannel { get; set; } = -1;
+
         public abstract void ShowPattern(ISourcePattern pattern, PatternShowTypes showType);
         protected abstract void SendHDRMetadata(HDRMetadataModes mode);
         public abstract void ClearUserPatterns();

@@ -134,9 +134,14 @@ namespace CalAppPlatform
         // Sets the current context's targets from a target file the user picks, and keeps them as the workstation's targets.
         public void ImportTargets()
         {
+            ImportTargets("Colorspace targets (*.ctfx)|*.ctfx");
+        }
+
+        private void ImportTargets(string filter)
+        {
             if (CurrentIOContext == null)
                 return;
-            var request = new ShellDialogRequestEventArgs(ShellDialogs.OpenFile, "Colorspace targets (*.ctfx)|*.ctfx");
+            var request = new ShellDialogRequestEventArgs(ShellDialogs.OpenFile, filter);
             if (!RequestShellDialog(request) || !(request.Result is string path))
                 return;
             try

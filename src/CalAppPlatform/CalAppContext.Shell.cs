@@ -240,14 +240,19 @@ namespace CalAppPlatform
             RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.WallConfig, GlobalHardware));
         }
 
+        // The gamut confirmed in the shell's gamut target editor becomes the context's gamut target.
         public void ShowGamutTargetEditor()
         {
-            RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.GamutTargetEditor, CurrentIOContext));
+            var context = CurrentIOContext;
+            var request = new ShellDialogRequestEventArgs(ShellDialogs.GamutTargetEditor, context);
+            if (RequestShellDialog(request) && request.Result is CalGamut gamut)
+                context.Options.GamutCoordinates = gamut;
         }
 
+        // Sets the current context's targets from a Dolby Vision golden reference (a target file) the user picks.
         public void ImportDVGoldenReference()
         {
-            RequestShellDialog(new ShellDialogRequestEventArgs(ShellDialogs.ImportDVGoldenReference, CurrentIOContext));
+            ImportTargets("Dolby Vision golden reference (*.ctfx;*.xml)|*.ctfx;*.xml");
         }
 
         // The network settings of a source (its Wi-Fi interface and channel).

@@ -21,7 +21,6 @@ namespace CalAppPlatform
         PatternWindowSecondaryScreen,
         WallConfig,
         GamutTargetEditor,
-        ImportDVGoldenReference,
         OpenFile,
         SaveFile
     }

@@ -62,6 +62,7 @@ namespace CalMAN_Workflow
             appContext.ReportRequest += AppContext_ReportRequest;
             appContext.ShellDialogRequest += AppContext_ShellDialogRequest;
             appContext.DesignMode.PropertyChanged += AppDesignMode_PropertyChanged;
+            appContext.CurrentAppSettings.UI_Preferences.PropertyChanged += (s, e) => { if (e.PropertyName == "ShowGrid") RunOnUI(Page.Invalidate); };
             statusTimer.Tick += (s, e) => UpdateStatus();
             IOManager.Instance.BlockingIO_StatusChanged += (text, isError) => blockingStatus = text;
             IOManager.Instance.BlockingIO_Changed += (s, e) => { if (!e.IsBlocking) blockingStatus = null; };
@@ -109,7 +110,7 @@ namespace CalMAN_Workflow
             }
             var actions = new ToolStripMenuItem("Actions");
             actions.DropDownItems.Add("Stop all", null, (s, e) => AppActionQueue.Instance.CancelAll());
-            menu.Items.AddRange(new ToolStripItem[] { file, view, design, hardware, actions, BuildToolsMenu() });
+            menu.Items.AddRange(new ToolStripItem[] { file, view, design, hardware, actions });
             return menu;
         }
 
@@ -190,18 +191,35 @@ namespace CalMAN_Workflow
             }
         }
 
+        // In report mode (CalAppContext.CurrentWindowMode) the current report's selected page, else the workflow's.
         public DataHistoryReportPageBase SelectedPage
         {
-            get { return CurrentWorkflow?.SelectedCategory?.SelectedLayout?.SelectedHistory; }
+            get { return IsReportMode ? AppContext.CurrentReport?.ReportPages?.SelectedHistory : CurrentWorkflow?.SelectedCategory?.SelectedLayout?.SelectedHistory; }
         }
 
-        // The workflow tree: categories, their layouts, the layouts' data-history tabs.
+        private bool IsReportMode
+        {
+            get { return AppContext.CurrentWindowMode == WindowDisplayModes.Report; }
+        }
+
+        // The workflow tree: categories, their layouts, the layouts' data-history tabs; in report mode the report's pages.
         public void BuildTree()
         {
             updatingTree = true;
             WorkflowTree.BeginUpdate();
             WorkflowTree.Nodes.Clear();
-            if (CurrentWorkflow != null)
+            Report report = AppContext.CurrentReport?.ReportPages;
+            if (IsReportMode && report != null)
+            {
+                TreeNode rNode = WorkflowTree.Nodes.Add(report.ElementName ?? "Report");
+                rNode.Tag = report;
+                foreach (DataHistoryReportPageBase page in report.History)
+                {
+                    rNode.Nodes.Add(new TreeNode(page.ElementName ?? "Page") { Tag = page });
+                }
+                WorkflowTree.ExpandAll();
+            }
+            else if (CurrentWorkflow != null)
             {
                 foreach (LayoutCategory category in CurrentWorkflow.LayoutCategories)
                 {
@@ -268,7 +286,7 @@ namespace CalMAN_Workflow
             DataHistoryReportPageBase page = SelectedPage;
             if (page != null && page != Page.Page)
             {
-                CurrentWorkflow.RestoreQueue.LoadPageNow(page);
+                page.ParentWorkflow.RestoreQueue.LoadPageNow(page);
             }
             Page.Page = page;
             Toolbar.History = page as DataHistory;
@@ -419,44 +437,6 @@ namespace CalMAN_Workflow
         }
         #endregion
 
-        #region Tools
-        // The workflow-wide editors: user fields, report sources, workflow images, report import, LUT retarget.
-        private ToolStripMenuItem BuildToolsMenu()
-        {
-            var tools = new ToolStripMenuItem("Tools");
-            tools.DropDownItems.Add("User fields...", null, (s, e) => WithWorkflow(w => { IUserFieldEditor editor = NewUserFieldEditor(); editor.DataContext = w; editor.ShowDialog(); }));
-            tools.DropDownItems.Add("Report sources...", null, (s, e) => WithWorkflow(w => NewReportSourcesEditor(w.ReportsManager).ShowDialog()));
-            tools.DropDownItems.Add("Workflow images...", null, (s, e) => WithWorkflow(w => NewWorkflowImageEditor(w).ShowDialog()));
-            tools.DropDownItems.Add("Import report layout...", null, (s, e) => WithWorkflow(ImportReportLayout));
-            tools.DropDownItems.Add("Retarget LUT...", null, (s, e) => NewLutRetargetWindow(new RetargetLUTSettings()).ShowDialog());
-            return tools;
-        }
-
-        private void WithWorkflow(Action<Workflow> action)
-        {
-            if (CurrentWorkflow == null) return;
-            RunCommand(() => action(CurrentWorkflow), new PropertyGrid());
-            BuildTree();
-        }
-
-        // Picks a layout of another workflow file and adds it to the selected category.
-        private void ImportReportLayout(Workflow workflow)
-        {
-            using (var open = new OpenFileDialog { Filter = "Workflows and calibrations|*.cwfx;*.calwf;*.xml|All files|*.*" })
-            {
-                if (open.ShowDialog(this) != DialogResult.OK) return;
-                XML_Workflow source = Workflow.ReadWorkflowFile(open.FileName);
-                IReportImportWindow import = NewReportImportWindow();
-                import.Reports = (source.LayoutCategories ?? new XML_LayoutCategory[0]).SelectMany(c => c.Layouts ?? new List<XML_Layout>()).ToList();
-                import.ShowDialog();
-                if (import.ImportReport)
-                {
-                    (workflow.SelectedCategory ?? workflow.LayoutCategories.FirstOrDefault())?.AddNewLayout(import.SelectedReport);
-                }
-            }
-        }
-        #endregion
-
         #region Hardware and status
         public void SetFlyOut(HardwareFlyoutType newFlyOutType)
         {
@@ -485,6 +465,10 @@ namespace CalMAN_Workflow
         #region App context requests
         private void AppContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName == "CurrentWindowMode" || e.PropertyName == "CurrentReport" && IsReportMode)
+            {
+                RunOnUI(() => { BuildTree(); ShowSelectedPage(); ShowActiveElement(); });
+            }
             if (e.PropertyName == "ActiveElement" || e.PropertyName == "CurrentWorkflow")
             {
                 RunOnUI(() =>
@@ -539,7 +523,10 @@ namespace CalMAN_Workflow
 
         private void AppContext_ReportRequest(object sender, ReportRequestEventArgs e)
         {
-            CalUISync.Instance.DoSendSync_(a => PageReport.Run(Page, e.RequestType, e.FilePath));
+            // In report mode every page of the current report, else the page shown.
+            Report report = AppContext.CurrentReport?.ReportPages;
+            IEnumerable<DataHistoryReportPageBase> pages = IsReportMode && report != null ? report.History : new[] { Page.Page };
+            CalUISync.Instance.DoSendSync_(a => PageReport.Run(Page, pages, e.RequestType, e.FilePath));
         }
         #endregion
 

@@ -9,7 +9,7 @@ namespace CalMAN_Workflow
 {
     // The selected data-history page: one ChildWindowHost per child window, kept in step with the page's ChildWindows,
     // stacked by z-order. In design mode a child window of any type is added (through the page and ChildWindowFactory)
-    // or removed.
+    // or removed, and the grid is shown.
     public class PageView : Panel
     {
         private DataHistoryReportPageBase page;
@@ -46,10 +46,25 @@ namespace CalMAN_Workflow
             set
             {
                 designMode = value;
+                Invalidate();
                 foreach (ChildWindowHost host in Hosts)
                 {
                     host.ApplyMode();
                 }
+            }
+        }
+
+        // In design mode, the snap grid (UI_Preferences.SnapGridLength apart) while UI_Preferences.ShowGrid is on.
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            Preferences prefs = page?.MainAppContext?.CurrentAppSettings?.UI_Preferences;
+            if (!designMode || prefs == null || !prefs.ShowGrid) return;
+            int step = Math.Max(4, (int)prefs.SnapGridLength);
+            using (var pen = new Pen(Color.FromArgb(75, 75, 82)))
+            {
+                for (int x = AutoScrollPosition.X % step; x < Width; x += step) e.Graphics.DrawLine(pen, x, 0, x, Height);
+                for (int y = AutoScrollPosition.Y % step; y < Height; y += step) e.Graphics.DrawLine(pen, 0, y, Width, y);
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Drawing;
 using System.Linq;
@@ -8,8 +9,8 @@ using CalAppPlatform;
 namespace CalMAN_Workflow
 {
     // Answers the app context's dialog requests: file pickers (the subject is the filter), the calibration save, a pick
-    // from a list (find client), the pattern window, and a PropertyGrid editor on the subject for the record editors and
-    // the other windows.
+    // from a list (find client, by name), the gamut target editor, the video wall and network set-ups, the pattern window,
+    // and a PropertyGrid editor on the subject for the record editors and the other windows.
     public static class ShellDialogRequests
     {
         public static void Handle(IWin32Window owner, ShellDialogRequestEventArgs request)
@@ -42,6 +43,16 @@ namespace CalMAN_Workflow
                     request.Result = Pick(owner, "Find client", request.Subject as IEnumerable);
                     request.Accepted = request.Result != null;
                     break;
+                case ShellDialogs.GamutTargetEditor:
+                    request.Result = EditGamut((MainForm)owner);
+                    request.Accepted = request.Result != null;
+                    break;
+                case ShellDialogs.WallConfig:
+                    request.Accepted = Confirm(owner, (request.Subject as IHardwareConsumer)?.DisplayResponse?.Display, d => new WallConfigWindow(d));
+                    break;
+                case ShellDialogs.NetConfig:
+                    request.Accepted = Confirm(owner, (request.Subject as SourceHardwareResponse)?.Source, s => new NetConfigWindow(s, (int)request.Parameters[0], (int)request.Parameters[1]));
+                    break;
                 case ShellDialogs.PatternWindow:
                 case ShellDialogs.PatternWindowSecondaryScreen:
                     ShowPatternWindow(request.Subject as CalContext, request.Dialog == ShellDialogs.PatternWindowSecondaryScreen);
@@ -62,11 +73,43 @@ namespace CalMAN_Workflow
             }
         }
 
+        // A device's dialog, confirmed; a message when the device is not connected.
+        private static bool Confirm<T>(IWin32Window owner, T device, Func<T, Form> dialog) where T : HardwareDevice
+        {
+            if (device == null)
+            {
+                UI_IUserInteraction.ShowUserMessage("No " + (typeof(T) == typeof(DisplayDevice) ? "display" : "pattern generator") + " is connected.", "CalMAN", MessageBoxIcon.Warning);
+                return false;
+            }
+            using (Form form = dialog(device))
+            {
+                return form.ShowDialog(owner) == DialogResult.OK;
+            }
+        }
+
+        // The gamut target editor window (made as the factory makes it, on the shown page) in a dialog: its gamut when confirmed.
+        private static CalGamut EditGamut(MainForm main)
+        {
+            var window = (GamutTargetEditorWindow)ChildWindowFactory.ItemTypesEnumToChildWindow(ChildWindowTypes.GAMUT_EDITOR, main.Page.Page, main.AppContext);
+            try
+            {
+                using (var form = new GamutTargetEditorDialog(window.GamutVM))
+                {
+                    return form.ShowDialog(main) == DialogResult.OK ? window.GamutVM.CurrentGamut : null;
+                }
+            }
+            finally
+            {
+                window.Dispose();
+            }
+        }
+
         private static object Pick(IWin32Window owner, string title, IEnumerable items)
         {
             using (var form = new PropertyDialog(title, null))
             {
                 var list = form.SetList(items);
+                list.DisplayMember = "Name";
                 return form.ShowDialog(owner) == DialogResult.OK ? list.SelectedItem : null;
             }
         }
