@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using CalBinding;
+using Cal.CalIO;
 
 namespace CalMAN_Workflow
 {
@@ -27,6 +28,7 @@ namespace CalMAN_Workflow
         private readonly string _PivotColumnName;
         private DataTable _PivotTable;
         private uint _Decimals = 4;
+        private CalDataSet _DataSet; // the set of the points, followed: a reading fills its points in place
 
         public CollectionPivotTable(string pivotColumnName)
         {
@@ -92,6 +94,7 @@ namespace CalMAN_Workflow
         public void SetDataTable()
         {
             var points = Measurements?.Cast<object>().Where(p => p != null).ToList();
+            FollowDataSet(points?.OfType<MeasureDataPoint>().FirstOrDefault()?.Owner);
             if (points == null || points.Count == 0)
             {
                 PivotTable = null;
@@ -127,6 +130,30 @@ namespace CalMAN_Workflow
             }
             table.PrimaryKey = new[] { table.Columns[0] };
             PivotTable = table;
+        }
+
+        private void FollowDataSet(CalDataSet dataSet)
+        {
+            if (dataSet == _DataSet)
+            {
+                return;
+            }
+            if (_DataSet != null)
+            {
+                _DataSet.DataChanged -= DataSet_Changed;
+                _DataSet.DataPointsUpdated -= DataSet_Changed;
+            }
+            _DataSet = dataSet;
+            if (_DataSet != null)
+            {
+                _DataSet.DataChanged += DataSet_Changed;
+                _DataSet.DataPointsUpdated += DataSet_Changed;
+            }
+        }
+
+        private void DataSet_Changed(object sender, EventArgs e)
+        {
+            SetDataTable();
         }
 
         private static IEnumerable<PropertyInfo> RowProperties(Type pointType)
@@ -182,6 +209,7 @@ namespace CalMAN_Workflow
             {
                 collection.CollectionChanged -= Measurements_CollectionChanged;
             }
+            FollowDataSet(null);
             _PivotTable = null;
             base.DisposeManaged();
         }

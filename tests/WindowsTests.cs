@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -120,6 +121,36 @@ namespace CalMAN.Tests
             grays.PatternCursor = grays.Measurements.Last().PatternIndex;
             Assert.Equal(1, grays.GetCurrentSingleMeasure().StimulusPercent, 6);
             Assert.InRange(Peak(), Math.Max(spectrum.AxisProp.Y.Max.Value / 10, 5 * dark), spectrum.AxisProp.Y.Max.Value);
+        }
+
+        [Fact]
+        public void GridAndPassFailViewsFollowARead()
+        {
+            var grid = (DataGridView)ChildWindowViews.CreateView(Add(W.DATAGRID));
+            var passFail = (PassFailWindow)Add(W.PASS_FAIL_LOGIC);
+            var statement = new PassFailDataFieldEvaluator(app, app.CurrentWorkflow, page, null) { UserDefinedTarget = true, TargetValue = "50", EvalType = ComparisonOperators.GreaterThan };
+            statement.LeftDataProviderProp.SelectedProviderType = DataProviderTypes.GS;
+            statement.LeftDataProviderProp.MyDataSource.CurrentPropertyName = statement.LeftDataProviderProp.MyDataSource.PropertyNames.First(n => n.Key == "Y");
+            passFail.PassFailLogic.Statement = statement;
+            Control verdict = ChildWindowViews.CreateView(passFail);
+            Assert.StartsWith(Localizer.LOC("FAIL"), verdict.Text);
+
+            Read(RunType.GRAYSCALE);
+            DataRow y = ((DataView)grid.DataSource).Table.Rows.Find("Y");
+            Assert.Equal(ctx.Data.GrayScaleData.Measurements.Last().Y, double.Parse((string)y[y.Table.Columns.Count - 1]), 2);
+            Assert.StartsWith(Localizer.LOC("PASS"), verdict.Text);
+        }
+
+        [Fact]
+        public void ToolWindowButtonRunsItsViewModelsCommand()
+        {
+            var editor = (Disc_IR_EditorWindow)Add(W.DISC_IR_EDITOR);
+            int players = editor.DiscEditorVM.SupportedDVDPlayers.Length;
+            Control view = ChildWindowViews.CreateView(editor);
+            Button add = view.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == nameof(Disc_IR_EditorVM.AddNewPlayer));
+            add.PerformClick();
+            Assert.Equal(players + 1, editor.DiscEditorVM.SupportedDVDPlayers.Length);
+            Assert.Same(editor.DiscEditorVM.SupportedDVDPlayers.Last(), editor.DiscEditorVM.CurrentPlayer);
         }
 
         [Fact]

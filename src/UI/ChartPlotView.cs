@@ -125,7 +125,7 @@ namespace CalMAN_Workflow
             Series.Add(series);
         }
 
-        private static Color? BrushColor(IBrushInfo brush)
+        internal static Color? BrushColor(IBrushInfo brush)
         {
             if (brush is SolidBrushInfo solid)
             {

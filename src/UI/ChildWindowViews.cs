@@ -11,11 +11,17 @@ namespace CalMAN_Workflow
 {
     // Makes the plain WinForms view of a child window: a plot for charts, a Button for an action button, labels and text
     // boxes for fields, labels and text, a DataGridView on the data grid's pivot table, a TrackBar for the slider, a
-    // PictureBox for a graphic, the DDC controls, the pattern swatch; any other window is shown in a PropertyGrid.
+    // PictureBox for a graphic, the DDC controls, the pattern swatch; windows that hold results (ResultViews) and tool
+    // windows (ToolView) have their own; any other window is shown in a PropertyGrid.
     public static class ChildWindowViews
     {
         public static Control CreateView(ChildWindow window)
         {
+            Control own = ResultViews.Create(window) ?? ToolView.Create(window);
+            if (own != null)
+            {
+                return own;
+            }
             if (window is BaseChartWindow chart)
             {
                 return new ChartPlotView(chart);
@@ -41,7 +47,9 @@ namespace CalMAN_Workflow
             if (window is DatagridWindow grid)
             {
                 var view = new DataGridView { ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells };
-                Follow(window, view, () => view.DataSource = grid.DataGridProp.TableManager?.PivotTable?.DefaultView);
+                Action update = () => { view.DataSource = grid.DataGridProp.TableManager?.PivotTable?.DefaultView; view.AutoResizeColumns(); };
+                Follow(window, view, update);
+                Follow(grid.DataGridProp.TableManager, view, update);
                 return view;
             }
             if (window is SliderWindow slider)
