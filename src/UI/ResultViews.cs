@@ -92,7 +92,7 @@ namespace CalMAN_Workflow
             table.ClearSelection();
         }
 
-        // Rows x columns of cells (R1 C1 top left), each its set readings' Y (brightest first); the cell read next selected.
+        // Rows x columns of cells (R1 C1 top left), each its set readings' Y (brightest first); the cell read next marked.
         // Clicking a cell makes it the one read next (select), where the window offers that.
         private static Control CellsView(ChildWindow window, Func<UniformityDataSet> data, Func<int> rows, Func<int> cols, Action<int, int> select)
         {
@@ -105,7 +105,7 @@ namespace CalMAN_Workflow
                 updating = true;
                 Fill(view, Enumerable.Range(1, cols()).Select(c => "C" + c).ToList(), Enumerable.Range(1, rows()).Select(r => "R" + r).ToList(),
                     (r, c) => string.Join(" / ", cells.FirstOrDefault(m => m.Row == r && m.Col == c)?.Where(p => p.IsSet).OrderByDescending(p => p.StimulusPercent).Select(p => p.Y.ToString("0.###")) ?? new string[0]));
-                if (set != null && set.CurrentRow < view.Rows.Count && set.CurrentCol + 1 < view.Columns.Count) view.Rows[set.CurrentRow].Cells[set.CurrentCol + 1].Selected = true;
+                if (set != null && set.CurrentRow < view.Rows.Count && set.CurrentCol + 1 < view.Columns.Count) view.Rows[set.CurrentRow].Cells[set.CurrentCol + 1].Style.BackColor = Color.LightSteelBlue;
                 updating = false;
             });
             view.CellClick += (s, e) => { if (!updating && select != null && e.RowIndex >= 0 && e.ColumnIndex > 0) select(e.ColumnIndex - 1, e.RowIndex); };
