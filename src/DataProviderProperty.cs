@@ -724,7 +724,7 @@ namespace CalMAN_Workflow
             var tempPropNames = _MyDataSource.PropertyNames;
             if (tempPropNames != null)
             {
-                if (!_DataProviderSource.IsInReport && !tempPropNames.Any(propName => propName.Key == MyDataSource.CurrentPropertyName.Key))
+                if ((!_DataProviderSource.IsInReport || MyDataSource.CurrentPropertyName.Key == null) && !tempPropNames.Any(propName => propName.Key == MyDataSource.CurrentPropertyName.Key))
                 {
                     // when the reports are loaded, because we can't serialize the data sources
                     // we need the items to not reset their names (discoverd from data sources)

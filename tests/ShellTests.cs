@@ -50,6 +50,7 @@ namespace CalMAN.Tests
                 case ActionAgents.WORKFLOW: WorkflowActionAgent.ExecuteWorkflowCommand(action); break;
                 case ActionAgents.OPTIONS: OptionsActionAgent.ExecuteOptionsCommand(action); break;
                 case ActionAgents.DISPLAYACTION: Assert.True(DisplayActionAgent.ExecuteDisplayCommand(action)); break;
+                case ActionAgents.METER: MeterActionAgent.ExecuteMeterCommand(action); break;
             }
         }
 
@@ -145,6 +146,21 @@ namespace CalMAN.Tests
                 Assert.True(inside.GetBrightness() > 0.5, inside.ToString());
                 Assert.True(image.GetPixel(10, 10).GetBrightness() < 0.3);
             }
+        }
+
+        [Fact]
+        public void ReportPageWindowShowsTheGeneratedReportsReading()
+        {
+            // A data field added to the report page in report mode, its visibility statement the default one.
+            main = Program.CreateShell(new string[0]);
+            main.AppContext.CurrentWindowMode = WindowDisplayModes.Report;
+            ChildWindow field = main.AddChildWindow(ChildWindowTypes.DATAFIELD, new Point(40, 60));
+            Run("WORKFLOW.TOGGLE_DESIGN_MODE");
+
+            Run("METER.READSINGLEGRAYSCALE(100)");
+            Run("WORKFLOW.GENERATE_REPORT");
+            Assert.True(field.VisibilityProp.Statement.IsTrue, field.VisibilityProp.Statement.ToString());
+            Assert.False(string.IsNullOrEmpty(((DataFieldWindow)field).FieldChooserProp.MyDataSource.PropertyValue?.ValueAsString));
         }
 
         [Fact]
