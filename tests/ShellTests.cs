@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -96,6 +97,20 @@ namespace CalMAN.Tests
             Assert.True(main.Page.RemoveChildWindow(label));
             Assert.DoesNotContain(label, page.ChildWindows);
             Assert.Null(main.Page.FindHost(label));
+
+            // Saved outside design mode, its windows come back locked; the workflow's lock, opened in the settings grid
+            // (advanced), unlocks every window: the loaded chart can be removed.
+            main.IsDesignMode = false;
+            string file = Path.Combine(temp, "locked.cwfx");
+            main.CurrentWorkflow.SaveToFile(file, WorkflowSaveRestoreTypes.WorkflowOnly);
+            main.Dispose();
+            main = Program.CreateShell(new[] { file });
+            main.IsDesignMode = true;
+            ChildWindow loaded = main.Page.Page.ChildWindows.Single(w => w.ItemType == ChildWindowTypes.GRAYSCALE);
+            Assert.False(main.Page.RemoveChildWindow(loaded));
+            LockPositionProperty locker = main.CurrentWorkflow.LockPosProp;
+            TypeDescriptor.GetProperties(main.CurrentWorkflow)["LockPosProp"].Converter.GetProperties(locker)["IsLocked"].SetValue(locker, false);
+            Assert.True(main.Page.RemoveChildWindow(loaded));
         }
     }
 }

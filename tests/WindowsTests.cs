@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -112,6 +113,19 @@ namespace CalMAN.Tests
                 Assert.True(y.Max == null || y.Min <= min && max <= y.Max, type + " axis holds its values");
             }
 
+            // The views hold what they draw: the 3D gamut chart its Lab points (b* < 0), the RGB balance bars its outer groups whole
+            var lab = (BaseChartWindow)Add(W.GAMUT_CIE_3D);
+            lab.SubTypeProps.SelectedSubType = ChartSubType.CIE_LAB;
+            foreach (var view in new[] { new ChartPlotView(lab), new ChartPlotView((BaseChartWindow)Add(W.GRAYSCALE)) })
+            {
+                view.GetRanges(out double x0, out double x1, out double y0, out double y1);
+                var points = view.Series.SelectMany(p => p.Points).Where(p => !float.IsNaN(p.X) && !float.IsNaN(p.Y)).ToList();
+                Assert.True(points.Count > 5 && points.All(p => x0 <= p.X && p.X <= x1 && y0 <= p.Y && p.Y <= y1), "in range");
+                var xs = points.Select(p => (double)p.X).Distinct().OrderBy(x => x).ToList();
+                double half = view.Series.Any(p => p.AsBars) ? 0.4 * xs.Zip(xs.Skip(1), (a, b) => b - a).Min() : 0;
+                Assert.True(x0 <= xs[0] - half && xs.Last() + half <= x1, "bars whole");
+            }
+
             var spectrum = (SpectrumWindow)Add(W.SPECTRUM); // on the grayscale set
             CalDataSet grays = ctx.Data.GrayScaleData;
             double Peak() => Bound(spectrum.CurrentChartVM.MeasuredBindings.Single()).Cast<WaveLengthData>().Max(w => w.Intensity);
@@ -120,6 +134,59 @@ namespace CalMAN.Tests
             grays.PatternCursor = grays.Measurements.Last().PatternIndex;
             Assert.Equal(1, grays.GetCurrentSingleMeasure().StimulusPercent, 6);
             Assert.InRange(Peak(), Math.Max(spectrum.AxisProp.Y.Max.Value / 10, 5 * dark), spectrum.AxisProp.Y.Max.Value);
+        }
+
+        [Fact]
+        public void ViewsFollowVisibilityAndEnableStatementsThroughARead()
+        {
+            // Each window's statement "grayscale Y > 1": false before the read, true after it
+            ChildWindow label = Add(W.LABEL), button = Add(W.ACTIONBUTTON), field = Add(W.DATAFIELD);
+            ILogicComponent YOver1()
+            {
+                var s = new PassFailDataFieldEvaluator(app, app.CurrentWorkflow, page, null) { EvalType = ComparisonOperators.GreaterThan, UserDefinedTarget = true, TargetValue = "1" };
+                BaseCalDataSource y = s.LeftDataProviderProp.MyDataSource;
+                y.CurrentPropertyName = y.PropertyNames.First(n => n.Key == "Y");
+                return s;
+            }
+            label.VisibilityProp.Statement = YOver1();
+            ((ActionButtonWindow)button).EnableLogic.Statement = YOver1();
+            ((DataFieldWindow)field).EnableLogic.Statement = YOver1();
+            using (var form = new Form())
+            {
+                var view = new PageView { Page = page, Dock = DockStyle.Fill };
+                form.Controls.Add(view);
+                form.Show();
+                string State() => string.Join(",", new[] { label, button, field }.Select(w => view.FindHost(w)).Select(h => h.Visible + "/" + h.View.Enabled));
+                Assert.Equal("False/True,True/False,True/False", State());
+                Read(RunType.GRAYSCALE);
+                SpinWait.SpinUntil(() => { Application.DoEvents(); return State() == "True/True,True/True,True/True"; }, 5000);
+                Assert.Equal("True/True,True/True,True/True", State());
+            }
+        }
+
+        [Fact]
+        public void PatternViewDrawsNamedPatterns_DisplayGridShowsTextAndListControls()
+        {
+            var window = (PatternWindow)Add(W.PATTERN_WINDOW);
+            var view = new PatternView(window) { Size = new Size(70, 40) };
+            Color Shown(string pattern)
+            {
+                using (var done = new ManualResetEvent(false))
+                using (var bitmap = new Bitmap(70, 40))
+                {
+                    AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("SOURCE.PATTERN(" + pattern + ")", new AppActionContainer(), app, ctx, o => done.Set()));
+                    Assert.True(done.WaitOne(60000) && SpinWait.SpinUntil(() => window.CurrentPattern?.MetaCommand == pattern, 5000));
+                    view.DrawToBitmap(bitmap, new Rectangle(0, 0, 70, 40));
+                    return bitmap.GetPixel(4, 30); // below the description
+                }
+            }
+            Assert.Equal(Color.White.ToArgb(), Shown("WHITE").ToArgb());
+            Assert.Equal(Color.FromArgb(191, 191, 191), Shown("COLOR")); // the 75 % white bar leads
+
+            var grid = new DdcControlsView(() => ctx.DisplayResponse.AvailableControls);
+            Control Box(string name) => grid.Controls.Cast<Control>().Single(r => r.Controls[0].Text == name).Controls[1];
+            Assert.Equal(ctx.DisplayResponse.Display.Model, Box("Model").Text);
+            Assert.IsType<ComboBox>(Box("Monitor"));
         }
 
         [Fact]

@@ -68,7 +68,8 @@ namespace CalMAN_Workflow
             }
             LogY = vm.UseLogAxis;
 
-            AxisProperty axis = window.AxisProp;
+            // The 3D gamut chart offers no axis options and sets no scale (its SetScale is empty): it fits what it draws.
+            AxisProperty axis = window is CIE_3D_ChartWindow ? null : window.AxisProp;
             var cie = vm as CIEChartVM;
             XMin = axis?.X?.Min ?? (cie != null ? 0.0 : (double?)null);
             XMax = axis?.X?.Max ?? (cie != null ? 0.8 : (double?)null);

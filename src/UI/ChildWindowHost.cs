@@ -40,7 +40,7 @@ namespace CalMAN_Workflow
             window.BaseProps.PropertyChanged += BaseProps_PropertyChanged;
             window.PropertyChanged += Window_PropertyChanged;
             ApplyPlacement();
-            ApplyMode();
+            ChildWindowViews.FollowStatement(window.VisibilityProp, this, ApplyMode);
         }
 
         public ChildWindow Window { get; private set; }
@@ -68,7 +68,8 @@ namespace CalMAN_Workflow
             grip.Location = new Point(Width - grip.Width - 2, Height - grip.Height - 2);
         }
 
-        // Shows the design strip in design mode; hides a window whose visibility logic is false outside design mode.
+        // Shows the design strip in design mode; hides a window whose visibility logic is false outside design mode (followed
+        // as it changes).
         public void ApplyMode()
         {
             bool design = page.IsDesignMode;
@@ -77,8 +78,7 @@ namespace CalMAN_Workflow
             // The chart title, else (no title, or only the no-sub-type text "NA") the window's name.
             bool untitled = string.IsNullOrEmpty(Window.ChartTitle) || Window.ChartTitle == CalAppPlatform.Localizer.LOC(ChartSubType.NOSUBTYPE.ToString());
             header.Text = untitled ? Window.ElementName : Window.ChartTitle;
-            ILogicComponent visible = Window.VisibilityProp?.Statement;
-            Visible = design || visible == null || visible.IsTrue;
+            Visible = design || ChildWindowViews.Holds(Window.VisibilityProp);
         }
 
         private void StartDrag(MouseEventArgs e)

@@ -68,20 +68,48 @@ namespace CalMAN_Workflow
         // Runs update now and whenever the window reports a change (on the view's thread).
         public static void Follow(INotifyPropertyChanged source, Control view, Action update)
         {
+            PropertyChangedEventHandler handler = (s, e) => RunOn(view, update);
+            source.PropertyChanged += handler;
+            view.Disposed += (s, e) => source.PropertyChanged -= handler;
+            RunOn(view, update);
+        }
+
+        // Runs update on the view's thread (through the nearest made window: a hidden view has none), logging what it throws.
+        private static void RunOn(Control view, Action update)
+        {
             Action safe = () =>
             {
                 try { update(); }
                 catch (Exception exc) { CalAppPlatform.AppLogger.WriteExceptionMessage(exc); }
             };
-            PropertyChangedEventHandler handler = (s, e) =>
+            if (view.IsDisposed) return;
+            Control made = view;
+            while (made != null && !made.IsHandleCreated) made = made.Parent;
+            if (made != null && made.InvokeRequired) made.BeginInvoke(safe);
+            else safe();
+        }
+
+        // Runs update now, when the logic property (visibility, enable condition) gets a new statement and when its
+        // statement turns true or false.
+        public static void FollowStatement(BoolLogicProperty logic, Control view, Action update)
+        {
+            ILogicComponent statement = null;
+            PropertyChangedEventHandler changed = (s, e) => { if (e.PropertyName == "IsTrue") RunOn(view, update); };
+            Follow(logic, view, () =>
             {
-                if (view.IsDisposed) return;
-                if (view.IsHandleCreated && view.InvokeRequired) view.BeginInvoke(safe);
-                else safe();
-            };
-            source.PropertyChanged += handler;
-            view.Disposed += (s, e) => source.PropertyChanged -= handler;
-            safe();
+                if (statement != null) statement.PropertyChanged -= changed;
+                statement = logic.Statement;
+                if (statement != null) statement.PropertyChanged += changed;
+                update();
+            });
+            view.Disposed += (s, e) => { if (statement != null) statement.PropertyChanged -= changed; };
+        }
+
+        // Whether a logic property holds: no statement or the default one (no condition of its own), else its truth.
+        public static bool Holds(BoolLogicProperty logic)
+        {
+            ILogicComponent statement = logic?.Statement;
+            return statement == null || statement.IsDefault || statement.IsTrue;
         }
 
         private static Control ButtonView(ActionButtonWindow window)
@@ -98,11 +126,12 @@ namespace CalMAN_Workflow
                 view.Text = caption;
                 Image image = visuals.ButtonType == ButtonTypes.ImageButton ? visuals.WF_Image?.NativeImage as Image : null;
                 view.Image = image == null ? null : new Bitmap(image, FitSize(image.Size, Math.Max(8, view.Height - 24)));
-                view.Enabled = !window.InAction;
+                view.Enabled = !window.InAction && Holds(window.EnableLogic);
                 tip.SetToolTip(view, string.IsNullOrWhiteSpace(window.ToolTip) ? caption : window.ToolTip);
             };
             Follow(window, view, update);
             Follow(visuals, view, update);
+            FollowStatement(window.EnableLogic, view, update);
             view.Disposed += (s, e) => tip.Dispose();
             return view;
         }
@@ -138,6 +167,7 @@ namespace CalMAN_Workflow
             window.UpdateVisualsRequest += visuals;
             view.Disposed += (s, e) => { window.UpdateVisualsRequest -= visuals; if (followed != null) followed.PropertyChanged -= valueChanged; };
             Follow(window, view, update);
+            FollowStatement(window.EnableLogic, view, () => view.Enabled = Holds(window.EnableLogic));
             EventHandler commit = (s, e) =>
             {
                 if (view.ReadOnly) return;

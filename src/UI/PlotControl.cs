@@ -49,11 +49,27 @@ namespace CalMAN_Workflow
             var pts = Series.SelectMany(s => s.Points).Where(p => IsReal(p.X) && IsReal(p.Y)).ToList();
             xMin = XMin ?? (pts.Count > 0 ? pts.Min(p => p.X) : 0);
             xMax = XMax ?? (pts.Count > 0 ? pts.Max(p => p.X) : 1);
+            // Bar groups are centred on their x and a slot (the nearest x step) wide: the range holds the outer ones whole.
+            foreach (PlotSeries bars in Series.Where(s => s.AsBars))
+            {
+                var xs = bars.Points.Where(p => IsReal(p.X) && IsReal(p.Y)).Select(p => (double)p.X).Distinct().OrderBy(x => x).ToList();
+                if (xs.Count == 0) continue;
+                double half = xs.Count > 1 ? xs.Zip(xs.Skip(1), (a, b) => b - a).Min() / 2 : 0.5;
+                xMin = XMin ?? Math.Min(xMin, xs[0] - half);
+                xMax = XMax ?? Math.Max(xMax, xs[xs.Count - 1] + half);
+            }
             double dataYMin = pts.Count > 0 ? pts.Min(p => p.Y) : 0, dataYMax = pts.Count > 0 ? pts.Max(p => p.Y) : 1;
             foreach (var t in TrendLines)
             {
                 dataYMin = Math.Min(dataYMin, t.Item1);
                 dataYMax = Math.Max(dataYMax, t.Item1);
+            }
+            if (!XMin.HasValue && !XMax.HasValue && pts.Count > 0 && Series.All(s => !s.AsLine && !s.AsBars))
+            {
+                // points only (a scatter): room for the outer dots
+                double xPad = (xMax - xMin) * 0.05;
+                xMin -= xPad;
+                xMax += xPad;
             }
             double pad = (dataYMax - dataYMin) * 0.05;
             yMin = YMin ?? dataYMin - pad;
@@ -99,17 +115,19 @@ namespace CalMAN_Workflow
             using (var gridPen = new Pen(Color.FromArgb(60, 60, 60)))
             using (var text = new SolidBrush(ForeColor))
             {
-                foreach (double xt in Ticks(xMin, xMax, false))
+                var xTicks = Ticks(xMin, xMax, false).ToList();
+                foreach (double xt in xTicks)
                 {
                     var p = ToScreen(xt, yMin, area, xMin, xMax, yMin, yMax);
                     g.DrawLine(gridPen, p.X, area.Top, p.X, area.Bottom);
-                    g.DrawString(Format(xt), Font, text, p.X - 12, area.Bottom + 4);
+                    g.DrawString(Format(xt, xTicks), Font, text, p.X - 12, area.Bottom + 4);
                 }
-                foreach (double yt in Ticks(yMin, yMax, LogY))
+                var yTicks = Ticks(yMin, yMax, LogY).ToList();
+                foreach (double yt in yTicks)
                 {
                     var p = ToScreen(xMin, yt, area, xMin, xMax, yMin, yMax);
                     g.DrawLine(gridPen, area.Left, p.Y, area.Right, p.Y);
-                    g.DrawString(Format(yt), Font, text, 2, p.Y - 7);
+                    g.DrawString(Format(yt, yTicks), Font, text, 2, p.Y - 7);
                 }
                 g.DrawRectangle(axisPen, area);
                 if (!string.IsNullOrEmpty(Title))
@@ -207,9 +225,12 @@ namespace CalMAN_Workflow
                 yield return Math.Abs(v) < step * 1e-9 ? 0 : v;
         }
 
-        private static string Format(double v)
+        // A tick value with the decimals its step needs (at least three where it has any).
+        private static string Format(double v, List<double> ticks)
         {
-            return v.ToString(Math.Abs(v) >= 100 || v == Math.Floor(v) ? "0.##" : "0.###", CultureInfo.InvariantCulture);
+            double step = ticks.Count > 1 ? ticks[1] - ticks[0] : 1;
+            int decimals = Math.Max(3, (int)Math.Ceiling(-Math.Log10(step) - 1e-9));
+            return v.ToString(Math.Abs(v) >= 100 || v == Math.Floor(v) ? "0.##" : "0." + new string('#', Math.Min(decimals, 12)), CultureInfo.InvariantCulture);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace CalMAN_Workflow
@@ -11,6 +12,12 @@ namespace CalMAN_Workflow
         private readonly Func<AppSettings> settings;
         private readonly ComboBox modes = new ComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Fill, HelpVisible = true };
+
+        static SettingsPanel()
+        {
+            // The workflow's lock (advanced mode) opens in the grid: unlocked, it unlocks every category, layout and window
+            TypeDescriptor.AddAttributes(typeof(LockPositionProperty), new TypeConverterAttribute(typeof(ExpandableObjectConverter)));
+        }
 
         public SettingsPanel(Func<Workflow> currentWorkflow, Func<AppSettings> currentSettings)
         {
