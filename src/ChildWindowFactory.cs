@@ -22,7 +22,9 @@ namespace CalMAN_Workflow
 
         public static ChildWindow RestoreChildWindowSaved( ChildWindowSaved saveData, DataHistoryReportPageBase dh, CalAppContext mainAppContext )
         {
-            return GetActualChildWindow( saveData.ItemType, saveData, dh, mainAppContext );
+            ChildWindow toReturn = GetActualChildWindow( saveData.ItemType, saveData, dh, mainAppContext );
+            toReturn?.RestoreChildWindow2( saveData );
+            return toReturn;
         }
 
         private static ChildWindow GetActualChildWindow( ChildWindowTypes windowType, ChildWindowSaved saveData, DataHistoryReportPageBase dh, CalAppContext mainAppContext )

@@ -213,7 +213,10 @@ namespace CalMAN_Workflow
 
         protected override void DoEnterComponent(bool loadComplete, bool inDesignMode)
         {
-            MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
+            if (MainAppContext.GlobalHardware.SourceResponse != null)
+            {
+                MainAppContext.GlobalHardware.SourceResponse.SupressPatterns = SupressPatterns.EffectiveCheck;
+            }
             base.DoEnterComponent(loadComplete, inDesignMode);
             MainAppContext.DelayButtons();
         }

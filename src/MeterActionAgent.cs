@@ -458,7 +458,7 @@ namespace CalMAN_Workflow
                 
                 ReadWriteDolbyUpdate cmd = new ReadWriteDolbyUpdate(resultFileSaveLocation, fileLoc);
                 DoMeterIO(action, cmd, IO_Context);
-                if (!supressMessagebox)
+                if (!supressMessagebox && !IO_Context.IOCancled)
                 {
                     UI_IUserInteraction.ShowUserMessage(Localizer.LOC("FILE_WRITTEN").Replace("{0}", resultFileSaveLocation), "", MessageBoxIcon.Asterisk);
                 }

@@ -171,6 +171,8 @@ namespace CalMAN_Workflow
             InitContextComponents(savedData);
             TitleProp.PropertyChanged += TitleProp_PropertyChanged;
 
+            // The page the workflow opens on is entered: its enter actions wait until the workflow has opened
+            OnHotPathChanged(false);
             DoPostRestoreWork(splash);
             IsDataDirty = false;
         }

@@ -344,7 +344,7 @@ namespace CalMAN_Workflow
         protected virtual void DoEnterComponent(bool loadComplete, bool inDesignMode)
         {
             var context = this.GetSelectedContext();
-            if (!loadComplete)
+            if (!loadComplete && IsHotPath())
             {
                 //The user loaded a workflow before CalMAN had finished initializing itself.
                 //Buffer the message to be performed when the CalMAN opening workflow has finished

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using Cal.CalIO;
 using Cal.CalIO.Simulation;
 using CalAppPlatform;
@@ -33,6 +36,7 @@ namespace CalMAN.Tests
 
         public void Dispose()
         {
+            UI_IUserInteraction.Handler = new MessageBoxInteraction();
             ctx.SourceResponse?.TrySetProperty("HDRMetaDataMode", "Off");
             screen.HdrMode = HDRMetadataModes.Off;
             main.Dispose();
@@ -51,6 +55,7 @@ namespace CalMAN.Tests
                 case ActionAgents.METER: MeterActionAgent.ExecuteMeterCommand(action); break;
                 case ActionAgents.SOURCE: SourceActionAgent.ExecuteSourceCommand(action); break;
                 case ActionAgents.OPTIONS: OptionsActionAgent.ExecuteOptionsCommand(action); break;
+                case ActionAgents.DATASET: DatasetActionAgent.ExecuteDataSetCommand(action); break;
             }
         }
 
@@ -117,6 +122,79 @@ namespace CalMAN.Tests
             Run("OPTIONS.SetProperty(Gamma,2.4)");
             Assert.Equal(7, ctx.Options.HistoryPointCount);
             Assert.Equal(2.4, ctx.Options.Gamma, 9);
+        }
+
+        class Shown : IUserInteraction
+        {
+            internal readonly List<string> Messages = new List<string>();
+            public void ShowUserMessage(string m, string c, MessageBoxIcon i) { lock (Messages) Messages.Add(m); }
+            public DialogResult GetUserResponse(string m, string c, MessageBoxButtons b, MessageBoxIcon i) => DialogResult.OK;
+        }
+
+        [Fact]
+        public void AFailingCommandIsReportedWithItsErrorAndStopsTheActions()
+        {
+            // Through the action queue: the read without a meter reports HW_NO_METER_CONNECTED; what follows it does not run.
+            var shown = new Shown();
+            UI_IUserInteraction.Handler = shown;
+            var errors = new List<int>();
+            EventHandler<DllErrorEventArgs> record = (s, e) => errors.Add(e.ErrorValue);
+            DllMessages.DllErrorEncountered += record;
+            try
+            {
+                using (var done = new ManualResetEvent(false))
+                {
+                    AppActions.PerfomButtonAction("METER.DisconnectAll;METER.READSINGLEGRAYSCALE(100);OPTIONS.SetProperty(Gamma,2.6)", new AppActionContainer(), app, ctx, null);
+                    AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("WORKFLOW.NOACTION", app, null, o => done.Set()));
+                    Assert.True(done.WaitOne(60000));
+                }
+                Assert.True(SpinWait.SpinUntil(() => shown.Messages.Count > 0, 10000));
+                Assert.Equal(new[] { (int)Errors.HW_NO_METER_CONNECTED }, errors);
+                Assert.StartsWith("Error 1 - No meter is connected to CalMAN. No meter is connected to the context.", shown.Messages.Single());
+                Assert.NotEqual(2.6, ctx.Options.Gamma, 9);
+
+                // A command that is not written is a general error; the action does not go on to tell of a file written.
+                shown.Messages.Clear();
+                Run("METER.READ_DOLBY_UPDATE(true)");
+                Assert.Equal((int)Errors.HW_GENERAL_ERROR, errors.Last());
+                Assert.Contains("not written yet", shown.Messages.Single());
+            }
+            finally
+            {
+                DllMessages.DllErrorEncountered -= record;
+            }
+        }
+
+        [Fact]
+        public void AReadAfterAPatternMoveMeasuresTheNewPattern()
+        {
+            // SOURCE.NEXT does not wait for its pattern; the read of what is shown (true: no pattern of its own) comes after it.
+            Run("METER.READSINGLE");
+            double black = Single.Y_Absolute;
+            Run("SOURCE.NEXT");
+            Run("METER.READSINGLE(true)");
+            double shown = Single.Y_Absolute;
+            Run("METER.READSINGLE");
+            Assert.True(shown > 2 * black);
+            Assert.Equal(Single.Y_Absolute, shown, 3);
+        }
+
+        [Fact]
+        public void EachReadingIntoTheHistoryAddsAPoint()
+        {
+            Run("DATASET.SetRunType(HISTORY)");
+            HistoryDataSet history = ctx.Data.HistoryData;
+            Run("METER.READSINGLE");
+            Run("METER.READMULTIPLE_Minutes(2,0)");
+            Assert.Equal(3, history.Measurements.Count(p => p.IsSet));
+            Run("METER.READCONTINUOUS");
+            bool added = SpinWait.SpinUntil(() => history.Measurements.Count >= 6, 20000);
+            Run("METER.STOP");
+            Assert.True(added);
+            Run("METER.READSINGLE"); // queued after the continuous read, it runs once that has stopped
+            int count = history.Measurements.Count;
+            Thread.Sleep(200);
+            Assert.Equal(count, history.Measurements.Count(p => p.IsSet));
         }
 
         [Fact]

@@ -61,7 +61,7 @@ namespace CalMAN.Tests
             return page.AddNewChart(new ChildWindowSaved { ItemType = type, Left = 10 + at, Top = 20 + at, Width = 300, Height = 200 }, false);
         }
 
-        static string State(ChildWindow w) => string.Join("|", w.GetType().Name, w.BaseProps.Left, w.BaseProps.Top, w.SubTypeProps.SelectedSubType,
+        static string State(ChildWindow w) => string.Join("|", w.GetType().Name, w.ChartTitle, w.BaseProps.Left, w.BaseProps.Top, w.SubTypeProps.SelectedSubType,
             w.RunTypeProp.CurrentRunType, string.Join(",", w.CheckBoxProps.CheckBoxes.Select(c => c.CheckBoxType + "=" + c.IsRequested)));
 
         static IEnumerable Bound(SeriesBindingInfo series) => (IEnumerable)series.GetCurrentBoundObject();
@@ -70,7 +70,7 @@ namespace CalMAN.Tests
         public void WindowsAreMadeWithoutData_AndComeBackFromTheFileAsLeft()
         {
             // A window of each type for each sub-type it offers (enum values joined from other versions come back by value), its
-            // check boxes changed (its run type is the licence's to give). Unread points (NaN) break no window. Buttons and
+            // check boxes changed and its title (its run type is the licence's to give). Unread points (NaN) break no window. Buttons and
             // graphics stay transparent; a text window leaves edit mode.
             var states = new List<string>();
             foreach (W type in Enum.GetValues(typeof(W)).Cast<W>().Distinct().Where(t => t != W.CUSTOMERDATABASE && t != W.EDITOR))
@@ -84,6 +84,7 @@ namespace CalMAN.Tests
                         w.SubTypeProps.SelectedSubType = offered[offered.Length - 1 - i];
                     foreach (CheckBoxProperty box in w.CheckBoxProps.CheckBoxes.Where(b => b.CheckBoxType != CheckBoxTypes.TRANSPARENT_BACKGROUND && b.CheckBoxType != CheckBoxTypes.TEXT_EDITMODE))
                         box.IsRequested = !box.IsRequested;
+                    w.ChartTitle = "Title " + states.Count;
                     states.Add(State(w));
                 }
             }

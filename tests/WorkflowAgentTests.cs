@@ -79,6 +79,24 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void OpenedWorkflowRunsTheEnterActionsOfItsFirstPageOnce_InOrder()
+        {
+            // Entered while the workflow loads, they wait until it has opened; the second layout's page is not entered.
+            app.CurrentWorkflow.UserFieldSource.UserFields.Add(new StringUserField("Name"));
+            LayoutCategory category = app.CurrentWorkflow.LayoutCategories[0];
+            Layout first = category.Layouts[0];
+            first.PreActionProp.LogicActionString = "WORKFLOW.AppendUserField(Name, a)";
+            first.History[0].PreActionProp.LogicActionString = "WORKFLOW.AppendUserField(Name, h)";
+            category.AddNewLayout().History[0].PreActionProp.LogicActionString = "WORKFLOW.AppendUserField(Name, b)";
+            string path = Path.Combine(folder, "enter.cwfx");
+            app.CurrentWorkflow.SaveToFile(path, WorkflowSaveRestoreTypes.WorkflowOnly);
+            app.LoadWorkFlowFromFile(path);
+            Run("WORKFLOW.NOACTION");
+            Assert.Equal("ah", Field("Name"));
+            Assert.Null(AppActions.DeferredActions);
+        }
+
+        [Fact]
         public void JsonExportWritesEachContextAsItsDataPointsWithoutSharedHardwareOrRepeatedViews()
         {
             Assert.NotNull(app.CurrentIOContext.DisplayResponse);

@@ -40,6 +40,8 @@ namespace Cal.CalIO
             {
                 Error = e;
                 AppLogger.WriteExceptionMessage(e);
+                Errors code = e is HardwareException h ? h.Error : e is ArgumentException ? Errors.HW_TEST_INVALID_PARAMETER : Errors.HW_GENERAL_ERROR;
+                DllMessages.ReportError(this, (int)code, e.Message);
             }
             finally
             {

@@ -104,7 +104,7 @@ namespace Cal.CalIO
             MeasurementsChanged();
         }
 
-        public void SetSingleMeasurement(MeterReading reading)
+        public virtual void SetSingleMeasurement(MeterReading reading)
         {
             var atCursor = PointAt(PatternCursor) ?? Measurements.FirstOrDefault();
             SetSingleMeasurement(reading, atCursor != null ? CreateSinglePoint(atCursor) : new MeasureDataPoint(this, 0, "", 1, 1, 1));

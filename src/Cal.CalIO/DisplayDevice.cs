@@ -103,7 +103,7 @@ namespace Cal.CalIO
             DynamicControl c = GetControl(key);
             if (c == null)
             {
-                throw new ArgumentException("No display control " + key);
+                throw new HardwareException(Errors.HW_PIC_CONTROL_NAME_ERROR, "No display control " + key);
             }
             return c.Value;
         }
@@ -113,7 +113,7 @@ namespace Cal.CalIO
             DynamicControl c = GetControl(key);
             if (c == null)
             {
-                throw new ArgumentException("No display control " + key);
+                throw new HardwareException(Errors.HW_PIC_CONTROL_NAME_ERROR, "No display control " + key);
             }
             return c.Type == DisplayControlTypes.TextControl ? c.TextValue : c.Value.ToString();
         }

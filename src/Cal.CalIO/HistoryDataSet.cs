@@ -30,6 +30,12 @@ namespace Cal.CalIO
             OnPropertyChanged(nameof(FilteredPoints));
         }
 
+        // A single reading is a new point too.
+        public override void SetSingleMeasurement(MeterReading reading)
+        {
+            SetMeasurement(PatternCursor, reading);
+        }
+
         private MeasureDataPoint Append(DateTime time)
         {
             var point = new MeasureDataPoint(this, Measurements.Count, time.ToString("HH:mm:ss", CultureInfo.InvariantCulture), 1, 1, 1);

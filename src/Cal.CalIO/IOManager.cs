@@ -6,8 +6,8 @@ using CalAppPlatform;
 
 namespace Cal.CalIO
 {
-    // The hardware IO queue: one worker thread runs queued commands in order; async commands run at once on the thread
-    // pool. Device access of both takes HardwareLock step by step, so a pattern move can slip between two reads of a series.
+    // The hardware IO queue: one worker thread runs queued commands in order, async ones too (their caller does not wait).
+    // Device access takes HardwareLock step by step; a continuous read lets the commands queued behind it run between readings.
     public sealed class IOManager
     {
         static readonly Lazy<IOManager> instance = new Lazy<IOManager>(() => new IOManager(), LazyThreadSafetyMode.ExecutionAndPublication);
@@ -68,7 +68,23 @@ namespace Cal.CalIO
             {
                 return;
             }
-            ThreadPool.QueueUserWorkItem(state => RunOne(command));
+            lock (queueLock)
+            {
+                queue.AddLast(command);
+            }
+            queueSignal.Set();
+        }
+
+        // Runs the commands queued now, in order, on the IO thread (called there by a command that does not end by itself).
+        internal void RunQueued()
+        {
+            List<ICalCommand> now;
+            lock (queueLock)
+            {
+                now = queue.ToList();
+                queue.Clear();
+            }
+            now.ForEach(RunOne);
         }
 
         // Cancels the context's IO: its queued commands are dropped and a running one stops at its next step.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CalAppPlatform;
 
 namespace Cal.CalIO
 {
@@ -85,7 +86,7 @@ namespace Cal.CalIO
             MeterHardwareResponse meter = ctx.MeterResponse;
             if (meter == null)
             {
-                throw new InvalidOperationException("No meter is connected to the context.");
+                throw new HardwareException(Errors.HW_NO_METER_CONNECTED, "No meter is connected to the context.");
             }
             lock (IOManager.Instance.HardwareLock)
             {

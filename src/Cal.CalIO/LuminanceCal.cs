@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CalAppPlatform;
 
 namespace Cal.CalIO
 {
@@ -37,7 +38,7 @@ namespace Cal.CalIO
             DynamicControl control = disp == null ? null : disp.AvailableControls.FirstOrDefault(c => c.Key == disp.LuminanceKey);
             if (control == null)
             {
-                throw new InvalidOperationException("The display has no luminance control.");
+                throw new HardwareException(Errors.HW_PIC_CONTROL_NAME_ERROR, "The display has no luminance control.");
             }
             MeasureDataPoint white = isUniformity ? dataSet.PointAt(dataSet.GetCursorPosition())
                 : dataSet.Measurements.FirstOrDefault(p => IOSteps.ColorClass(p) == 'W' && p.StimulusPercent >= 1);

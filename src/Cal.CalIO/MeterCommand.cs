@@ -191,22 +191,30 @@ namespace Cal.CalIO
             }
         }
 
-        // The point at the position (pattern index) or at the cursor; continuous: again until cancelled.
+        // The point at the position (pattern index) or at the cursor, else what is shown (always so for the history); continuous:
+        // again until cancelled, the IO queued meanwhile running between the readings.
         void ReadSingle(CalContext ctx, CalDataSet set, bool continuous)
         {
             int index = position >= 0 ? position : set.GetCursorPosition();
-            MeasureDataPoint p = set.PointAt(index);
-            if (p == null)
-            {
-                set.SetSingleMeasurement(LastReading = IOSteps.Read(ctx));
-                PointsRead++;
-                return;
-            }
+            MeasureDataPoint p = set is HistoryDataSet ? null : set.PointAt(index);
+            int generation = ctx.CancelGeneration; // a command run between the readings clears IOCancled when it starts
             do
             {
-                ReadPoints(ctx, set, new[] { new KeyValuePair<int, MeasureDataPoint>(-1, p) });
+                if (p == null)
+                {
+                    set.SetSingleMeasurement(LastReading = IOSteps.Read(ctx));
+                    PointsRead++;
+                }
+                else
+                {
+                    ReadPoints(ctx, set, new[] { new KeyValuePair<int, MeasureDataPoint>(-1, p) });
+                }
+                if (continuous)
+                {
+                    IOManager.Instance.RunQueued();
+                }
             }
-            while (continuous && !ctx.IOCancled);
+            while (continuous && !ctx.IOCancled && ctx.CancelGeneration == generation);
         }
 
         // A grayscale code value (8-bit or 10-bit per the options) into the grayscale point nearest its level.
@@ -374,7 +382,7 @@ namespace Cal.CalIO
             MeterHardwareResponse meter = ctx.MeterResponse;
             if (meter == null)
             {
-                throw new InvalidOperationException("No meter is connected to the context.");
+                throw new HardwareException(Errors.HW_NO_METER_CONNECTED, "No meter is connected to the context.");
             }
             double lux;
             lock (IOManager.Instance.HardwareLock)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CalAppPlatform;
 
 namespace Cal.CalIO
 {
@@ -50,7 +51,7 @@ namespace Cal.CalIO
             DisplayHardwareResponse disp = display ?? context.DisplayResponse;
             if (disp == null || !disp.SupportsGains)
             {
-                throw new InvalidOperationException("The display has no RGB gain controls.");
+                throw new HardwareException(Errors.HW_PIC_CONTROL_NAME_ERROR, "The display has no RGB gain controls.");
             }
             DynamicControl[] gains = { disp.Display.GetControl("RedGain"), disp.Display.GetControl("BlueGain") };
             DynamicControl[] offsets = { disp.Display.GetControl("RedOffset"), disp.Display.GetControl("BlueOffset") };

@@ -50,6 +50,7 @@ namespace CalAppPlatform
             var old = CurrentReport;
             CurrentReport = ReportWorkflow.LoadFromFile(path, this, WorkflowSaveRestoreTypes.WorkflowOnly, splash, null);
             old?.Dispose();
+            PerformDeferredActions();
             CurrentAppSettings.UI_Preferences.LastReportPath = Path.GetFullPath(path);
             AppLogger.LogMessage(LoggingCategory.Information, "Report loaded: " + path);
         }
@@ -164,6 +165,15 @@ namespace CalAppPlatform
             // Until a report is loaded, the current report is a blank one (workflow actions put images into it too).
             if (CurrentReport == null && workflow != null)
                 CurrentReport = new ReportWorkflow(this);
+            PerformDeferredActions();
+        }
+
+        // The enter actions buffered while a workflow was opening (those of the page it opens on) run now, in order.
+        private static void PerformDeferredActions()
+        {
+            var deferred = AppActions.DeferredActions;
+            AppActions.DeferredActions = null;
+            deferred?.ForEach(a => AppActions.PerformAction(a.Item1, a.Item2, a.Item3));
         }
 
         private bool CheckFileExists(string path)

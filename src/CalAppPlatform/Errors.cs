@@ -14,6 +14,7 @@ namespace CalAppPlatform
         HW_INCORRECT_DEVICETYPE = 13,
         HW_PIC_CONTROL_NAME_ERROR = 14,
         HW_PIC_CONTROL_RANGE_ERROR = 15,
-        HW_TEST_INVALID_PARAMETER = 17
+        HW_TEST_INVALID_PARAMETER = 17,
+        HW_GENERAL_ERROR = 99
     }
 }
