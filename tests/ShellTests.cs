@@ -213,6 +213,7 @@ namespace CalMAN.Tests
             Run("OPTIONS.SetUniformityFromDisplayWay");
             Assert.Equal(3, context.Options.UniformityColumns);
             Assert.Equal(2, context.Options.UniformityRows);
+            context.DisplayResponse.Display.SetWall(1, 1); // the simulated display is the other tests' too
         }
     }
 }
