@@ -943,7 +943,7 @@ namespace CalMAN_Workflow
             }
         }
 
-        private static string ReplaceInvalidFileNameChars(string filename)
+        internal static string ReplaceInvalidFileNameChars(string filename)
         {
             return string.Join("_", filename.Split(Path.GetInvalidFileNameChars()));
         }

@@ -34,9 +34,9 @@ namespace Cal.CalIO
                 }
                 int[] p = Patches[i];
                 MeterReading m = IOSteps.ShowAndRead(ctx, p[0], p[1], p[2]);
-                double sum = m.X + m.Y + m.Z;
+                Formulas.xyz(m.X, m.Y, m.Z, out double x, out double y, out double z);
                 lines.Add(string.Join(",", (GamutColor)i, 100 * p[0], 100 * p[1], 100 * p[2],
-                    Number(m.X), Number(m.Y), Number(m.Z), Number(m.X / sum), Number(m.Y / sum), Number(m.Y)));
+                    Number(m.X), Number(m.Y), Number(m.Z), Number(x), Number(y), Number(m.Y)));
             }
             FileLocation = Path.Combine(SaveFolder, FileName);
             File.WriteAllLines(FileLocation, lines);

@@ -24,11 +24,7 @@ namespace CalMAN_Workflow
                         .Select(p => new SkyMeasuredPointXML(p)).ToList()
                 }).Where(s => s.Points.Count > 0).ToArray();
 
-            string name = workflow.ElementName;
-            foreach (char c in Path.GetInvalidFileNameChars())
-            {
-                name = name.Replace(c, '_');
-            }
+            string name = WorkflowActionAgent.ReplaceInvalidFileNameChars(workflow.ElementName);
             var request = new ShellDialogRequestEventArgs(ShellDialogs.SaveFile, "Sky CDF (*.cdf)|*.cdf",
                 Path.Combine(appContext.ConfigManager.UsersFileInfo.CustReportsDirPath, name + ".cdf"));
             if (!appContext.RequestShellDialog(request) || !(request.Result is string path))

@@ -83,11 +83,11 @@ namespace CalMAN_Workflow
         }
 
         // Runs update on the view's thread (through the nearest made window: a hidden view has none), logging what it throws.
-        private static void RunOn(Control view, Action update)
+        internal static void RunOn(Control view, Action update)
         {
             Action safe = () =>
             {
-                try { update(); }
+                try { if (!view.IsDisposed) update(); }
                 catch (Exception exc) { CalAppPlatform.AppLogger.WriteExceptionMessage(exc); }
             };
             if (view.IsDisposed) return;

@@ -36,7 +36,7 @@ namespace CalMAN_Workflow
         public static void FollowData(INotifyPropertyChanged window, Func<CalDataSet> dataSet, Control view, Action update)
         {
             CalDataSet followed = null;
-            EventHandler changed = (s, e) => Post(view, update);
+            EventHandler changed = (s, e) => ChildWindowViews.RunOn(view, update);
             Action hook = () =>
             {
                 CalDataSet now = view.IsDisposed ? null : dataSet();
@@ -47,18 +47,6 @@ namespace CalMAN_Workflow
             };
             view.Disposed += (s, e) => hook();
             ChildWindowViews.Follow(window, view, () => { hook(); update(); });
-        }
-
-        // Runs update on the view's thread (now when on it).
-        public static void Post(Control view, Action update)
-        {
-            Action safe = () =>
-            {
-                try { if (!view.IsDisposed) update(); }
-                catch (Exception exc) { AppLogger.WriteExceptionMessage(exc); }
-            };
-            if (view.IsDisposed) return;
-            if (view.IsHandleCreated && view.InvokeRequired) view.BeginInvoke(safe); else safe();
         }
 
         private static Control PassFailView(PassFailWindow window)
@@ -178,8 +166,8 @@ namespace CalMAN_Workflow
                 }
                 followed.ForEach(f => f.PropertyChanged += changed);
             };
-            changed = (s, e) => Post(view, update);
-            NotifyCollectionChangedEventHandler added = (s, e) => Post(view, update);
+            changed = (s, e) => ChildWindowViews.RunOn(view, update);
+            NotifyCollectionChangedEventHandler added = (s, e) => ChildWindowViews.RunOn(view, update);
             if (windows != null) windows.CollectionChanged += added;
             view.Disposed += (s, e) => { followed.ForEach(f => f.PropertyChanged -= changed); if (windows != null) windows.CollectionChanged -= added; };
             update();
