@@ -1,9 +1,11 @@
 // Stand-in for the CGT colour engine (CalColorLibCOM, an outside COM library). It reads MDFF files (patches, and for a
 // calibration their measured XYZ), fits a plain display model (a 3x3 matrix from linear RGB to XYZ plus black, and the
-// grayscale tone response) and writes what its callers push to the display: a 3D LUT (.3dl/.cube), a 1D LUT (.1dl),
-// a pre-matrix-post LUT (.pmp), an ICC profile (.icc/.icm) or a CSV of measured and target results. Targets come from
-// the command line it was given: "/supermatrix <gamut>" (Rec709, sRGB, DCI_P3, P3_D65, BT2020), "/supergamma <exponent>",
-// "/3dlut <size>", "/limited". Given a 3D LUT (.3dl/.cube) instead of an MDFF, it retargets that LUT to the command's size.
+// grayscale tone response: the target's power law where no gray between black and white was measured, the target's
+// primaries balanced to the measured white where only grays were) and writes what its callers push to the display: a 3D
+// LUT (.3dl/.cube), a 1D LUT (.1dl), a pre-matrix-post LUT (.pmp), an ICC profile (.icc/.icm) or a CSV of measured and
+// target results. Targets come from the command line it was given: "/supermatrix <gamut>" (Rec709, sRGB, DCI_P3, P3_D65,
+// BT2020), "/supergamma <exponent>", "/3dlut <size>", "/limited". Given a 3D LUT (.3dl/.cube) instead of an MDFF, it
+// retargets that LUT to the command's size.
 // MDFF text: "MDFF 1", "DataRange <1 full|2 SMPTE|3 SMPTE+>", then one line per patch "R G B [X Y Z]" (stimulus 0..1).
 using System;
 using System.Collections.Generic;
@@ -118,7 +120,7 @@ namespace CalWinCOM
             }
             else if (!string.IsNullOrEmpty(inFile))
             {
-                if (!File.Exists(inFile) || (display = DisplayModel.Fit(ReadMDFF(inFile))) == null)
+                if (!File.Exists(inFile) || (display = DisplayModel.Fit(ReadMDFF(inFile), gamma, target.RGB_to_XYZ)) == null)
                     return false;
             }
             string ext = Path.GetExtension(outFile).ToLowerInvariant();
@@ -299,7 +301,7 @@ namespace CalWinCOM
             public double[] Response = new double[256];
             private double[,] inverse;
 
-            public static DisplayModel Fit(List<double[]> points)
+            public static DisplayModel Fit(List<double[]> points, double gamma, double[,] target)
             {
                 points = points.Where(p => p.Length >= 6).ToList();
                 double[] black = points.FirstOrDefault(p => p[0] == 0 && p[1] == 0 && p[2] == 0);
@@ -321,7 +323,18 @@ namespace CalWinCOM
                         y = a[1] * Math.Pow(s / a[0], Math.Log(b[1] / a[1]) / Math.Log(b[0] / a[0]));
                     else if (a[0] == 0 && b[0] < 1 && b[1] > 0 && s > 0)
                         y = b[1] * Math.Pow(s / b[0], Math.Log(b[1]) / Math.Log(b[0]));
-                    m.Response[i] = Math.Max(0, y);
+                    m.Response[i] = grays.Count == 2 ? Math.Pow(s, gamma) : Math.Max(0, y);
+                }
+                m.Matrix = new double[3, 3];
+                if (points.All(p => p[0] == p[1] && p[1] == p[2]))
+                {
+                    // Grays only: the target's primaries, each scaled so that together they give the measured white.
+                    double[] scale = Formulas.Multiply(Formulas.Invert(target), white.Skip(3).Select((v, i) => v - m.Black[i]).ToArray());
+                    for (int i = 0; i < 3; i++)
+                        for (int j = 0; j < 3; j++)
+                            m.Matrix[i, j] = target[i, j] * scale[j];
+                    m.inverse = Formulas.Invert(m.Matrix);
+                    return m;
                 }
                 // Matrix: least squares of XYZ - black on the linearised stimuli of every patch.
                 var ltl = new double[3, 3];
@@ -337,7 +350,8 @@ namespace CalWinCOM
                         }
                 }
                 double[,] mt = Formulas.Multiply(Formulas.Invert(ltl), ltx);
-                m.Matrix = new double[3, 3];
+                if (mt.Cast<double>().Any(v => double.IsNaN(v) || double.IsInfinity(v)))
+                    return null;
                 for (int i = 0; i < 3; i++)
                     for (int j = 0; j < 3; j++)
                         m.Matrix[i, j] = mt[j, i];

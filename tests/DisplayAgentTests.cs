@@ -171,6 +171,22 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void SendGamutData_BringsWhiteToTarget()
+        {
+            // Red at 80%: the display corrects itself from the gamut set (primaries, secondaries, white, black; no gray between).
+            Act("DISPLAYACTION.SetDDC(RedGain,80)");
+            Act("METER.READGAMUT");
+            Act("DISPLAYACTION.SENDGAMUTDATA");
+            Act("METER.READGAMUT");
+            MeasureDataPoint white = ctx.Data.GamutData.Measurements.First(p => p.RedStimulus == 1 && p.GreenStimulus == 1 && p.BlueStimulus == 1);
+            MeasureDataPoint red = ctx.Data.GamutData.Measurements.First(p => p.RedStimulus == 1 && p.GreenStimulus == 0 && p.BlueStimulus == 0);
+            Assert.InRange(white.x - white.Target_x, -0.001, 0.001);
+            Assert.InRange(white.y - white.Target_y, -0.001, 0.001);
+            // Full red is all the red the white can have: Rec.709 red is 0.2126 of the white's Y.
+            Assert.InRange(white.Y, 0.99 * red.Y / 0.2126, 1.01 * red.Y / 0.2126);
+        }
+
+        [Fact]
         public void GamutAutoCal_BringsPrimariesBackThroughCms()
         {
             display.CMS.RedControl.Hue = 20;
