@@ -53,6 +53,7 @@ namespace CalAppPlatform
                 AppLogger.WriteExceptionMessage(ex);
             }
 
+            ServerMessage = response?.Message ?? "no answer from the licence server";
             if (response != null && response.Granted && response.Features != null)
             {
                 LW = new LicenseWorkstation(response.LicenseID, Environment.MachineName);
@@ -63,11 +64,14 @@ namespace CalAppPlatform
             {
                 LW = new LicenseWorkstation(Guid.Empty, Environment.MachineName);
                 CurrentPermissions = LicensePermissions.Unlicensed();
-                AppLogger.LogMessage(LoggingCategory.Warning, "Licence refused: " + (response?.Message ?? "no answer from the licence server"));
+                AppLogger.LogMessage(LoggingCategory.Warning, "Licence refused: " + ServerMessage);
             }
         }
 
         public LicenseWorkstation LW { get; private set; }
+
+        // What the licence server answered (its message), or that it gave no answer.
+        public string ServerMessage { get; private set; }
 
         public LicensePermissions CurrentPermissions { get; private set; }
 

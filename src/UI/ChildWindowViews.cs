@@ -11,13 +11,13 @@ namespace CalMAN_Workflow
 {
     // Makes the plain WinForms view of a child window: a plot for charts, a Button for an action button, labels and text
     // boxes for fields, labels and text, a DataGridView on the data grid's pivot table, a TrackBar for the slider, a
-    // PictureBox for a graphic, the DDC controls, the pattern swatch; windows that hold results (ResultViews) and tool
-    // windows (ToolView) have their own; any other window is shown in a PropertyGrid.
+    // PictureBox for a graphic, the DDC controls, the pattern swatch; windows that hold results (ResultViews), the licensing
+    // window (SettingsViews) and tool windows (ToolView) have their own; any other window is shown in a PropertyGrid.
     public static class ChildWindowViews
     {
         public static Control CreateView(ChildWindow window)
         {
-            Control own = ResultViews.Create(window) ?? ToolView.Create(window);
+            Control own = ResultViews.Create(window) ?? SettingsViews.Create(window) ?? ToolView.Create(window);
             if (own != null)
             {
                 return own;
