@@ -12,7 +12,8 @@ namespace CalMAN_Workflow
     // Makes the plain WinForms view of a child window: a plot for charts, a Button for an action button, labels and text
     // boxes for fields, labels and text, a DataGridView on the data grid's pivot table, a TrackBar for the slider, a
     // PictureBox for a graphic, the DDC controls, the pattern swatch; windows that hold results (ResultViews), the licensing
-    // window (SettingsViews) and tool windows (ToolView) have their own; any other window is shown in a PropertyGrid.
+    // and hardware settings windows (SettingsViews) and tool windows (ToolView) have their own; any other window is shown
+    // in a PropertyGrid.
     public static class ChildWindowViews
     {
         public static Control CreateView(ChildWindow window)

@@ -15,7 +15,6 @@ namespace CalMAN_Workflow
         private readonly Label title = new Label { Dock = DockStyle.Top, Height = 22, Font = new Font(SystemFonts.DefaultFont, FontStyle.Bold) };
         private readonly FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 32 };
         private readonly Panel body = new Panel { Dock = DockStyle.Fill };
-        private INotifyPropertyChanged watched;
 
         public HardwareFlyout(ContextManager manager)
         {
@@ -62,41 +61,34 @@ namespace CalMAN_Workflow
         public void ShowFlyout(HardwareFlyoutType type)
         {
             FlyoutType = type;
-            if (watched != null)
-            {
-                watched.PropertyChanged -= Watched_PropertyChanged;
-            }
             foreach (Control old in body.Controls.Cast<Control>().ToList())
             {
                 old.Dispose();
             }
             object content = Content(type);
-            title.Text = type + ": " + (content == null ? "not connected" : (content as ContextHardwareResponse)?.DisplayName ?? content.ToString());
-            Control view;
-            if (type == HardwareFlyoutType.DDC)
-            {
-                view = new DdcControlsView(() => contextManager.DisplayResponse?.AvailableControls);
-            }
-            else
-            {
-                view = new PropertyGrid { SelectedObject = content, HelpVisible = false, ToolbarVisible = false };
-            }
+            title.Text = Title(type, content);
+            Control view = type == HardwareFlyoutType.DDC ? new DdcControlsView(() => contextManager.DisplayResponse?.AvailableControls) : SettingsView(content);
             view.Dock = DockStyle.Fill;
             body.Controls.Add(view);
-            watched = Content(type) as INotifyPropertyChanged;
-            if (watched != null)
-            {
-                watched.PropertyChanged += Watched_PropertyChanged;
-            }
             Visible = true;
             BringToFront();
         }
 
-        private void Watched_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        // The title of a device's settings: the kind of device and its name.
+        public static string Title(HardwareFlyoutType type, object content)
         {
-            Action refresh = () => { foreach (var grid in body.Controls.OfType<PropertyGrid>()) grid.Refresh(); };
-            if (IsDisposed) return;
-            if (IsHandleCreated && InvokeRequired) BeginInvoke(refresh); else refresh();
+            return type + ": " + (content == null ? "not connected" : (content as ContextHardwareResponse)?.DisplayName ?? content.ToString());
+        }
+
+        // A device's settings (its hardware response) in a PropertyGrid, refreshed as they change.
+        public static PropertyGrid SettingsView(object content)
+        {
+            var grid = new PropertyGrid { SelectedObject = content, HelpVisible = false, ToolbarVisible = false };
+            if (content is INotifyPropertyChanged changing)
+            {
+                ChildWindowViews.Follow(changing, grid, grid.Refresh);
+            }
+            return grid;
         }
 
         // Finds the devices of a flyout's kind through the context manager's drivers (every connection method).
@@ -114,15 +106,6 @@ namespace CalMAN_Workflow
                     return;
                 }
             }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && watched != null)
-            {
-                watched.PropertyChanged -= Watched_PropertyChanged;
-            }
-            base.Dispose(disposing);
         }
     }
 }

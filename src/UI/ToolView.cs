@@ -11,7 +11,7 @@ using CalAppPlatform;
 namespace CalMAN_Workflow
 {
     // The view of a tool window (display matching, gamut editor, meter profiler, ICC creator, disc IR editor, preferences,
-    // logging, settings, hardware settings): its view-model (the first public property the window's class
+    // logging, settings): its view-model (the first public property the window's class
     // declares that is not one of its properties-panel items) in a PropertyGrid, refreshed as it changes, and above it a
     // button for each command the view-model offers (its public methods), with a box for each argument the command takes:
     // a check box (bool), a list (enum, or the view-model's values and list items of the argument's type), a text box.
@@ -19,7 +19,7 @@ namespace CalMAN_Workflow
     {
         private static readonly ChildWindowTypes[] Tools = { ChildWindowTypes.DISPLAY_MATCHING_TOOL, ChildWindowTypes.GAMUT_EDITOR, ChildWindowTypes.METER_PROFILER,
             ChildWindowTypes.ICC_CREATOR, ChildWindowTypes.DISC_IR_EDITOR, ChildWindowTypes.PREFERENCES, ChildWindowTypes.LOGGING,
-            ChildWindowTypes.SETTINGS, ChildWindowTypes.HARDWARE_SETTINGS };
+            ChildWindowTypes.SETTINGS };
 
         // The view of a tool window; null for any other window.
         public static Control Create(ChildWindow window)
