@@ -32,18 +32,19 @@ namespace CalMAN_Workflow
         }
 
         // Runs update now, when the window reports a change and when the data set it reads (looked up again on each
-        // change of the window) takes a reading or makes its points again.
+        // change of the window) takes a reading, makes its points again or reports a change (uniformity's cell read next).
         public static void FollowData(INotifyPropertyChanged window, Func<CalDataSet> dataSet, Control view, Action update)
         {
             CalDataSet followed = null;
             EventHandler changed = (s, e) => ChildWindowViews.RunOn(view, update);
+            PropertyChangedEventHandler moved = (s, e) => ChildWindowViews.RunOn(view, update);
             Action hook = () =>
             {
                 CalDataSet now = view.IsDisposed ? null : dataSet();
                 if (now == followed) return;
-                if (followed != null) { followed.DataChanged -= changed; followed.DataPointsUpdated -= changed; }
+                if (followed != null) { followed.DataChanged -= changed; followed.DataPointsUpdated -= changed; followed.PropertyChanged -= moved; }
                 followed = now;
-                if (followed != null) { followed.DataChanged += changed; followed.DataPointsUpdated += changed; }
+                if (followed != null) { followed.DataChanged += changed; followed.DataPointsUpdated += changed; followed.PropertyChanged += moved; }
             };
             view.Disposed += (s, e) => hook();
             ChildWindowViews.Follow(window, view, () => { hook(); update(); });
@@ -93,7 +94,13 @@ namespace CalMAN_Workflow
                 updating = true;
                 Fill(view, Enumerable.Range(1, cols()).Select(c => "C" + c).ToList(), Enumerable.Range(1, rows()).Select(r => "R" + r).ToList(),
                     (r, c) => string.Join(" / ", cells.FirstOrDefault(m => m.Row == r && m.Col == c)?.Where(p => p.IsSet).OrderByDescending(p => p.StimulusPercent).Select(p => p.Y.ToString("0.###")) ?? new string[0]));
-                if (set != null && set.CurrentRow < view.Rows.Count && set.CurrentCol + 1 < view.Columns.Count) view.Rows[set.CurrentRow].Cells[set.CurrentCol + 1].Style.BackColor = Color.LightSteelBlue;
+                if (set != null && set.CurrentRow < view.Rows.Count && set.CurrentCol + 1 < view.Columns.Count)
+                {
+                    // Marked also while selected (the cell clicked).
+                    DataGridViewCellStyle next = view.Rows[set.CurrentRow].Cells[set.CurrentCol + 1].Style;
+                    next.BackColor = next.SelectionBackColor = Color.LightSteelBlue;
+                    next.SelectionForeColor = view.DefaultCellStyle.ForeColor;
+                }
                 updating = false;
             });
             view.CellClick += (s, e) => { if (!updating && select != null && e.RowIndex >= 0 && e.ColumnIndex > 0) select(e.ColumnIndex - 1, e.RowIndex); };
