@@ -9,7 +9,7 @@ namespace CalMAN_Workflow
     // The colour comparator's view: for each point of its data set a tile with the target colour (the pattern) on the left
     // and the measured colour (the reading as stimulus of the target colour space) on the right, labelled. Its check
     // boxes: MAXAMIZE_VISUAL_DIFFERENCE draws the measured half with its difference from the target magnified,
-    // SHOW_RGB_DIFFERENCE writes the measured minus target R, G, B (in %), DARK_BACKGROUND draws on black.
+    // SHOW_RGB_DIFFERENCE writes the measured minus target R, G, B (in %, wrapped to the tile), DARK_BACKGROUND draws on black.
     public class ColorComparatorView : Control
     {
         // How many times the difference is drawn larger when the visual difference is maximized.
@@ -46,9 +46,16 @@ namespace CalMAN_Workflow
             {
                 MeasureDataPoint p = points[i];
                 var tile = new RectangleF(i % columns * w + 2, i / columns * h + 2, w - 4, h - 4);
-                float swatchHeight = tile.Height - Font.Height * (window.ShowDifferenceNumbers.EffectiveCheck ? 2 : 1);
                 double[] target = { p.RedStimulus, p.GreenStimulus, p.BlueStimulus };
                 double[] measured = { p.Measured_Red_Stimulus / 100, p.Measured_Green_Stimulus / 100, p.Measured_Blue_Stimulus / 100 };
+                string caption = p.Label;
+                if (window.ShowDifferenceNumbers.EffectiveCheck)
+                {
+                    caption += Environment.NewLine + (p.IsSet ? string.Join(" ", new[] { "R", "G", "B" }.Select((n, c) => $"{n}{(measured[c] - target[c]) * 100:+0.0;-0.0}")) : "");
+                }
+                // The caption wraps within the tile (the three numbers on as many lines as they need); the swatch takes the rest.
+                const TextFormatFlags flags = TextFormatFlags.HorizontalCenter | TextFormatFlags.WordBreak;
+                float swatchHeight = tile.Height - TextRenderer.MeasureText(caption, Font, new Size((int)tile.Width, 0), flags).Height;
                 using (var brush = new SolidBrush(ToColor(target)))
                 {
                     e.Graphics.FillRectangle(brush, tile.X, tile.Y, tile.Width / 2, swatchHeight);
@@ -61,12 +68,7 @@ namespace CalMAN_Workflow
                         e.Graphics.FillRectangle(brush, tile.X + tile.Width / 2, tile.Y, tile.Width / 2, swatchHeight);
                     }
                 }
-                string caption = p.Label;
-                if (window.ShowDifferenceNumbers.EffectiveCheck)
-                {
-                    caption += Environment.NewLine + (p.IsSet ? string.Join(" ", new[] { "R", "G", "B" }.Select((n, c) => $"{n}{(measured[c] - target[c]) * 100:+0.0;-0.0}")) : "");
-                }
-                TextRenderer.DrawText(e.Graphics, caption, Font, Rectangle.Round(new RectangleF(tile.X, tile.Y + swatchHeight, tile.Width, tile.Height - swatchHeight)), text, TextFormatFlags.HorizontalCenter);
+                TextRenderer.DrawText(e.Graphics, caption, Font, Rectangle.Round(new RectangleF(tile.X, tile.Y + swatchHeight, tile.Width, tile.Height - swatchHeight)), text, flags);
             }
         }
 
