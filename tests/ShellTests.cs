@@ -164,6 +164,33 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void ReportPdfDrawsTheCieBackgroundOfAPageNotShown()
+        {
+            // A loaded report of two pages, each with a CIE chart; in report mode the first is shown, the second loads for the PDF.
+            main = Program.CreateShell(new string[0]);
+            main.Show();
+            Report pages = main.AppContext.CurrentReport.ReportPages;
+            var chart = new ChildWindowSaved { ItemType = ChildWindowTypes.GAMUT_CIE, Left = 10, Top = 10, Width = 300, Height = 300 };
+            pages.History[0].AddNewChart(chart, false);
+            pages.AddNewReportPage().AddNewChart(chart, false);
+            string file = Path.Combine(temp, "two.rpt");
+            main.AppContext.CurrentReport.SaveToFile(file, WorkflowSaveRestoreTypes.WorkflowOnly);
+            Run("WORKFLOW.Load_Report(" + file + ")");
+            main.AppContext.CurrentWindowMode = WindowDisplayModes.Report;
+            Run("WORKFLOW.EXPORT_PRESET_REPORT(SaveToPDF, " + temp + ", report, true)");
+
+            byte[] pdf = File.ReadAllBytes(Path.Combine(temp, "report.pdf"));
+            string text = Encoding.ASCII.GetString(pdf);
+            int start = text.IndexOf("stream\n", text.IndexOf("/DCTDecode", text.IndexOf("/DCTDecode") + 1)) + 7;
+            using (var image = new Bitmap(new MemoryStream(pdf, start, text.IndexOf("\nendstream", start) - start)))
+            {
+                // The second page's chart has its coloured background (the chart alone has grey grid and a white point).
+                int coloured = Enumerable.Range(0, 75 * 75).Count(i => image.GetPixel(10 + i % 75 * 4, 10 + i / 75 * 4).GetSaturation() > 0.5);
+                Assert.True(coloured > 500, coloured.ToString());
+            }
+        }
+
+        [Fact]
         public void ReportPageWindowShowsTheGeneratedReportsReading()
         {
             // A data field added to the report page in report mode, its visibility statement the default one.

@@ -6,6 +6,8 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace CalMAN_Workflow
@@ -72,13 +74,21 @@ namespace CalMAN_Workflow
             g.Restore(state);
         }
 
-        // A page not shown: its child windows loaded and drawn in a page view as the shown one (size, design mode).
+        // A page not shown: its child windows loaded and drawn in a page view as the shown one (size, design mode), once
+        // its CIE charts have their backgrounds.
         private static Bitmap RenderPage(DataHistoryReportPageBase page, PageView shown)
         {
             page.ParentWorkflow.RestoreQueue.LoadPageNow(page);
             using (var view = new PageView { Size = shown.Size, IsDesignMode = shown.IsDesignMode })
             {
                 view.Page = page;
+                // A CIE chart makes its background (locus, target gamut) after it is loaded, finishing on this thread: wait for it.
+                Task backgrounds = Task.WhenAll(page.ChildWindows.OfType<BaseChartWindow>().Select(w => w.CurrentChartVM).OfType<CIEChartVM>().Select(vm => vm.BackgroundAsync()));
+                while (!backgrounds.IsCompleted)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
                 Bitmap image = Render(view);
                 view.Page = null;
                 return image;
