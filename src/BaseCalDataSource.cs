@@ -26,7 +26,7 @@ namespace CalMAN_Workflow
         private readonly HashSet<IFieldValue> _OwnedValues = new HashSet<IFieldValue>();
 
         /// <summary>
-        /// Owner object and property of each field found by reflection, by key.
+        /// Owner object (null for a field of a kind of owner, none there yet) and property of each field found by reflection, by key.
         /// </summary>
         protected readonly Dictionary<string, KeyValuePair<object, PropertyInfo>> ReflectedFields = new Dictionary<string, KeyValuePair<object, PropertyInfo>>();
 
@@ -157,7 +157,8 @@ namespace CalMAN_Workflow
         {
             ReflectedFields.Clear();
             object provider = ResolveProvider(CalDataSourceProvider);
-            _PropertyNames = (provider == null ? null : ListPropertyNames(provider)) ?? new List<KeyValuePair<string, string>>();
+            // while the provider is gone (no device), the fields it had stay listed: a field keeps its choice
+            _PropertyNames = (provider == null ? _PropertyNames : ListPropertyNames(provider)) ?? new List<KeyValuePair<string, string>>();
             OnPropertyChanged("PropertyNames");
             TryApplyRestoreKey();
             UpdatePropertyValue();
@@ -191,7 +192,7 @@ namespace CalMAN_Workflow
             KeyValuePair<object, PropertyInfo> field;
             if (ReflectedFields.TryGetValue(key, out field))
             {
-                return CreateBoundValue(field.Key, field.Value, false);
+                return field.Key == null ? null : CreateBoundValue(field.Key, field.Value, false);
             }
             return (provider as ICalDataSourceProvider)?.GetPropertyValue(key);
         }
@@ -212,16 +213,18 @@ namespace CalMAN_Workflow
 
         /// <summary>
         /// Adds the owner's public readable properties of plain types as fields named prefix + property name;
-        /// with flattenNested, the plain properties of its object-valued properties too (an address's lines).
+        /// with flattenNested, the plain properties of its object-valued properties too (an address's lines). Without an owner,
+        /// the names of the fields an ownerType has (no values).
         /// </summary>
-        protected void AddReflectedFields(List<KeyValuePair<string, string>> names, object owner, string prefix, bool flattenNested, Func<string, string> displayName)
+        protected void AddReflectedFields(List<KeyValuePair<string, string>> names, object owner, string prefix, bool flattenNested, Func<string, string> displayName, Type ownerType = null)
         {
-            if (owner == null)
+            ownerType = owner?.GetType() ?? ownerType;
+            if (ownerType == null)
             {
                 return;
             }
             // the owner's own fields first: a nested object's field of the same key (an options' parent's) does not hide them
-            foreach (PropertyInfo prop in owner.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).OrderBy(p => !IsFieldType(p.PropertyType)).ThenBy(p => p.Name))
+            foreach (PropertyInfo prop in ownerType.GetProperties(BindingFlags.Public | BindingFlags.Instance).OrderBy(p => !IsFieldType(p.PropertyType)).ThenBy(p => p.Name))
             {
                 if (!prop.CanRead || prop.GetIndexParameters().Length > 0)
                 {

@@ -66,7 +66,8 @@ namespace CalMAN_Workflow
         protected override IList<KeyValuePair<string, string>> ListPropertyNames(object provider)
         {
             var names = new List<KeyValuePair<string, string>>();
-            AddReflectedFields(names, CurrentPoint(provider as CalDataSet), "", false, CalAppPlatform.Localizer.LOC);
+            // with no point (a history before its first reading), the fields a point has
+            AddReflectedFields(names, CurrentPoint(provider as CalDataSet), "", false, CalAppPlatform.Localizer.LOC, typeof(MeasureDataPoint));
             // The RGB triplet leads: it is the default field (the default pass/fail statement compares it with itself).
             int triplet = names.FindIndex(n => n.Key == "RGB_Triplet");
             if (triplet > 0)

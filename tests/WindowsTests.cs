@@ -62,6 +62,15 @@ namespace CalMAN.Tests
             return page.AddNewChart(new ChildWindowSaved { ItemType = type, Left = 10 + at, Top = 20 + at, Width = 300, Height = 200 }, false);
         }
 
+        // A data field as a workflow file restores it.
+        DataFieldWindow Field(DataProviderTypes provider, string field)
+        {
+            var saved = new ChildWindowSaved { ItemType = W.DATAFIELD, Left = 10, Top = 20, Width = 300, Height = 50 };
+            saved.Properties.Add(new ChildWindowSavedProperty("DataProvider", provider.ToString()));
+            saved.Properties.Add(new ChildWindowSavedProperty("Field", field));
+            return (DataFieldWindow)page.AddNewChart(saved, false);
+        }
+
         static string State(ChildWindow w) => string.Join("|", w.GetType().Name, w.ChartTitle, w.BaseProps.Left, w.BaseProps.Top, w.SubTypeProps.SelectedSubType,
             w.RunTypeProp.CurrentRunType, string.Join(",", w.CheckBoxProps.CheckBoxes.Select(c => c.CheckBoxType + "=" + c.IsRequested)));
 
@@ -280,6 +289,15 @@ namespace CalMAN.Tests
             BaseCalDataSource source = field.FieldChooserProp.MyDataSource;
             source.CurrentPropertyName = source.PropertyNames.First(n => n.Key == "WhiteLevelTarget");
             Assert.Equal(120, double.Parse(field.CurrentDataField.ValueAsString));
+        }
+
+        [Fact]
+        public void AHistoryFieldKeepsItsFieldBeforeTheFirstReading_AndShowsIt()
+        {
+            DataFieldWindow y = Field(DataProviderTypes.History, "Y"); // the history has no point yet
+            Assert.Equal("Y", y.FieldChooserProp.MyDataSource.CurrentPropertyName.Key);
+            Read(RunType.HISTORY, MeterCommandTypes.READSINGLE);
+            Assert.Equal(ctx.Data.HistoryData.Measurements.Single().Y, double.Parse(y.CurrentDataField.ValueAsString), 3);
         }
     }
 }

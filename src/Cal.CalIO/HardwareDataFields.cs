@@ -9,7 +9,8 @@ namespace Cal.CalIO
 {
     // The data fields (CalMAN_Workflow.ICalDataSourceProvider) of a hardware object: its public readable plain properties and,
     // one level down, those of the objects it holds (device, init settings), shown read only and live; with prefixNested the
-    // nested names carry their holder's name ("MeterResponse.DisplayName"). One value is kept per field while its owner stays.
+    // nested names carry their holder's name ("MeterResponse.DisplayName"), listed also while the holder has none (no value then).
+    // One value is kept per field while its owner stays.
     internal class HardwareDataFields
     {
         readonly object owner;
@@ -42,7 +43,7 @@ namespace Cal.CalIO
                     kept.Value.Dispose();
                     values.Remove(propertyName);
                 }
-                if (field.Key == null)
+                if (field.Value.Key == null) // no such field, or no device holding it
                 {
                     return null;
                 }
@@ -74,7 +75,7 @@ namespace Cal.CalIO
                 {
                     continue;
                 }
-                foreach (var prop in Readable(nested).Where(p => IsPlain(p.PropertyType)))
+                foreach (var prop in Readable(nested, holder.PropertyType).Where(p => IsPlain(p.PropertyType)))
                 {
                     string name = prefixNested ? holder.Name + "." + prop.Name : prop.Name;
                     if (seen.Add(name))
@@ -90,9 +91,11 @@ namespace Cal.CalIO
             return new KeyValuePair<string, KeyValuePair<object, PropertyInfo>>(name, new KeyValuePair<object, PropertyInfo>(holder, prop));
         }
 
-        static IEnumerable<PropertyInfo> Readable(object o)
+        // The properties of o, else (none there: no device) those an object of the type has.
+        static IEnumerable<PropertyInfo> Readable(object o, Type type = null)
         {
-            return o == null ? Enumerable.Empty<PropertyInfo>() : o.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+            type = o?.GetType() ?? type;
+            return type == null ? Enumerable.Empty<PropertyInfo>() : type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetGetMethod() != null && p.GetIndexParameters().Length == 0).OrderBy(p => p.Name);
         }
 
