@@ -57,6 +57,13 @@ namespace CalMAN.Tests
             Assert.True(io.WaitHandle.WaitOne(60000));
         }
 
+        // METER.DisconnectAll run by its agent, then the shell's search of APPLICATION_SHELL.FindMeter(serialMask).
+        void FindMeterAfresh(int serialMask)
+        {
+            MeterActionAgent.ExecuteMeterCommand(new DecodedAppAction("METER.DisconnectAll", new AppActionContainer(), app, ctx, null));
+            app.ShowFindMeter(serialMask);
+        }
+
         ChildWindow Add(W type, int at = 0)
         {
             return page.AddNewChart(new ChildWindowSaved { ItemType = type, Left = 10 + at, Top = 20 + at, Width = 300, Height = 200 }, false);
@@ -298,6 +305,15 @@ namespace CalMAN.Tests
             Assert.Equal("Y", y.FieldChooserProp.MyDataSource.CurrentPropertyName.Key);
             Read(RunType.HISTORY, MeterCommandTypes.READSINGLE);
             Assert.Equal(ctx.Data.HistoryData.Measurements.Single().Y, double.Parse(y.CurrentDataField.ValueAsString), 3);
+        }
+
+        [Fact]
+        public void AMeterFieldFollowsAMeterSwitch()
+        {
+            DataFieldWindow name = Field(DataProviderTypes.METER, "DisplayName");
+            FindMeterAfresh(2); // the colorimeter
+            Assert.False(ctx.MeterResponse.Meter.IsSpectrometer);
+            Assert.Equal(ctx.MeterResponse.DisplayName, name.CurrentDataField.ValueAsString);
         }
     }
 }

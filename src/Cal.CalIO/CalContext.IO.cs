@@ -19,19 +19,19 @@ namespace Cal.CalIO
         public MeterHardwareResponse MeterResponse
         {
             get { return meterResponse; }
-            set { if (meterResponse != value) { meterResponse = value; RaiseHardwareChanged("MeterResponse"); } }
+            set { if (meterResponse != value) { meterResponse = value; RaiseHardwareChanged("MeterResponse"); RaiseHardwareChanged("MeterData"); } }
         }
 
         public SourceHardwareResponse SourceResponse
         {
             get { return sourceResponse; }
-            set { if (sourceResponse != value) { sourceResponse = value; RaiseHardwareChanged("SourceResponse"); } }
+            set { if (sourceResponse != value) { sourceResponse = value; RaiseHardwareChanged("SourceResponse"); RaiseHardwareChanged("SourceData"); } }
         }
 
         public DisplayHardwareResponse DisplayResponse
         {
             get { return displayResponse; }
-            set { if (displayResponse != value) { displayResponse = value; RaiseHardwareChanged("DisplayResponse"); } }
+            set { if (displayResponse != value) { displayResponse = value; RaiseHardwareChanged("DisplayResponse"); RaiseHardwareChanged("DisplayData"); } }
         }
 
         // True from a cancel of this context's IO until the next command queued after it starts.

@@ -228,6 +228,8 @@ namespace Cal.CalIO
                     WallSegments.Add(new DisplayWallSegment(c, r, WallSegments.Count));
                 }
             }
+            OnPropertyChanged("WallCols");
+            OnPropertyChanged("WallRows");
             OnPropertyChanged("WallSegments");
         }
 
