@@ -432,6 +432,7 @@ namespace CalMAN_Workflow
         /// </summary>
         private void SetCommonMeterModes()
         {
+            if (this.TargetContext.MeterResponse == null || this.ReferenceContext.MeterResponse == null) return; // a context without a meter (none connected) has no modes
             List<MeterMode> commonMeterModes = new List<MeterMode>();
             foreach (MeterMode mode in this.TargetContext.MeterResponse.Meter.SupportedMeterModes)
             {

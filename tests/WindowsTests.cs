@@ -315,5 +315,14 @@ namespace CalMAN.Tests
             Assert.False(ctx.MeterResponse.Meter.IsSpectrometer);
             Assert.Equal(ctx.MeterResponse.DisplayName, name.CurrentDataField.ValueAsString);
         }
+
+        [Fact]
+        public void DeviceSearchWorksWithAMeterProfilerOpen()
+        {
+            Add(W.METER_PROFILER);
+            FindMeterAfresh(1); // the spectrometer
+            Assert.True(ctx.MeterResponse.Meter.IsSpectrometer);
+            Assert.Same(ctx.MeterResponse, app.TheContextManager.MeterResponse);
+        }
     }
 }
