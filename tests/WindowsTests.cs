@@ -57,9 +57,25 @@ namespace CalMAN.Tests
             Assert.True(io.WaitHandle.WaitOne(60000));
         }
 
+        // METER.DisconnectAll run by its agent, then the shell's search of APPLICATION_SHELL.FindMeter(serialMask).
+        void FindMeterAfresh(int serialMask)
+        {
+            MeterActionAgent.ExecuteMeterCommand(new DecodedAppAction("METER.DisconnectAll", new AppActionContainer(), app, ctx, null));
+            app.ShowFindMeter(serialMask);
+        }
+
         ChildWindow Add(W type, int at = 0)
         {
             return page.AddNewChart(new ChildWindowSaved { ItemType = type, Left = 10 + at, Top = 20 + at, Width = 300, Height = 200 }, false);
+        }
+
+        // A data field as a workflow file restores it.
+        DataFieldWindow Field(DataProviderTypes provider, string field)
+        {
+            var saved = new ChildWindowSaved { ItemType = W.DATAFIELD, Left = 10, Top = 20, Width = 300, Height = 50 };
+            saved.Properties.Add(new ChildWindowSavedProperty("DataProvider", provider.ToString()));
+            saved.Properties.Add(new ChildWindowSavedProperty("Field", field));
+            return (DataFieldWindow)page.AddNewChart(saved, false);
         }
 
         static string State(ChildWindow w) => string.Join("|", w.GetType().Name, w.ChartTitle, w.BaseProps.Left, w.BaseProps.Top, w.SubTypeProps.SelectedSubType,
@@ -280,6 +296,33 @@ namespace CalMAN.Tests
             BaseCalDataSource source = field.FieldChooserProp.MyDataSource;
             source.CurrentPropertyName = source.PropertyNames.First(n => n.Key == "WhiteLevelTarget");
             Assert.Equal(120, double.Parse(field.CurrentDataField.ValueAsString));
+        }
+
+        [Fact]
+        public void AHistoryFieldKeepsItsFieldBeforeTheFirstReading_AndShowsIt()
+        {
+            DataFieldWindow y = Field(DataProviderTypes.History, "Y"); // the history has no point yet
+            Assert.Equal("Y", y.FieldChooserProp.MyDataSource.CurrentPropertyName.Key);
+            Read(RunType.HISTORY, MeterCommandTypes.READSINGLE);
+            Assert.Equal(ctx.Data.HistoryData.Measurements.Single().Y, double.Parse(y.CurrentDataField.ValueAsString), 3);
+        }
+
+        [Fact]
+        public void AMeterFieldFollowsAMeterSwitch()
+        {
+            DataFieldWindow name = Field(DataProviderTypes.METER, "DisplayName");
+            FindMeterAfresh(2); // the colorimeter
+            Assert.False(ctx.MeterResponse.Meter.IsSpectrometer);
+            Assert.Equal(ctx.MeterResponse.DisplayName, name.CurrentDataField.ValueAsString);
+        }
+
+        [Fact]
+        public void DeviceSearchWorksWithAMeterProfilerOpen()
+        {
+            Add(W.METER_PROFILER);
+            FindMeterAfresh(1); // the spectrometer
+            Assert.True(ctx.MeterResponse.Meter.IsSpectrometer);
+            Assert.Same(ctx.MeterResponse, app.TheContextManager.MeterResponse);
         }
     }
 }
