@@ -435,6 +435,7 @@ namespace CalMAN_Workflow
             if (IO_Context.Options.AvailableGamutLevels.Contains(100))
             {
                 CreateICC_Command iccProfileCmd = new CreateICC_Command((int)currentIccVersion);
+                iccProfileCmd.Description = ICC_Desc;
 
                 iccProfileCmd.OptionsUpdater = (options) =>
                 {

@@ -281,5 +281,19 @@ namespace CalMAN.Tests
             source.CurrentPropertyName = source.PropertyNames.First(n => n.Key == "WhiteLevelTarget");
             Assert.Equal(120, double.Parse(field.CurrentDataField.ValueAsString));
         }
+
+        [Fact]
+        public void IccCreatorProfileHoldsTheTypedDescription()
+        {
+            var creator = ((ICC_CreatorWindow)Add(W.ICC_CREATOR)).ICC_VM;
+            creator.ProfileDescription = "Bench ICC A";
+            using (var done = new ManualResetEvent(false))
+            {
+                creator.CreateProfile();
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("WORKFLOW.NOACTION", app, null, o => done.Set()));
+                Assert.True(done.WaitOne(120000));
+            }
+            Assert.Contains("Bench ICC A", System.Text.Encoding.ASCII.GetString(app.CurrentIOContext.DisplayResponse.Display.IccProfile));
+        }
     }
 }
