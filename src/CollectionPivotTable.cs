@@ -161,7 +161,7 @@ namespace CalMAN_Workflow
             return pointType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsCellType(p.PropertyType))
                 .GroupBy(p => p.Name).Select(g => g.First())
-                .OrderBy(p => p.Name, StringComparer.Ordinal);
+                .OrderBy(p => p.MetadataToken); // as the point class declares them: R, G, B index before X/L/I, Y/a/Ct, Z/b/Cp, as the exports move them
         }
 
         private static bool IsCellType(Type type)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
@@ -52,6 +53,7 @@ namespace CalMAN.Tests
                 case ActionAgents.OPTIONS: OptionsActionAgent.ExecuteOptionsCommand(action); break;
                 case ActionAgents.DISPLAYACTION: Assert.True(DisplayActionAgent.ExecuteDisplayCommand(action)); break;
                 case ActionAgents.METER: MeterActionAgent.ExecuteMeterCommand(action); break;
+                case ActionAgents.DATASET: DatasetActionAgent.ExecuteDataSetCommand(action); break;
             }
         }
 
@@ -214,6 +216,28 @@ namespace CalMAN.Tests
             Assert.Equal(3, context.Options.UniformityColumns);
             Assert.Equal(2, context.Options.UniformityRows);
             context.DisplayResponse.Display.SetWall(1, 1); // the simulated display is the other tests' too
+        }
+
+        [Fact]
+        public void CubeVolumeXyzExportWritesItsSixFieldsInOrder()
+        {
+            // Unlicensed, the export's run type stays grayscale: its fields are checked, not the cube's values.
+            main = Program.CreateShell(new string[0]);
+            string csv = Path.Combine(temp, "cube.csv");
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form save = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f != main);
+                if (save == null) return;
+                timer.Dispose();
+                Func<Control, IEnumerable<Control>> all = null;
+                all = c => c.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(all(child)));
+                all(save).OfType<ComboBox>().First(box => box.Text.EndsWith(".csv")).Text = csv;
+                ((Button)save.AcceptButton).PerformClick();
+            };
+            timer.Start();
+            Run("DATASET.EXPORT_CubeVol_XYZ");
+            Assert.Equal(new[] { "RedIndex", "GreenIndex", "BlueIndex", "Xn", "Yn", "Zn" }, File.ReadAllLines(csv).Skip(1).Select(l => l.Split(',')[0]));
         }
     }
 }
