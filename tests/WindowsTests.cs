@@ -324,5 +324,19 @@ namespace CalMAN.Tests
             Assert.True(ctx.MeterResponse.Meter.IsSpectrometer);
             Assert.Same(ctx.MeterResponse, app.TheContextManager.MeterResponse);
         }
+
+        [Fact]
+        public void IccCreatorProfileHoldsTheTypedDescription()
+        {
+            var creator = ((ICC_CreatorWindow)Add(W.ICC_CREATOR)).ICC_VM;
+            creator.ProfileDescription = "Bench ICC A";
+            using (var done = new ManualResetEvent(false))
+            {
+                creator.CreateProfile();
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("WORKFLOW.NOACTION", app, null, o => done.Set()));
+                Assert.True(done.WaitOne(120000));
+            }
+            Assert.Contains("Bench ICC A", System.Text.Encoding.ASCII.GetString(app.CurrentIOContext.DisplayResponse.Display.IccProfile));
+        }
     }
 }
