@@ -28,5 +28,10 @@ namespace Cal.CalIO
         public DVDCommands Command { get; private set; }
         public string IRCode { get; set; }
         public bool IsLearned { get { return !string.IsNullOrEmpty(IRCode); } }
+
+        public override string ToString()
+        {
+            return Command.ToString();
+        }
     }
 }
