@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.IO;
@@ -165,6 +166,26 @@ namespace CalMAN.Tests
             add.PerformClick();
             Assert.Equal(players + 1, editor.DiscEditorVM.SupportedDVDPlayers.Length);
             Assert.Same(editor.DiscEditorVM.SupportedDVDPlayers.Last(), editor.DiscEditorVM.CurrentPlayer);
+        }
+
+        [Fact]
+        public void ToolViewChoosesTheIR_EditorsPlayerFromItsList()
+        {
+            var editor = (Disc_IR_EditorWindow)Add(W.DISC_IR_EDITOR);
+            Disc_IR_EditorVM vm = editor.DiscEditorVM;
+            vm.AddNewPlayer();
+            vm.CopyCurrentPlayer();
+            DVDPlayer first = vm.SupportedDVDPlayers[vm.SupportedDVDPlayers.Length - 2];
+            var grid = ChildWindowViews.CreateView(editor).Controls.OfType<PropertyGrid>().Single();
+            GridItem root = grid.SelectedGridItem;
+            while (root.Parent != null) root = root.Parent;
+            GridItem player = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).Single(i => i.Label == nameof(vm.CurrentPlayer));
+            TypeConverter converter = player.PropertyDescriptor.Converter;
+            Assert.Equal(vm.SupportedDVDPlayers, converter.GetStandardValues(player as ITypeDescriptorContext).Cast<DVDPlayer>());
+            player.PropertyDescriptor.SetValue(vm, converter.ConvertFromString(player as ITypeDescriptorContext, first.ToString()));
+            Assert.Same(first, vm.CurrentPlayer);
+            Assert.Same(first.Commands[0], vm.CurrentCommand);
+            Assert.True(player.Expanded);
         }
 
         [Fact]
