@@ -135,9 +135,9 @@ namespace CalMAN_Workflow
                 {
                     choices.Add(property);
                 }
-                else if (property.Value is IEnumerable items && !(property.Value is string))
+                else
                 {
-                    choices.AddRange(items.Cast<object>().Where(type.IsInstanceOfType).Select(i => new KeyValuePair<string, object>(Name(i), i)));
+                    choices.AddRange(Items(property.Value, type).Select(i => new KeyValuePair<string, object>(Name(i), i)));
                 }
             }
             return choices;
@@ -174,8 +174,13 @@ namespace CalMAN_Workflow
                 return new List<object>();
             }
             IEnumerable<object> holders = new[] { vm, owner }.Concat(Values(vm).Select(p => p.Value).Where(v => Opens(v) && !(v is IEnumerable)));
-            return holders.Distinct().SelectMany(h => Values(h).Select(p => p.Value)).OfType<IEnumerable>().Where(v => !(v is string))
-                .SelectMany(items => items.Cast<object>()).Where(type.IsInstanceOfType).Distinct().ToList();
+            return holders.Distinct().SelectMany(h => Values(h)).SelectMany(p => Items(p.Value, type)).Distinct().ToList();
+        }
+
+        // The items of that type of a list (not a text); none for any other value.
+        private static IEnumerable<object> Items(object value, Type type)
+        {
+            return value is IEnumerable items && !(value is string) ? items.Cast<object>().Where(type.IsInstanceOfType) : Enumerable.Empty<object>();
         }
 
         // Opens the objects and lists at the grid's top.
