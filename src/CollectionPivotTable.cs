@@ -142,16 +142,23 @@ namespace CalMAN_Workflow
             {
                 _DataSet.DataChanged -= DataSet_Changed;
                 _DataSet.DataPointsUpdated -= DataSet_Changed;
+                _DataSet.Options.PropertyChanged -= Options_Changed;
             }
             _DataSet = dataSet;
             if (_DataSet != null)
             {
                 _DataSet.DataChanged += DataSet_Changed;
                 _DataSet.DataPointsUpdated += DataSet_Changed;
+                _DataSet.Options.PropertyChanged += Options_Changed; // after the set's data, which subscribed first, has its points computed again
             }
         }
 
         private void DataSet_Changed(object sender, EventArgs e)
+        {
+            SetDataTable();
+        }
+
+        private void Options_Changed(object sender, PropertyChangedEventArgs e)
         {
             SetDataTable();
         }
@@ -161,7 +168,12 @@ namespace CalMAN_Workflow
             return pointType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsCellType(p.PropertyType))
                 .GroupBy(p => p.Name).Select(g => g.First())
-                .OrderBy(p => p.MetadataToken); // as the point class declares them: R, G, B index before X/L/I, Y/a/Ct, Z/b/Cp, as the exports move them
+                .OrderBy(p => Depth(p.GetGetMethod().GetBaseDefinition().DeclaringType)).ThenBy(p => p.MetadataToken); // as the classes declare them, the base class's first: R, G, B index before X/L/I, Y/a/Ct, Z/b/Cp, as the exports move them
+        }
+
+        private static int Depth(Type type)
+        {
+            return type == null ? 0 : 1 + Depth(type.BaseType);
         }
 
         private static bool IsCellType(Type type)

@@ -131,12 +131,16 @@ namespace Cal.CalIO
         }
 
         // A set's measurement changed: the reference white/black may have moved, so every point is computed again.
-        internal void OnChildDataChanged(CalDataSet source)
+        internal void InvalidatePoints()
         {
             foreach (var set in DataSets)
             {
                 set.InvalidatePoints();
             }
+        }
+
+        internal void OnChildDataChanged(CalDataSet source)
+        {
             ChildDataChanged?.Invoke(source, EventArgs.Empty);
         }
 

@@ -137,6 +137,7 @@ namespace Cal.CalIO
 
         protected void MeasurementsChanged()
         {
+            Data.InvalidatePoints(); // every set's values against the reference white this reading may have changed
             AfterMeasurementsChanged();
             DataChanged?.Invoke(this, EventArgs.Empty);
             Data.OnChildDataChanged(this);

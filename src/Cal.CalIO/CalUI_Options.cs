@@ -11,7 +11,7 @@ namespace Cal.CalIO
         private UniformityReadDirections _UniformityReadDirection = UniformityReadDirections.Rows;
         private DeltaEFormulas _DeltaEFormula = DeltaEFormulas.dE2000;
         private ICC_Versions _ICC_Version = ICC_Versions.VERSION_2_1;
-        private ICC_Types _ICC_Type = ICC_Types.MATRIX;
+        private ICC_Types _ICC_Type = ICC_Types.TABLE; // the profile CREATE_ICC makes unless its matrix flag is set
 
         public event PropertyChangedEventHandler PropertyChanged;
 
