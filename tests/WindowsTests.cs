@@ -173,6 +173,25 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void AGrayscaleGridShowsItsPointsValuesAsTheyAreNow()
+        {
+            var grid = (DataGridView)ChildWindowViews.CreateView(Add(W.DATAGRID));
+            ctx.Options.WhiteLevelTarget = 50; // the reference until a white is read: the 100 % point, read last
+            Read(RunType.GRAYSCALE);
+            DataTable table = ((DataView)grid.DataSource).Table;
+            var keys = table.Rows.Cast<DataRow>().Select(r => (string)r[0]).ToList();
+            Assert.True(keys.IndexOf("Y") < keys.IndexOf("JND"), "a point's base rows come first");
+            Func<string, string> cell = key => (string)table.Rows.Find(key)[table.Columns.Count - 2];
+            var point = ctx.Data.GrayScaleData.Measurements[ctx.Data.GrayScaleData.Measurements.Count - 2];
+            double shown = double.Parse(cell("GammaPoint"));
+            ctx.Data.GrayScaleData.InvalidatePoints(); // its values worked out anew, as an export does
+            Assert.Equal(point.GammaPoint, shown, 3);
+            ctx.Options.UseMeasuredWhite = false;
+            table = ((DataView)grid.DataSource).Table;
+            Assert.Equal(point.Target_Y, double.Parse(cell("Target_Y")), 3);
+        }
+
+        [Fact]
         public void ToolWindowButtonRunsItsViewModelsCommand()
         {
             var editor = (Disc_IR_EditorWindow)Add(W.DISC_IR_EDITOR);
