@@ -127,6 +127,12 @@ namespace CalMAN_Workflow
         }
 
         /// <summary>
+        /// The kind of provider whose fields are listed while there is none (a record not made yet); without it, the fields
+        /// listed before stay.
+        /// </summary>
+        public Type ProviderKind { get; set; }
+
+        /// <summary>
         /// A saved field name not offered (yet) by the provider; chosen as soon as the provider lists it.
         /// </summary>
         public string RestoreKey
@@ -157,8 +163,8 @@ namespace CalMAN_Workflow
         {
             ReflectedFields.Clear();
             object provider = ResolveProvider(CalDataSourceProvider);
-            // while the provider is gone (no device), the fields it had stay listed: a field keeps its choice
-            _PropertyNames = (provider == null ? _PropertyNames : ListPropertyNames(provider)) ?? new List<KeyValuePair<string, string>>();
+            // while the provider is gone (no device), the fields it had stay listed, or those its kind has: a field keeps its choice
+            _PropertyNames = (provider == null && ProviderKind == null ? _PropertyNames : ListPropertyNames(provider)) ?? new List<KeyValuePair<string, string>>();
             OnPropertyChanged("PropertyNames");
             TryApplyRestoreKey();
             UpdatePropertyValue();

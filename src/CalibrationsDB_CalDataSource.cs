@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Cal.CalDB;
 using CalBinding;
@@ -27,14 +28,14 @@ namespace CalMAN_Workflow
         /// <summary>
         /// The record kind that prefixes the field names.
         /// </summary>
-        private static string RecordPrefix(object record)
+        private static string RecordPrefix(Type kind)
         {
-            if (record is IIdentity) return "Identity_";
-            if (record is ICalibrator) return "Calibrator_";
-            if (record is IClientLocation) return "Location_";
-            if (record is IClient) return "Client_";
-            if (record is IWorkstation) return "Workstation_";
-            if (record is IDisplays) return "Display_";
+            if (typeof(IIdentity).IsAssignableFrom(kind)) return "Identity_";
+            if (typeof(ICalibrator).IsAssignableFrom(kind)) return "Calibrator_";
+            if (typeof(IClientLocation).IsAssignableFrom(kind)) return "Location_";
+            if (typeof(IClient).IsAssignableFrom(kind)) return "Client_";
+            if (typeof(IWorkstation).IsAssignableFrom(kind)) return "Workstation_";
+            if (typeof(IDisplays).IsAssignableFrom(kind)) return "Display_";
             return "Calibration_";
         }
 
@@ -42,7 +43,9 @@ namespace CalMAN_Workflow
         {
             var names = new List<KeyValuePair<string, string>>();
             bool isSession = provider is TemporaryCalibration;
-            AddReflectedFields(names, provider, RecordPrefix(provider), !isSession, DisplayName);
+            // with no record (no display system yet), the fields a record of its kind has
+            Type kind = provider?.GetType() ?? ProviderKind;
+            AddReflectedFields(names, provider, RecordPrefix(kind), !isSession, DisplayName, kind);
             return names;
         }
 

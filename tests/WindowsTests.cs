@@ -329,6 +329,20 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void ARecordFieldKeepsItsFieldThroughASaveWithoutRecords_AndShowsIt()
+        {
+            Assert.Null(app.ActiveCalibrationSession.Display); // no display record yet
+            Field(DataProviderTypes.RECORD_DISPLAY, "Display_Name");
+            string path = Path.Combine(folder, "record.cwfx");
+            app.CurrentWorkflow.SaveToFile(path, WorkflowSaveRestoreTypes.WorkflowOnly);
+            app.LoadWorkFlowFromFile(path);
+            DataHistoryReportPageBase back = app.CurrentWorkflow.LayoutCategories[0].Layouts[0].History[0];
+            app.CurrentWorkflow.RestoreQueue.LoadPageNow(back);
+            app.NewDisplaySystem(true, "2", "3", false);
+            Assert.Equal(app.ActiveCalibrationSession.Display.Name, back.ChildWindows.OfType<DataFieldWindow>().Single().CurrentDataField.ValueAsString);
+        }
+
+        [Fact]
         public void AMeterFieldFollowsAMeterSwitch()
         {
             DataFieldWindow name = Field(DataProviderTypes.METER, "DisplayName");
