@@ -165,7 +165,8 @@ namespace CalMAN_Workflow
                     followed = field;
                     if (followed != null) followed.PropertyChanged += valueChanged;
                 }
-                view.ReadOnly = window.ReadOnlyCheckBoxProp.EffectiveCheck || field != null && field.IsReadOnly;
+                // the window's own text is edited only while no provider field is chosen (a field whose device is gone shows none)
+                view.ReadOnly = window.ReadOnlyCheckBoxProp.EffectiveCheck || (field != null ? field.IsReadOnly : window.FieldChooserProp.MyDataSource.CurrentPropertyName.Key != null);
                 string format = window.FieldChooserProp.DataFieldFormatString;
                 string text = field == null ? window.DataFieldContent : field.ValueAsString;
                 if (view.ReadOnly && text != null && format != null && format.Contains("{0}")) text = format.Replace("{0}", text);
