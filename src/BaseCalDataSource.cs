@@ -130,7 +130,7 @@ namespace CalMAN_Workflow
         /// The kind of provider whose fields are listed while there is none (a record not made yet); without it, the fields
         /// listed before stay.
         /// </summary>
-        public Type ProviderKind { get; set; }
+        protected virtual Type ProviderKind { get { return null; } }
 
         /// <summary>
         /// A saved field name not offered (yet) by the provider; chosen as soon as the provider lists it.

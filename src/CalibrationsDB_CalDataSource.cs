@@ -25,6 +25,9 @@ namespace CalMAN_Workflow
             (d as CalibrationsDB_CalDataSource)?.RefreshPropertyNames();
         }
 
+        // a record not made yet is of the type its bound property declares (the session's Display)
+        protected override Type ProviderKind { get { return GetBoundType(CalDataSourceProviderProperty); } }
+
         /// <summary>
         /// The record kind that prefixes the field names.
         /// </summary>

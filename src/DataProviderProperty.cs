@@ -482,7 +482,7 @@ namespace CalMAN_Workflow
 
                 case DataProviderTypes.RECORD_DISPLAY:
                     {
-                        MyDataSource = new CalibrationsDB_CalDataSource { ProviderKind = typeof(Cal.CalDB.IDisplays) };
+                        MyDataSource = new CalibrationsDB_CalDataSource();
                         providerBinding = new Binding("CalibrationSessionInfo.Display");
                         providerBinding.Source = _DataProviderSource;
                         BindingOperations.SetBinding(MyDataSource, BaseCalDataSource.CalDataSourceProviderProperty, providerBinding);

@@ -152,6 +152,25 @@ namespace CalBinding
 
         #region Source to target
 
+        /// <summary>
+        /// The type the path's last property declares, walked over the declared types from the source's; null for a path
+        /// with indexes.
+        /// </summary>
+        public Type LeafType
+        {
+            get
+            {
+                Type type = _Binding.Source?.GetType();
+                foreach (PathStep step in _Steps)
+                {
+                    if (type == null || step.Indexes.Length > 0)
+                        return null;
+                    type = FindProperty(type, step.Name)?.PropertyType;
+                }
+                return type;
+            }
+        }
+
         public void Attach()
         {
             Refresh();

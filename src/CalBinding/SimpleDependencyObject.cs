@@ -116,6 +116,14 @@ namespace CalBinding
                 expression.Detach();
         }
 
+        /// <summary>
+        /// The type the bound path's last property declares, null without a binding.
+        /// </summary>
+        public Type GetBoundType(SimpleDependencyProperty dp)
+        {
+            return FindBinding(dp)?.LeafType;
+        }
+
         private BindingExpression FindBinding(SimpleDependencyProperty dp)
         {
             lock (_Values)
