@@ -53,9 +53,10 @@ namespace CalMAN_Workflow
                 {
                     caption += Environment.NewLine + (p.IsSet ? string.Join(" ", new[] { "R", "G", "B" }.Select((n, c) => $"{n}{(measured[c] - target[c]) * 100:+0.0;-0.0}")) : "");
                 }
-                // The caption wraps within the tile (the three numbers on as many lines as they need); the swatch takes the rest.
+                // The caption wraps within the tile (the three numbers on as many lines as they need); the swatch takes the rest,
+                // at least half the tile (the caption keeps the whole lines the other half holds).
                 const TextFormatFlags flags = TextFormatFlags.HorizontalCenter | TextFormatFlags.WordBreak;
-                float swatchHeight = tile.Height - TextRenderer.MeasureText(caption, Font, new Size((int)tile.Width, 0), flags).Height;
+                float swatchHeight = tile.Height - Math.Min(TextRenderer.MeasureText(caption, Font, new Size((int)tile.Width, 0), flags).Height, (int)(tile.Height / 2 / Font.Height) * Font.Height);
                 using (var brush = new SolidBrush(ToColor(target)))
                 {
                     e.Graphics.FillRectangle(brush, tile.X, tile.Y, tile.Width / 2, swatchHeight);
