@@ -173,6 +173,20 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void AUniformityCellClickedAfterAHeaderClickIsTheOneReadNext()
+        {
+            var uniformity = (UniformityWindow)Add(W.UNIFORMITY);
+            var cells = (DataGridView)ChildWindowViews.CreateView(uniformity);
+            Read(RunType.UNIFORMITY, MeterCommandTypes.READSINGLE); // R1 C1
+            Action<string, object> raise = (name, e) => typeof(DataGridView).GetMethod(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(cells, new[] { e });
+            for (int i = 0; i < 2; i++) raise("OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(1, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+            int r1 = cells.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "R1").Index;
+            raise("OnCellClick", new DataGridViewCellEventArgs(2, r1)); // C2 of the row named R1
+            Read(RunType.UNIFORMITY, MeterCommandTypes.ReadUniformityQuadrant);
+            Assert.Equal(new[] { "0,0", "1,0" }, uniformity.UniformityData.UniformityCollections.Where(c => c.Any(p => p.IsSet)).Select(c => c.Col + "," + c.Row).OrderBy(c => c));
+        }
+
+        [Fact]
         public void ToolWindowButtonRunsItsViewModelsCommand()
         {
             var editor = (Disc_IR_EditorWindow)Add(W.DISC_IR_EDITOR);

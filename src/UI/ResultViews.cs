@@ -76,6 +76,7 @@ namespace CalMAN_Workflow
             names.SelectionForeColor = names.ForeColor;
             table.Columns[0].DefaultCellStyle = names;
             for (int c = 0; c < columns.Count; c++) table.Columns.Add("C" + c, columns[c]);
+            foreach (DataGridViewColumn column in table.Columns) column.SortMode = DataGridViewColumnSortMode.NotSortable;
             for (int r = 0; r < rows.Count; r++) table.Rows.Add(new object[] { rows[r] }.Concat(columns.Select((name, c) => cell(r, c))).ToArray());
             table.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
             table.ClearSelection();
