@@ -43,9 +43,12 @@ namespace CalMAN_Workflow
             }
             panel.Controls.Add(grid);
             panel.Controls.Add(commands);
+            // The grid makes its rows again closed whenever its object is set again (under Mono on each refresh, as when a
+            // dialog disables the form): they open again
+            grid.SelectedObjectsChanged += (s, e) => Open(grid);
             if (vm is INotifyPropertyChanged changing)
             {
-                ChildWindowViews.Follow(changing, grid, () => { grid.Refresh(); Open(grid); });
+                ChildWindowViews.Follow(changing, grid, grid.Refresh);
             }
             Open(grid);
             // Mono scrolls to the selected item while the grid has no height yet: with its height, show that item again
