@@ -102,16 +102,30 @@ namespace CalMAN_Workflow
         // statement turns true or false.
         public static void FollowStatement(BoolLogicProperty logic, Control view, Action update)
         {
-            ILogicComponent statement = null;
-            PropertyChangedEventHandler changed = (s, e) => { if (e.PropertyName == "IsTrue") RunOn(view, update); };
-            Follow(logic, view, () =>
+            FollowHeld(logic, () => logic.Statement, e => e.PropertyName == "IsTrue", view, update);
+        }
+
+        // Runs update now and whenever the source reports a change, and follows the object the source holds (looked up
+        // again on each run): a change of it that matters runs update too. Gives the run, for other events to call.
+        public static Action FollowHeld(INotifyPropertyChanged source, Func<INotifyPropertyChanged> held, Func<PropertyChangedEventArgs, bool> matters, Control view, Action update)
+        {
+            INotifyPropertyChanged followed = null;
+            Action run = null;
+            PropertyChangedEventHandler changed = (s, e) => { if (matters(e)) RunOn(view, run); };
+            run = () =>
             {
-                if (statement != null) statement.PropertyChanged -= changed;
-                statement = logic.Statement;
-                if (statement != null) statement.PropertyChanged += changed;
+                INotifyPropertyChanged now = held();
+                if (now != followed)
+                {
+                    if (followed != null) followed.PropertyChanged -= changed;
+                    followed = now;
+                    if (followed != null) followed.PropertyChanged += changed;
+                }
                 update();
-            });
-            view.Disposed += (s, e) => { if (statement != null) statement.PropertyChanged -= changed; };
+            };
+            view.Disposed += (s, e) => { if (followed != null) followed.PropertyChanged -= changed; };
+            Follow(source, view, run);
+            return run;
         }
 
         // Whether a logic property holds: no statement or the default one (no condition of its own), else its truth.
@@ -153,18 +167,10 @@ namespace CalMAN_Workflow
         private static Control FieldView(DataFieldWindow window)
         {
             var view = new TextBox { BorderStyle = BorderStyle.FixedSingle };
-            IFieldValue followed = null;
-            PropertyChangedEventHandler valueChanged = null;
             Action update = () =>
             {
                 // The chosen field's value (through its format when read-only), followed as it changes
                 IFieldValue field = window.CurrentDataField;
-                if (field != followed)
-                {
-                    if (followed != null) followed.PropertyChanged -= valueChanged;
-                    followed = field;
-                    if (followed != null) followed.PropertyChanged += valueChanged;
-                }
                 // the window's own text is edited only while no provider field is chosen (a field whose device is gone shows none)
                 view.ReadOnly = window.ReadOnlyCheckBoxProp.EffectiveCheck || (field != null ? field.IsReadOnly : window.FieldChooserProp.MyDataSource.CurrentPropertyName.Key != null);
                 string format = window.FieldChooserProp.DataFieldFormatString;
@@ -172,11 +178,10 @@ namespace CalMAN_Workflow
                 if (view.ReadOnly && text != null && format != null && format.Contains("{0}")) text = format.Replace("{0}", text);
                 if (!view.Focused) view.Text = text ?? string.Empty;
             };
-            valueChanged = (s, e) => { if (!view.IsDisposed) { if (view.IsHandleCreated && view.InvokeRequired) view.BeginInvoke(update); else update(); } };
-            EventHandler visuals = (s, e) => valueChanged(s, null);
+            Action run = FollowHeld(window, () => window.CurrentDataField, e => true, view, update);
+            EventHandler visuals = (s, e) => RunOn(view, run);
             window.UpdateVisualsRequest += visuals;
-            view.Disposed += (s, e) => { window.UpdateVisualsRequest -= visuals; if (followed != null) followed.PropertyChanged -= valueChanged; };
-            Follow(window, view, update);
+            view.Disposed += (s, e) => window.UpdateVisualsRequest -= visuals;
             FollowStatement(window.EnableLogic, view, () => view.Enabled = Holds(window.EnableLogic));
             EventHandler commit = (s, e) =>
             {

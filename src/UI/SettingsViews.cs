@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -55,18 +54,10 @@ namespace CalMAN_Workflow
                 view.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / types.Length));
             }
             view.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
-            IContextInfo followed = null;
             object[] shown = null;
-            PropertyChangedEventHandler changed = null;
             Action update = () =>
             {
                 IContextInfo context = vm.ChildCalContext;
-                if (context != followed)
-                {
-                    if (followed != null) followed.PropertyChanged -= changed;
-                    followed = context;
-                    if (followed != null) followed.PropertyChanged += changed;
-                }
                 object[] contents = { context?.MeterData, context?.SourceData, context?.DisplayData };
                 if (shown != null && shown.SequenceEqual(contents)) return;
                 shown = contents;
@@ -84,9 +75,7 @@ namespace CalMAN_Workflow
                     view.Controls.Add(device, i, 0);
                 }
             };
-            changed = (s, e) => ChildWindowViews.RunOn(view, update);
-            view.Disposed += (s, e) => { if (followed != null) followed.PropertyChanged -= changed; };
-            ChildWindowViews.Follow(vm, view, update);
+            ChildWindowViews.FollowHeld(vm, () => vm.ChildCalContext, e => true, view, update);
             return view;
         }
     }
