@@ -78,9 +78,10 @@ namespace CalMAN_Workflow
             get { return _PropertyNames; }
         }
 
+        // A saved field still waiting for its provider to list it counts as chosen (and is saved as it was opened).
         public KeyValuePair<string, string> CurrentPropertyName
         {
-            get { return _CurrentPropertyName; }
+            get { return _CurrentPropertyName.Key == null && _RestoreKey != null ? new KeyValuePair<string, string>(_RestoreKey, _RestoreKey) : _CurrentPropertyName; }
             set
             {
                 if (_CurrentPropertyName.Key != value.Key || _CurrentPropertyName.Value != value.Value)
@@ -173,7 +174,7 @@ namespace CalMAN_Workflow
         protected void UpdatePropertyValue()
         {
             object provider = ResolveProvider(CalDataSourceProvider);
-            string key = CurrentPropertyName.Key;
+            string key = _CurrentPropertyName.Key;
             PropertyValue = (provider == null || key == null) ? null : CreatePropertyValue(provider, key);
         }
 

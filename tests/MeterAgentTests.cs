@@ -206,6 +206,38 @@ namespace CalMAN.Tests
             Assert.Equal(count, history.Measurements.Count(p => p.IsSet));
         }
 
+        // Holds the IO thread until let go.
+        class Busy : ICalCommand
+        {
+            public readonly ManualResetEvent Started = new ManualResetEvent(false), Go = new ManualResetEvent(false);
+            public CalCommandOrderPosition IsLastCommand { get; set; }
+            public ManualResetEvent WaitHandle { get; } = new ManualResetEvent(false);
+            public bool IsFor(CalContext context) => false;
+            public void Run() { Started.Set(); Go.WaitOne(); WaitHandle.Set(); }
+            public void Drop() => WaitHandle.Set();
+        }
+
+        [Fact]
+        public void AContinuousReadStoppedBeforeItRanEndsItsAction()
+        {
+            var busy = new Busy();
+            IOManager.Instance.EnqueueSyncCommand(busy);
+            Assert.True(busy.Started.WaitOne(10000));
+            using (var ended = new ManualResetEvent(false))
+            {
+                try
+                {
+                    MeterActionAgent.ExecuteMeterCommand(new DecodedAppAction("METER.READCONTINUOUS", new AppActionContainer(), app, ctx, o => ended.Set()));
+                    AppActionQueue.Instance.CancelAll(); // Stop all, the read still queued
+                    Assert.True(ended.WaitOne(10000));
+                }
+                finally
+                {
+                    busy.Go.Set();
+                }
+            }
+        }
+
         [Fact]
         public void DisconnectAllLeavesNoDevices()
         {

@@ -385,6 +385,31 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void AMeterFieldOpenedWhileTheMeterIsGoneKeepsItsFieldThroughASave()
+        {
+            MeterActionAgent.ExecuteMeterCommand(new DecodedAppAction("METER.DisconnectAll", new AppActionContainer(), app, ctx, null));
+            Field(DataProviderTypes.METER, "DisplayName");
+            string path = Path.Combine(folder, "meter.cwfx");
+            app.CurrentWorkflow.SaveToFile(path, WorkflowSaveRestoreTypes.WorkflowOnly);
+            app.ShowFindMeter(2);
+            app.LoadWorkFlowFromFile(path);
+            DataHistoryReportPageBase back = app.CurrentWorkflow.LayoutCategories[0].Layouts[0].History[0];
+            app.CurrentWorkflow.RestoreQueue.LoadPageNow(back);
+            Assert.Equal(app.TheContextManager.MeterResponse.DisplayName, back.ChildWindows.OfType<DataFieldWindow>().Single().CurrentDataField.ValueAsString);
+        }
+
+        [Fact]
+        public void ACrossCheckComparesAgainstTheWhiteReadLast()
+        {
+            var cross = (DeltaE_CrossCheckWindow)Add(W.dE_CrossCheck);
+            Add(W.DATAGRID, 5); // reads every point on each reading
+            Read(RunType.GRAYSCALE);
+            List<MeasureDataPoint> points = cross.CurrentDataset.Measurements.Cast<MeasureDataPoint>().ToList();
+            int white = points.Count - 1;
+            Assert.Equal(new PointComparision(points[white], points[0], ctx.Options).dE.dE76_Lab, cross.ComparisionArray[white, 0].dE.dE76_Lab, 6);
+        }
+
+        [Fact]
         public void DeviceSearchWorksWithAMeterProfilerOpen()
         {
             Add(W.METER_PROFILER);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
 using CalAppPlatform;
@@ -9,11 +10,14 @@ namespace Cal.CalDB
 {
     // The workstation as stored in its record file (Workstation.xml in the data folder).
     [XmlRoot("Workstation")]
-    public class WorkstationRecord : IWorkstation
+    public class WorkstationRecord : IWorkstation, INotifyPropertyChanged
     {
         private List<IDisplays> displays = new List<IDisplays>();
         private WorkstationAuxData _AuxData = new WorkstationAuxData();
         private int pendingSelectedIndex = -1;
+        private IDisplays selectedDisplay;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         [XmlAttribute] public string Name { get; set; }
 
@@ -21,7 +25,19 @@ namespace Cal.CalDB
         public IList<IDisplays> Displays { get { return displays; } }
 
         [XmlIgnore]
-        public IDisplays SelectedDisplay { get; set; }
+        public IDisplays SelectedDisplay
+        {
+            get { return selectedDisplay; }
+            set
+            {
+                if (selectedDisplay != value)
+                {
+                    selectedDisplay = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedDisplay)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedDisplayIndex)));
+                }
+            }
+        }
 
         [XmlIgnore]
         public WorkstationAuxData AuxData { get { return _AuxData; } }

@@ -5,7 +5,7 @@ using CalAppPlatform;
 namespace Cal.CalIO
 {
     // The queue side of a command: its order position, the wait handle, the error it ended with and the completion
-    // callback, called once after the command ran (never when it was dropped).
+    // callback, called once after the command ran (when it was dropped, only for a command that runs until stopped).
     public abstract class CalCommandBase : ICalCommand
     {
         readonly SendOrPostCallback callback;
@@ -51,8 +51,11 @@ namespace Cal.CalIO
 
         public virtual void Drop()
         {
-            Finish(false);
+            Finish(RunsUntilStopped);
         }
+
+        // A command with no end of its own (a continuous read): its callback tells it ended, which a drop does too.
+        protected virtual bool RunsUntilStopped { get { return false; } }
 
         void Finish(bool ran)
         {

@@ -78,6 +78,11 @@ namespace Cal.CalIO
             }
         }
 
+        protected override bool RunsUntilStopped
+        {
+            get { return (Command as MeterCommand)?.ReadCommand == MeterCommandTypes.READSINGLE_CONT; }
+        }
+
         public override void Drop()
         {
             WasCancelled = true;

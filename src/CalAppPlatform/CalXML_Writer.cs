@@ -42,18 +42,23 @@ namespace CalAppPlatform
 
             var serializer = overrides == null ? new XmlSerializer(data.GetType()) : new XmlSerializer(data.GetType(), overrides);
             string temp = path + ".tmp";
-            using (var writer = XmlWriter.Create(temp, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) }))
+            lock (Writing) // two threads saving one file (the settings) would share its temporary file
             {
-                serializer.Serialize(writer, data);
+                using (var writer = XmlWriter.Create(temp, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) }))
+                {
+                    serializer.Serialize(writer, data);
+                }
+                if (File.Exists(path))
+                {
+                    if (createBackup)
+                        File.Copy(path, path + ".bak", true);
+                    File.Delete(path);
+                }
+                File.Move(temp, path);
             }
-            if (File.Exists(path))
-            {
-                if (createBackup)
-                    File.Copy(path, path + ".bak", true);
-                File.Delete(path);
-            }
-            File.Move(temp, path);
         }
+
+        static readonly object Writing = new object();
 
         public static void WriteXMLString(FileInfo file, object data, bool createBackup = false)
         {

@@ -51,6 +51,7 @@ namespace CalMAN_Workflow
                 Action update = () => { view.DataSource = grid.DataGridProp.TableManager?.PivotTable?.DefaultView; view.AutoResizeColumns(); };
                 Follow(window, view, update);
                 Follow(grid.DataGridProp.TableManager, view, update);
+                view.DataBindingComplete += (s, e) => view.AutoResizeColumns(); // a new filter binds the view anew
                 return view;
             }
             if (window is SliderWindow slider)

@@ -56,7 +56,9 @@ namespace CalMAN_Workflow
                 // The caption wraps within the tile (the three numbers on as many lines as they need); the swatch takes the rest,
                 // at least half the tile (the caption keeps the whole lines the other half holds).
                 const TextFormatFlags flags = TextFormatFlags.HorizontalCenter | TextFormatFlags.WordBreak;
-                float swatchHeight = tile.Height - Math.Min(TextRenderer.MeasureText(caption, Font, new Size((int)tile.Width, 0), flags).Height, (int)(tile.Height / 2 / Font.Height) * Font.Height);
+                int lineHeight = TextRenderer.MeasureText("X", Font).Height;
+                int captionHeight = Math.Min(TextRenderer.MeasureText(caption, Font, new Size((int)tile.Width, 0), flags).Height, (int)(tile.Height / 2 / lineHeight) * lineHeight);
+                float swatchHeight = tile.Height - captionHeight;
                 using (var brush = new SolidBrush(ToColor(target)))
                 {
                     e.Graphics.FillRectangle(brush, tile.X, tile.Y, tile.Width / 2, swatchHeight);
@@ -69,7 +71,10 @@ namespace CalMAN_Workflow
                         e.Graphics.FillRectangle(brush, tile.X + tile.Width / 2, tile.Y, tile.Width / 2, swatchHeight);
                     }
                 }
-                TextRenderer.DrawText(e.Graphics, caption, Font, Rectangle.Round(new RectangleF(tile.X, tile.Y + swatchHeight, tile.Width, tile.Height - swatchHeight)), text, flags);
+                if (captionHeight > 0)
+                {
+                    TextRenderer.DrawText(e.Graphics, caption, Font, Rectangle.Round(new RectangleF(tile.X, tile.Y + swatchHeight, tile.Width, captionHeight)), text, flags);
+                }
             }
         }
 
