@@ -139,11 +139,8 @@ namespace Cal.CalIO
             }
         }
 
-        // After a set announced a reading: what its listeners computed is dropped, so a later reading's white is not met
-        // by values computed against the white before it.
         internal void OnChildDataChanged(CalDataSet source)
         {
-            InvalidatePoints();
             ChildDataChanged?.Invoke(source, EventArgs.Empty);
         }
 

@@ -140,6 +140,8 @@ namespace Cal.CalIO
             Data.InvalidatePoints(); // every set's values against the reference white this reading may have changed
             AfterMeasurementsChanged();
             DataChanged?.Invoke(this, EventArgs.Empty);
+            // and what its listeners computed is dropped: a later reading's white meets no values made against this one
+            Data.InvalidatePoints();
             Data.OnChildDataChanged(this);
         }
 

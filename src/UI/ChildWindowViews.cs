@@ -48,10 +48,10 @@ namespace CalMAN_Workflow
             if (window is DatagridWindow grid)
             {
                 var view = new DataGridView { ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells };
-                Action update = () => { view.DataSource = grid.DataGridProp.TableManager?.PivotTable?.DefaultView; view.AutoResizeColumns(); };
+                view.DataBindingComplete += (s, e) => view.AutoResizeColumns(); // after each binding: a new table, a new filter
+                Action update = () => view.DataSource = grid.DataGridProp.TableManager?.PivotTable?.DefaultView;
                 Follow(window, view, update);
                 Follow(grid.DataGridProp.TableManager, view, update);
-                view.DataBindingComplete += (s, e) => view.AutoResizeColumns(); // a new filter binds the view anew
                 return view;
             }
             if (window is SliderWindow slider)
