@@ -81,7 +81,7 @@ namespace CalMAN_Workflow
         // A saved field still waiting for its provider to list it counts as chosen (and is saved as it was opened).
         public KeyValuePair<string, string> CurrentPropertyName
         {
-            get { return _CurrentPropertyName.Key == null && _RestoreKey != null ? new KeyValuePair<string, string>(_RestoreKey, _RestoreKey) : _CurrentPropertyName; }
+            get { return _CurrentPropertyName.Key == null && !string.IsNullOrEmpty(_RestoreKey) ? new KeyValuePair<string, string>(_RestoreKey, _RestoreKey) : _CurrentPropertyName; }
             set
             {
                 if (_CurrentPropertyName.Key != value.Key || _CurrentPropertyName.Value != value.Value)

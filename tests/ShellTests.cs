@@ -207,6 +207,25 @@ namespace CalMAN.Tests
             Assert.False(string.IsNullOrEmpty(((DataFieldWindow)field).FieldChooserProp.MyDataSource.PropertyValue?.ValueAsString));
         }
 
+        // A meter field that has the focus, the meter disconnected: the box follows its value (a read-only box takes no typing).
+        [Fact]
+        public void AFocusedReadOnlyFieldShowsItsNewValue()
+        {
+            main = Program.CreateShell(new string[0]);
+            main.Show();
+            var field = (DataFieldWindow)main.AddChildWindow(ChildWindowTypes.DATAFIELD, new Point(40, 60));
+            field.FieldChooserProp.SelectedProviderType = DataProviderTypes.METER;
+            field.FieldChooserProp.MyDataSource.CurrentPropertyName = field.FieldChooserProp.MyDataSource.PropertyNames.First(n => n.Key == "DisplayName");
+            var box = (TextBox)main.Page.FindHost(field).View;
+            Application.DoEvents();
+            Assert.True(box.Focus());
+            Assert.False(string.IsNullOrEmpty(box.Text));
+            Run("METER.DisconnectAll");
+            Application.DoEvents();
+            Assert.True(box.Focused);
+            Assert.Equal("", box.Text);
+        }
+
         [Fact]
         public void EditTargetsMakesTheConfirmedGamutThePageTarget()
         {

@@ -406,7 +406,10 @@ namespace CalMAN.Tests
             Read(RunType.GRAYSCALE);
             List<MeasureDataPoint> points = cross.CurrentDataset.Measurements.Cast<MeasureDataPoint>().ToList();
             int white = points.Count - 1;
-            Assert.Equal(new PointComparision(points[white], points[0], ctx.Options).dE.dE76_Lab, cross.ComparisionArray[white, 0].dE.dE76_Lab, 6);
+            foreach (int row in new[] { white, white - 1 }) // the white's row and one read before the white
+            {
+                Assert.Equal(new PointComparision(points[row], points[0], ctx.Options).dE.dE76_Lab, cross.ComparisionArray[row, 0].dE.dE76_Lab, 6);
+            }
         }
 
         [Fact]

@@ -232,7 +232,6 @@ namespace Cal.CalIO
             _IsSet = true;
             SpectralData = spectrum;
             Invalidate();
-            MeasurementUpdated?.Invoke(this, EventArgs.Empty);
         }
 
         // Measured luminance, ambient taken away, from the reading alone (no targets): a white's own values and those of
@@ -259,14 +258,14 @@ namespace Cal.CalIO
             _IsSet = false;
             SpectralData = null;
             Invalidate();
-            MeasurementUpdated?.Invoke(this, EventArgs.Empty);
         }
 
-        // Drops the computed values (reading, options or reference white changed) and tells the bindings.
+        // Drops the computed values (reading, options or reference white changed) and tells the bindings and comparisons.
         public void Invalidate()
         {
             _Values = null;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
+            MeasurementUpdated?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual IOptions Options { get { return Owner?.Options; } }

@@ -177,7 +177,7 @@ namespace CalMAN_Workflow
                 string format = window.FieldChooserProp.DataFieldFormatString;
                 string text = field == null ? window.DataFieldContent : field.ValueAsString;
                 if (view.ReadOnly && text != null && format != null && format.Contains("{0}")) text = format.Replace("{0}", text);
-                if (!view.Focused) view.Text = text ?? string.Empty;
+                if (view.ReadOnly || !view.Focused) view.Text = text ?? string.Empty;
             };
             Action run = FollowHeld(window, () => window.CurrentDataField, e => true, view, update);
             EventHandler visuals = (s, e) => RunOn(view, run);
