@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using Cal.CalDB;
 using CalBinding;
 
@@ -46,10 +47,17 @@ namespace CalMAN_Workflow
         {
             var names = new List<KeyValuePair<string, string>>();
             bool isSession = provider is TemporaryCalibration;
-            // with no record (no display system yet), the fields a record of its kind has
+            // with no record (no display system yet), the fields a record of its kind has; named after the kind it is bound as
+            // (a contact record is of every contact kind)
             Type kind = provider?.GetType() ?? ProviderKind;
-            AddReflectedFields(names, provider, RecordPrefix(kind), !isSession, DisplayName, kind);
+            AddReflectedFields(names, provider, RecordPrefix(ProviderKind ?? kind), !isSession, DisplayName, kind);
             return names;
+        }
+
+        // a record's address is replaced whole (a client picked): its lines are listed again from the new one
+        protected override void Provider_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(IClient.Address)) RefreshPropertyNames(); else base.Provider_PropertyChanged(sender, e);
         }
 
         private string DisplayName(string key)

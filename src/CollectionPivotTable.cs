@@ -140,14 +140,14 @@ namespace CalMAN_Workflow
             }
             if (_DataSet != null)
             {
-                _DataSet.DataChanged -= DataSet_Changed;
+                _DataSet.Data.ChildDataChanged -= DataSet_Changed; // any set's reading: its white moves this set's values
                 _DataSet.DataPointsUpdated -= DataSet_Changed;
                 _DataSet.Options.PropertyChanged -= Options_Changed;
             }
             _DataSet = dataSet;
             if (_DataSet != null)
             {
-                _DataSet.DataChanged += DataSet_Changed;
+                _DataSet.Data.ChildDataChanged += DataSet_Changed;
                 _DataSet.DataPointsUpdated += DataSet_Changed;
                 _DataSet.Options.PropertyChanged += Options_Changed; // after the set's data, which subscribed first, has its points computed again
             }

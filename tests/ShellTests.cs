@@ -227,6 +227,28 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void LeavingAnUneditedFieldKeepsTheRecord()
+        {
+            main = Program.CreateShell(new string[0]);
+            main.Show();
+            Func<int, TextBox> box = y =>
+            {
+                var field = (DataFieldWindow)main.AddChildWindow(ChildWindowTypes.DATAFIELD, new Point(40, y));
+                field.FieldChooserProp.SelectedProviderType = DataProviderTypes.CUSTOMER;
+                field.FieldChooserProp.MyDataSource.CurrentPropertyName = field.FieldChooserProp.MyDataSource.PropertyNames.First(n => n.Key == "Client_Email");
+                return (TextBox)main.Page.FindHost(field).View;
+            };
+            TextBox email = box(60), other = box(140);
+            Application.DoEvents();
+            Assert.True(email.Focus());
+            main.AppContext.ActiveCalibrationSession.ClientXML.Email = "lab@acme.test"; // picked while the box has the focus
+            Application.DoEvents();
+            Assert.True(other.Focus());
+            Application.DoEvents();
+            Assert.Equal("lab@acme.test", main.AppContext.ActiveCalibrationSession.Client.Email);
+        }
+
+        [Fact]
         public void EditTargetsMakesTheConfirmedGamutThePageTarget()
         {
             main = Program.CreateShell(new string[0]);

@@ -192,6 +192,21 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void AGridShowsValuesAgainstTheWhiteAnotherSetRead()
+        {
+            var grid = (DataGridView)ChildWindowViews.CreateView(Add(W.DATAGRID)); // the grayscale's
+            ctx.Options.WhiteLevelTarget = 50; // the reference until a white is read
+            Read(RunType.GRAYSCALE, MeterCommandTypes.READSINGLE); // its first point, not its white
+            MeasureDataPoint point = ctx.Data.GrayScaleData.Measurements.Single(p => p.IsSet);
+            Func<string> shown = () => (string)((DataView)grid.DataSource).Table.Rows.Find("L")[2 + ctx.Data.GrayScaleData.Measurements.IndexOf(point)];
+            string before = shown();
+            Read(RunType.GAMUT); // its white is the reference now
+            ctx.Data.GrayScaleData.InvalidatePoints();
+            Assert.NotEqual(before, shown());
+            Assert.Equal(point.L, double.Parse(shown()), 3);
+        }
+
+        [Fact]
         public void AUniformityCellClickedAfterAHeaderClickIsTheOneReadNext()
         {
             var uniformity = (UniformityWindow)Add(W.UNIFORMITY);
@@ -373,6 +388,15 @@ namespace CalMAN.Tests
             app.CurrentWorkflow.RestoreQueue.LoadPageNow(back);
             app.NewDisplaySystem(true, "2", "3", false);
             Assert.Equal(app.ActiveCalibrationSession.Display.Name, back.ChildWindows.OfType<DataFieldWindow>().Single().CurrentDataField.ValueAsString);
+        }
+
+        [Fact]
+        public void ACustomerFieldSavedAsClientNameShowsTheClientsName()
+        {
+            DataFieldWindow name = Field(DataProviderTypes.CUSTOMER, "Client_Name"); // as a file saved before the contact records
+            app.ActiveCalibrationSession.ClientXML.Name = "Acme Labs";
+            app.ActiveCalibrationSession.ClientXML.Email = "lab@acme.test";
+            Assert.Equal("Acme Labs", name.CurrentDataField.ValueAsString);
         }
 
         [Fact]

@@ -1,15 +1,21 @@
+using System.ComponentModel;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 
 namespace Cal.CalDB
 {
     // A named party of a calibration record (identity, calibrator, client or location) with its address, as stored in the files.
-    public class ContactRecord : IIdentity, ICalibrator, IClient, IClientLocation
+    // It tells of a change made in place (a client picked, a record edited), so the fields shown follow it.
+    public class ContactRecord : IIdentity, ICalibrator, IClient, IClientLocation, INotifyPropertyChanged
     {
         private TemporaryAddress _Address = new TemporaryAddress();
+        private string _Name;
+        private string _Email;
 
-        [XmlAttribute] public string Name { get; set; }
-        [XmlAttribute] public string Email { get; set; }
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        [XmlAttribute] public string Name { get { return _Name; } set { _Name = value; OnPropertyChanged(nameof(Name)); } }
+        [XmlAttribute] public string Email { get { return _Email; } set { _Email = value; OnPropertyChanged(nameof(Email)); } }
 
         [XmlIgnore]
         public TemporaryAddress Address { get { return _Address; } }
@@ -18,7 +24,12 @@ namespace Cal.CalDB
         public Address_XML AddressXML
         {
             get { return _Address.ToXML(); }
-            set { _Address = TemporaryAddress.FromXML(value); }
+            set { _Address = TemporaryAddress.FromXML(value); OnPropertyChanged(nameof(Address)); }
+        }
+
+        private void OnPropertyChanged(string name)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
     }
 }

@@ -177,7 +177,7 @@ namespace CalMAN_Workflow
                 string format = window.FieldChooserProp.DataFieldFormatString;
                 string text = field == null ? window.DataFieldContent : field.ValueAsString;
                 if (view.ReadOnly && text != null && format != null && format.Contains("{0}")) text = format.Replace("{0}", text);
-                if (view.ReadOnly || !view.Focused) view.Text = text ?? string.Empty;
+                if (view.ReadOnly || !view.Focused) { view.Text = text ?? string.Empty; view.Modified = false; } // Mono's Text keeps the flag
             };
             Action run = FollowHeld(window, () => window.CurrentDataField, e => true, view, update);
             EventHandler visuals = (s, e) => RunOn(view, run);
@@ -186,8 +186,9 @@ namespace CalMAN_Workflow
             FollowStatement(window.EnableLogic, view, () => view.Enabled = Holds(window.EnableLogic));
             EventHandler commit = (s, e) =>
             {
-                if (view.ReadOnly) return;
+                if (view.ReadOnly || !view.Modified) return; // only text the user changed is written
                 if (window.CurrentDataField != null) window.CurrentDataField.ValueAsString = view.Text; else window.DataFieldContent = view.Text;
+                view.Modified = false;
             };
             view.Leave += commit;
             view.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) commit(s, e); };

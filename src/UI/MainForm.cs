@@ -406,6 +406,7 @@ namespace CalMAN_Workflow
                     propertiesPanel.Controls.Add(new Label { Text = property.GetType().Name, AutoSize = true });
                     var grid = new PropertyGrid { SelectedObject = property, Width = 320, Height = 160, HelpVisible = false, ToolbarVisible = false };
                     propertiesPanel.Controls.Add(grid);
+                    if (property is DataProviderProperty provider) propertiesPanel.Controls.Add(FieldChooser(provider));
                     foreach (KeyValuePair<string, Action> command in PropertyActions.For(property, AppContext))
                     {
                         var button = new Button { Text = command.Key, AutoSize = true };
@@ -418,6 +419,22 @@ namespace CalMAN_Workflow
             IHelpContent help = (element as ChildWindow)?.Help ?? (element as WorkflowComponent)?.Help;
             string rtf = help?.RTF_File == null ? null : Encoding.UTF8.GetString(help.RTF_File);
             if (rtf != null && rtf.StartsWith(@"{\rtf")) helpBox.Rtf = rtf; else helpBox.Text = rtf ?? "No help for this element.";
+        }
+
+        // A data field's field: one of the names its data source lists (listed again with a new provider or source).
+        private static ComboBox FieldChooser(DataProviderProperty provider)
+        {
+            var chooser = new ComboBox { Width = 320, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Value" };
+            ChildWindowViews.FollowHeld(provider, () => provider.MyDataSource, e => e.PropertyName == "PropertyNames" || e.PropertyName == "CurrentPropertyName", chooser, () =>
+            {
+                BaseCalDataSource source = provider.MyDataSource;
+                List<KeyValuePair<string, string>> names = source?.PropertyNames.ToList() ?? new List<KeyValuePair<string, string>>();
+                chooser.Items.Clear();
+                chooser.Items.AddRange(names.Cast<object>().ToArray());
+                chooser.SelectedIndex = source == null ? -1 : names.IndexOf(source.CurrentPropertyName);
+            });
+            chooser.SelectionChangeCommitted += (s, e) => provider.MyDataSource.CurrentPropertyName = (KeyValuePair<string, string>)chooser.SelectedItem;
+            return chooser;
         }
 
         // Runs a property's command (a dialog) and shows what it changed.

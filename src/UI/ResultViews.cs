@@ -32,7 +32,8 @@ namespace CalMAN_Workflow
         }
 
         // Runs update now, when the window reports a change and when the data set it reads (looked up again on each
-        // change of the window) takes a reading, makes its points again or reports a change (uniformity's cell read next).
+        // change of the window) makes its points again or reports a change (uniformity's cell read next), when any set of
+        // its data takes a reading (a new reference white) and when its options change.
         public static void FollowData(INotifyPropertyChanged window, Func<CalDataSet> dataSet, Control view, Action update)
         {
             CalDataSet followed = null;
@@ -42,9 +43,9 @@ namespace CalMAN_Workflow
             {
                 CalDataSet now = view.IsDisposed ? null : dataSet();
                 if (now == followed) return;
-                if (followed != null) { followed.DataChanged -= changed; followed.DataPointsUpdated -= changed; followed.PropertyChanged -= moved; }
+                if (followed != null) { followed.Data.ChildDataChanged -= changed; followed.DataPointsUpdated -= changed; followed.PropertyChanged -= moved; followed.Options.PropertyChanged -= moved; }
                 followed = now;
-                if (followed != null) { followed.DataChanged += changed; followed.DataPointsUpdated += changed; followed.PropertyChanged += moved; }
+                if (followed != null) { followed.Data.ChildDataChanged += changed; followed.DataPointsUpdated += changed; followed.PropertyChanged += moved; followed.Options.PropertyChanged += moved; }
             };
             view.Disposed += (s, e) => hook();
             ChildWindowViews.Follow(window, view, () => { hook(); update(); });
