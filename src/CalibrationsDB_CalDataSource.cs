@@ -49,8 +49,9 @@ namespace CalMAN_Workflow
             bool isSession = provider is TemporaryCalibration;
             // with no record (no display system yet), the fields a record of its kind has; named after the kind it is bound as
             // (a contact record is of every contact kind)
-            Type kind = provider?.GetType() ?? ProviderKind;
-            AddReflectedFields(names, provider, RecordPrefix(ProviderKind ?? kind), !isSession, DisplayName, kind);
+            Type boundKind = ProviderKind;
+            Type kind = provider?.GetType() ?? boundKind;
+            AddReflectedFields(names, provider, RecordPrefix(boundKind ?? kind), !isSession, DisplayName, kind);
             return names;
         }
 
