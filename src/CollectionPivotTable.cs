@@ -29,6 +29,7 @@ namespace CalMAN_Workflow
         private DataTable _PivotTable;
         private uint _Decimals = 4;
         private CalDataSet _DataSet; // the set of the points, followed: a reading fills its points in place
+        private (double, double) _Reference; // the set's reference white and black the table was made against
 
         public CollectionPivotTable(string pivotColumnName)
         {
@@ -95,6 +96,7 @@ namespace CalMAN_Workflow
         {
             var points = Measurements?.Cast<object>().Where(p => p != null).ToList();
             FollowDataSet(points?.OfType<MeasureDataPoint>().FirstOrDefault()?.Owner);
+            _Reference = _DataSet == null ? default : (_DataSet.ReferenceWhiteY, _DataSet.ReferenceBlackY);
             if (points == null || points.Count == 0)
             {
                 PivotTable = null;
@@ -140,14 +142,14 @@ namespace CalMAN_Workflow
             }
             if (_DataSet != null)
             {
-                _DataSet.Data.ChildDataChanged -= DataSet_Changed; // any set's reading: its white moves this set's values
+                _DataSet.Data.ChildDataChanged -= Data_ChildDataChanged;
                 _DataSet.DataPointsUpdated -= DataSet_Changed;
                 _DataSet.Options.PropertyChanged -= Options_Changed;
             }
             _DataSet = dataSet;
             if (_DataSet != null)
             {
-                _DataSet.Data.ChildDataChanged += DataSet_Changed;
+                _DataSet.Data.ChildDataChanged += Data_ChildDataChanged;
                 _DataSet.DataPointsUpdated += DataSet_Changed;
                 _DataSet.Options.PropertyChanged += Options_Changed; // after the set's data, which subscribed first, has its points computed again
             }
@@ -156,6 +158,16 @@ namespace CalMAN_Workflow
         private void DataSet_Changed(object sender, EventArgs e)
         {
             SetDataTable();
+        }
+
+        // Any set's reading: the set's own, or another's that moved the white or black its values are made against.
+        private void Data_ChildDataChanged(object sender, EventArgs e)
+        {
+            var read = (CalDataSet)sender; // its white and black are the data's, shared by its sets
+            if (read == _DataSet || !_Reference.Equals((read.ReferenceWhiteY, read.ReferenceBlackY)))
+            {
+                SetDataTable();
+            }
         }
 
         private void Options_Changed(object sender, PropertyChangedEventArgs e)

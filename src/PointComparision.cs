@@ -32,6 +32,7 @@ namespace CalMAN_Workflow
         void PointMeasurementUpdated(object sender, System.EventArgs e)
         {
             UpdateDe();
+            UpdateTargetDe();
         }
 
         private void UpdateDe()

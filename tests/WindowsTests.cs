@@ -437,6 +437,31 @@ namespace CalMAN.Tests
         }
 
         [Fact]
+        public void ACrossCheckTargetFollowsTheTargetWhite()
+        {
+            var cross = (DeltaE_CrossCheckWindow)Add(W.dE_CrossCheck);
+            var table = ChildWindowViews.CreateView(cross).Controls.OfType<DataGridView>().Single();
+            ctx.Options.UseMeasuredWhite = false; // the target white is the reference; the measured black stays in use
+            Read(RunType.GRAYSCALE);
+            ctx.Options.WhiteLevelTarget = 1;
+            List<MeasureDataPoint> points = cross.CurrentDataset.Measurements.Cast<MeasureDataPoint>().ToList();
+            Assert.EndsWith($"({new PointComparision(points[1], points[0], ctx.Options).Target_dE.dE76_Lab:0.0})", (string)table.Rows[1].Cells[1].Value);
+        }
+
+        [Fact]
+        public void AnotherSetsReadingThatLeavesTheWhiteKeepsTheGridAndCrossCheck()
+        {
+            var grid = (DataGridView)ChildWindowViews.CreateView(Add(W.DATAGRID)); // the grayscale's
+            var cross = ChildWindowViews.CreateView(Add(W.dE_CrossCheck, 5)).Controls.OfType<DataGridView>().Single();
+            Read(RunType.GRAYSCALE); // its white is the reference
+            DataTable table = ((DataView)grid.DataSource).Table;
+            DataGridViewColumn column = cross.Columns[1];
+            Read(RunType.GAMUT);
+            Assert.Same(table, ((DataView)grid.DataSource).Table);
+            Assert.Same(column, cross.Columns[1]);
+        }
+
+        [Fact]
         public void DeviceSearchWorksWithAMeterProfilerOpen()
         {
             Add(W.METER_PROFILER);

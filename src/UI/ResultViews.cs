@@ -32,20 +32,28 @@ namespace CalMAN_Workflow
         }
 
         // Runs update now, when the window reports a change and when the data set it reads (looked up again on each
-        // change of the window) makes its points again or reports a change (uniformity's cell read next), when any set of
-        // its data takes a reading (a new reference white) and when its options change.
+        // change of the window) takes a reading, makes its points again or reports a change (uniformity's cell read next),
+        // when another set of its data takes a reading that moves the reference white or black, and when its options change.
         public static void FollowData(INotifyPropertyChanged window, Func<CalDataSet> dataSet, Control view, Action update)
         {
             CalDataSet followed = null;
+            (double, double) reference = default; // the white and black of the last reading seen
             EventHandler changed = (s, e) => ChildWindowViews.RunOn(view, update);
+            EventHandler read = (s, e) =>
+            {
+                var set = (CalDataSet)s; // its white and black are the data's, shared by its sets
+                var now = (set.ReferenceWhiteY, set.ReferenceBlackY);
+                if (set == followed || !now.Equals(reference)) changed(s, e);
+                reference = now;
+            };
             PropertyChangedEventHandler moved = (s, e) => ChildWindowViews.RunOn(view, update);
             Action hook = () =>
             {
                 CalDataSet now = view.IsDisposed ? null : dataSet();
                 if (now == followed) return;
-                if (followed != null) { followed.Data.ChildDataChanged -= changed; followed.DataPointsUpdated -= changed; followed.PropertyChanged -= moved; followed.Options.PropertyChanged -= moved; }
+                if (followed != null) { followed.Data.ChildDataChanged -= read; followed.DataPointsUpdated -= changed; followed.PropertyChanged -= moved; followed.Options.PropertyChanged -= moved; }
                 followed = now;
-                if (followed != null) { followed.Data.ChildDataChanged += changed; followed.DataPointsUpdated += changed; followed.PropertyChanged += moved; followed.Options.PropertyChanged += moved; }
+                if (followed != null) { reference = (followed.ReferenceWhiteY, followed.ReferenceBlackY); followed.Data.ChildDataChanged += read; followed.DataPointsUpdated += changed; followed.PropertyChanged += moved; followed.Options.PropertyChanged += moved; }
             };
             view.Disposed += (s, e) => hook();
             ChildWindowViews.Follow(window, view, () => { hook(); update(); });
