@@ -29,7 +29,6 @@ namespace CalMAN_Workflow
         private DataTable _PivotTable;
         private uint _Decimals = 4;
         private CalDataSet _DataSet; // the set of the points, followed: a reading fills its points in place
-        private (double, double) _Reference; // the set's reference white and black the table was made against
 
         public CollectionPivotTable(string pivotColumnName)
         {
@@ -96,7 +95,6 @@ namespace CalMAN_Workflow
         {
             var points = Measurements?.Cast<object>().Where(p => p != null).ToList();
             FollowDataSet(points?.OfType<MeasureDataPoint>().FirstOrDefault()?.Owner);
-            _Reference = _DataSet == null ? default : (_DataSet.ReferenceWhiteY, _DataSet.ReferenceBlackY);
             if (points == null || points.Count == 0)
             {
                 PivotTable = null;
@@ -163,8 +161,8 @@ namespace CalMAN_Workflow
         // Any set's reading: the set's own, or another's that moved the white or black its values are made against.
         private void Data_ChildDataChanged(object sender, EventArgs e)
         {
-            var read = (CalDataSet)sender; // its white and black are the data's, shared by its sets
-            if (read == _DataSet || !_Reference.Equals((read.ReferenceWhiteY, read.ReferenceBlackY)))
+            var read = (CalDataSet)sender;
+            if (read == _DataSet || read.Data.ReferenceMoved)
             {
                 SetDataTable();
             }

@@ -31,6 +31,10 @@ namespace Cal.CalIO
         public event PropertyChangedEventHandler PropertyChanged;
         // A measurement of any data set came in or was cleared.
         public event EventHandler ChildDataChanged;
+        private (double, double) _Reference; // the reference white and black after the last reading
+
+        // Whether the reading ChildDataChanged tells of moved the reference white or black, which every set's values are made against.
+        public bool ReferenceMoved { get; private set; }
 
         public IOptions Options { get; private set; }
         public GrayScaleDataSet GrayScaleData { get; private set; }
@@ -141,6 +145,9 @@ namespace Cal.CalIO
 
         internal void OnChildDataChanged(CalDataSet source)
         {
+            var reference = (ReferenceWhiteY, ReferenceBlackY);
+            ReferenceMoved = !reference.Equals(_Reference);
+            _Reference = reference;
             ChildDataChanged?.Invoke(source, EventArgs.Empty);
         }
 

@@ -37,15 +37,8 @@ namespace CalMAN_Workflow
         public static void FollowData(INotifyPropertyChanged window, Func<CalDataSet> dataSet, Control view, Action update)
         {
             CalDataSet followed = null;
-            (double, double) reference = default; // the white and black of the last reading seen
             EventHandler changed = (s, e) => ChildWindowViews.RunOn(view, update);
-            EventHandler read = (s, e) =>
-            {
-                var set = (CalDataSet)s; // its white and black are the data's, shared by its sets
-                var now = (set.ReferenceWhiteY, set.ReferenceBlackY);
-                if (set == followed || !now.Equals(reference)) changed(s, e);
-                reference = now;
-            };
+            EventHandler read = (s, e) => { if (s == followed || ((CalDataSet)s).Data.ReferenceMoved) changed(s, e); };
             PropertyChangedEventHandler moved = (s, e) => ChildWindowViews.RunOn(view, update);
             Action hook = () =>
             {
@@ -53,7 +46,7 @@ namespace CalMAN_Workflow
                 if (now == followed) return;
                 if (followed != null) { followed.Data.ChildDataChanged -= read; followed.DataPointsUpdated -= changed; followed.PropertyChanged -= moved; followed.Options.PropertyChanged -= moved; }
                 followed = now;
-                if (followed != null) { reference = (followed.ReferenceWhiteY, followed.ReferenceBlackY); followed.Data.ChildDataChanged += read; followed.DataPointsUpdated += changed; followed.PropertyChanged += moved; followed.Options.PropertyChanged += moved; }
+                if (followed != null) { followed.Data.ChildDataChanged += read; followed.DataPointsUpdated += changed; followed.PropertyChanged += moved; followed.Options.PropertyChanged += moved; }
             };
             view.Disposed += (s, e) => hook();
             ChildWindowViews.Follow(window, view, () => { hook(); update(); });
