@@ -71,6 +71,19 @@ namespace CalMAN.Tests
             return display.AvailableControls.First(c => c.Key == key);
         }
 
+        // A saturation grid's table: its Gamut_Yn made against the gamut white read again, the grayscale white as it was.
+        [Fact]
+        public void ASaturationGridFollowsTheGamutWhiteReadAgain()
+        {
+            foreach (string read in new[] { "METER.READGRAYSCALE", "METER.READGAMUT", "METER.READGAMUTSATURATION" }) Act(read);
+            var grid = new CollectionPivotTable("Label") { Measurements = ctx.Data.GamutSaturationData.FilteredPoints };
+            Act("DISPLAYACTION.SetDDC(Backlight,50)");
+            Act("METER.READGAMUT");
+            MeasureDataPoint point = ctx.Data.GamutSaturationData.FilteredPoints.First(); // 0 %: the white, read before at full backlight
+            Assert.Equal(point.Gamut_Yn, double.Parse((string)grid.PivotTable.Rows.Find("Gamut_Yn")[point.Label]), 3);
+            Assert.Equal(2, point.Gamut_Yn, 1);
+        }
+
         [Fact]
         public void DisplayActions_WriteControlsLutsAndConfig_ThenResetRestoresDisplay()
         {

@@ -456,7 +456,7 @@ namespace CalMAN.Tests
             Read(RunType.GRAYSCALE); // its white is the reference
             DataTable table = ((DataView)grid.DataSource).Table;
             DataGridViewColumn column = cross.Columns[1];
-            Read(RunType.GAMUT);
+            Read(RunType.COLORCHECKER);
             Assert.Same(table, ((DataView)grid.DataSource).Table);
             Assert.Same(column, cross.Columns[1]);
         }

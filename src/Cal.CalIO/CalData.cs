@@ -31,9 +31,10 @@ namespace Cal.CalIO
         public event PropertyChangedEventHandler PropertyChanged;
         // A measurement of any data set came in or was cleared.
         public event EventHandler ChildDataChanged;
-        private (double, double) _Reference; // the reference white and black after the last reading
+        private (double, double, double) _Reference; // the reference white and black, and the gamut white, after the last reading
 
-        // Whether the reading ChildDataChanged tells of moved the reference white or black, which every set's values are made against.
+        // Whether the reading ChildDataChanged tells of moved the reference white or black, which every set's values are made
+        // against, or the gamut white, which the saturation set's are made against too.
         public bool ReferenceMoved { get; private set; }
 
         public IOptions Options { get; private set; }
@@ -145,7 +146,8 @@ namespace Cal.CalIO
 
         internal void OnChildDataChanged(CalDataSet source)
         {
-            var reference = (ReferenceWhiteY, ReferenceBlackY);
+            var gamutWhite = GamutData.GetSingleMeasure(GamutColor.White);
+            var reference = (ReferenceWhiteY, ReferenceBlackY, gamutWhite != null && gamutWhite.IsSet ? gamutWhite.MeasuredY : double.NaN);
             ReferenceMoved = !reference.Equals(_Reference);
             _Reference = reference;
             ChildDataChanged?.Invoke(source, EventArgs.Empty);

@@ -406,7 +406,7 @@ namespace CalMAN_Workflow
                     propertiesPanel.Controls.Add(new Label { Text = property.GetType().Name, AutoSize = true });
                     var grid = new PropertyGrid { SelectedObject = property, Width = 320, Height = 160, HelpVisible = false, ToolbarVisible = false };
                     propertiesPanel.Controls.Add(grid);
-                    if (property is DataProviderProperty provider) propertiesPanel.Controls.Add(FieldChooser(provider));
+                    if (property is DataProviderProperty provider) FieldChooser(provider, propertiesPanel);
                     foreach (KeyValuePair<string, Action> command in PropertyActions.For(property, AppContext))
                     {
                         var button = new Button { Text = command.Key, AutoSize = true };
@@ -421,10 +421,12 @@ namespace CalMAN_Workflow
             if (rtf != null && rtf.StartsWith(@"{\rtf")) helpBox.Rtf = rtf; else helpBox.Text = rtf ?? "No help for this element.";
         }
 
-        // A data field's field: one of the names its data source lists (listed again with a new provider or source).
-        private static ComboBox FieldChooser(DataProviderProperty provider)
+        // A data field's field: one of the names its data source lists (listed again with a new provider or source). It is in
+        // the panel before it follows the source, so that a change raised on a reading's thread lists the names on the panel's.
+        private static void FieldChooser(DataProviderProperty provider, Control panel)
         {
             var chooser = new ComboBox { Width = 320, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Value" };
+            panel.Controls.Add(chooser);
             ChildWindowViews.FollowHeld(provider, () => provider.MyDataSource, e => e.PropertyName == "PropertyNames" || e.PropertyName == "CurrentPropertyName", chooser, () =>
             {
                 BaseCalDataSource source = provider.MyDataSource;
@@ -434,7 +436,6 @@ namespace CalMAN_Workflow
                 chooser.SelectedIndex = source == null ? -1 : names.IndexOf(source.CurrentPropertyName);
             });
             chooser.SelectionChangeCommitted += (s, e) => provider.MyDataSource.CurrentPropertyName = (KeyValuePair<string, string>)chooser.SelectedItem;
-            return chooser;
         }
 
         // Runs a property's command (a dialog) and shows what it changed.
