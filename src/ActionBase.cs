@@ -159,7 +159,7 @@ namespace CalMAN_Workflow
             {
                 _OldDateInputString = "DATETIME.Custom Date";
             }
-            if (inputString.ToLower() == "true" || inputString.ToLower() == "false")
+            if (inputString != null && (inputString.ToLower() == "true" || inputString.ToLower() == "false"))
             {
                 _OldInputString = inputString;
             }
