@@ -154,6 +154,7 @@ namespace CalMAN_Workflow
                     top = syncCommandQueue.Dequeue();
                     if (top != null)
                     {
+                        passed = false;
                         if (top.IO_Context == context)
                         {
                             // can't mark contexts as complete that
@@ -192,7 +193,7 @@ namespace CalMAN_Workflow
 
                 lock (locker)
                 {
-                    if (syncCommandQueue.Count > 0)
+                    if (syncCommandQueue != null && syncCommandQueue.Count > 0)
                     {
                         nextCommand = (syncCommandQueue.Dequeue());
                         AppLogger.LogMessage(LoggingCategory.IO, "AppActionQueue dequeued " + nextCommand.Command);
@@ -226,13 +227,16 @@ namespace CalMAN_Workflow
         /// </summary>
         public void CancelAll()
         {
-            while (this.syncCommandQueue.Count > 0)
+            lock (locker)
             {
-                IAppAction nextCommand = this.syncCommandQueue.Dequeue();
-
-                if (nextCommand.CompletedCallback != null)
+                while (this.syncCommandQueue.Count > 0)
                 {
-                    nextCommand.CompletedCallback(null);
+                    IAppAction nextCommand = this.syncCommandQueue.Dequeue();
+
+                    if (nextCommand.CompletedCallback != null)
+                    {
+                        nextCommand.CompletedCallback(null);
+                    }
                 }
             }
 
@@ -307,9 +311,19 @@ namespace CalMAN_Workflow
             }
             catch (Exception e)
             {
-                if (syncCommandQueue != null)
+                lock (locker)
                 {
-                    syncCommandQueue.Clear();
+                    if (syncCommandQueue != null)
+                    {
+                        while (syncCommandQueue.Count > 0)
+                        {
+                            IAppAction cleared = syncCommandQueue.Dequeue();
+                            if (cleared != null && cleared.CompletedCallback != null)
+                            {
+                                cleared.CompletedCallback(null);
+                            }
+                        }
+                    }
                 }
 
                 if (nextCommand != null && nextCommand.Container != null)
@@ -351,6 +365,7 @@ namespace CalMAN_Workflow
         /// <param name="disposing">True if any managed code should be explicitly removed</param>
         private void Dispose(Boolean disposing)
         {
+            bool waitForWorker = false;
             lock(this.SyncRoot)
             {
                 cancelHandle.Reset();
@@ -366,14 +381,19 @@ namespace CalMAN_Workflow
                     {
                         syncQueueWaitHandle.Set();
                         cancelHandle.Set();
-                        disposeHandle.WaitOne();
-
-                        cancelHandle.Dispose();
-                        syncQueueWaitHandle.Dispose();
-                        disposeHandle.Dispose();
                         disposedValue = true;
+                        waitForWorker = true;
                     }
                 }
+            }
+
+            if (waitForWorker)
+            {
+                disposeHandle.WaitOne();
+
+                cancelHandle.Dispose();
+                syncQueueWaitHandle.Dispose();
+                disposeHandle.Dispose();
             }
         }
 
