@@ -396,10 +396,8 @@ namespace CalMAN_Workflow
 									var connectionMethod = GetConnectionMethod(action.Parameters[1]);
 									windowShell.ShowFindDisplay(serialMask, connectionMethod, action.Parameters[2]);
 								}
-								else if (action.Parameters.Length == 4)
+								else if (action.Parameters.Length == 4 && int.TryParse(action.Parameters[2], out var cont) && int.TryParse(action.Parameters[3], out var win))
 								{
-									var cont = int.Parse(action.Parameters[2]);
-									var win = int.Parse(action.Parameters[3]);
 									windowShell.ShowFindDisplay(serialMask, action.Parameters[1], cont, win);
 								}
 								else
