@@ -251,7 +251,7 @@ namespace CalMAN_Workflow
                     object nested;
                     try
                     {
-                        nested = prop.GetValue(owner);
+                        nested = owner == null ? null : prop.GetValue(owner);
                     }
                     catch (TargetInvocationException)
                     {
