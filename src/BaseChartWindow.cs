@@ -261,6 +261,10 @@ namespace CalMAN_Workflow
 				CurrentDataset.CursorMoved -= DataCursorMoved;
 				CurrentDataset.DataChanged -= DataChanged;
 				CurrentDataset.DataPointsUpdated -= DataPointsUpdated;
+				if (CurrentDataset is GamutDataSet)
+				{
+					(CurrentDataset as GamutDataSet).TargetGamutChanged -= GamutUpdated;
+				}
 			}
 
 			if (AxisProp != null)
