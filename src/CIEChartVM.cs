@@ -864,7 +864,9 @@ namespace CalMAN_Workflow
         {
             this.WindowData.CIEBackground.PropertyChanged -= this.CIEBackground_PropertyChanged;
 
+            this.WindowData.ShowTargetSquares.PropertyChanged -= this.ShowTargetSquares_PropertyChanged;
             this.WindowData.SubTypeProps.PropertyChanged -= this.Gamut_SubTypeProps_PropertyChanged;
+            this.WindowData.RunTypeProp.PropertyChanged -= this.RunTypeProp_PropertyChanged;
             this.WindowData.Outline.PropertyChanged -= this.Outline_PropertyChanged;
             this.WindowData.OverlayRingPlots.PropertyChanged -= this.CIEBackground_PropertyChanged;
 
