@@ -140,7 +140,7 @@ namespace Cal.CalIO
                 file.WriteByte((byte)v);
             }
             file.Write(Encoding.ASCII.GetBytes("acsp"), 0, 4);
-            file.Write(new byte[24], 0, 24);
+            file.Write(new byte[20], 0, 20);
             Write32(file, 0);
             file.Write(new byte[4], 0, 4);
             foreach (double d in D50)
