@@ -365,9 +365,11 @@ namespace Cal.CalIO
                 Formulas.XYZ_to_Lab(t[0], t[1], t[2], White[0], White[1], White[2], out TL, out Ta, out Tb);
                 double tl;
                 Formulas.XYZ_to_Luv(t[0], t[1], t[2], White[0], White[1], White[2], out tl, out TU, out TV);
-                var whiteTarget = Gamma.GetTargetY(p.StimulusPercent, 1d, blackRel);
-                // the normalized luminance target (relative to the white) that the luminance chart draws over Yn
-                Target_Gamut_Yn = t[1];
+                // the white at the pattern's level on the same gamma: its largest channel's target
+                var whiteTarget = Math.Max(TLin[0], Math.Max(TLin[1], TLin[2]));
+                // the normalized luminance target: against the white at the pattern's level where the set has one (as Gamut_Yn is),
+                // else against the reference white (the luminance chart draws it over Yn)
+                Target_Gamut_Yn = p.Owner.WhiteAtLevelOf(p) != null ? t[1] / whiteTarget : t[1];
 
                 if (!p.IsSet)
                 {
