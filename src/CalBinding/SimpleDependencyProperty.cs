@@ -124,5 +124,21 @@ namespace CalBinding
         {
             return OwnerType.Name + "." + Name;
         }
+
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(this, obj))
+                return true;
+            SimpleDependencyProperty other = obj as SimpleDependencyProperty;
+            return other != null && Name == other.Name && OwnerType == other.OwnerType && PropertyType == other.PropertyType;
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return (Name.GetHashCode() * 397) ^ OwnerType.GetHashCode();
+            }
+        }
     }
 }
