@@ -413,6 +413,11 @@ namespace CalMAN_Workflow
 
         public void Paste(ChildWindowSaved clipPaste)
         {
+            if (childWindowContext.ParentHistory == null)
+            {
+                return;
+            }
+
             ChildWindow newItem = childWindowContext.ParentHistory.AddNewChart(clipPaste, true);
             childWindowContext.TheAppContext.MakeChildWindowRequest(newItem, ChildWindowRequestType.Activate);
         }
