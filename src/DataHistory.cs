@@ -197,13 +197,15 @@ namespace CalMAN_Workflow
         {
             this.TitleProp.PropertyChanged += UpdateTitle;
             Parent.TitleProp.PropertyChanged += UpdateTitle;
-            this._calContext.Name = Parent.TitleProp.Title + "-" + this.TitleProp.Title;
+            if ( this._calContext != null )
+                this._calContext.Name = Parent.TitleProp.Title + "-" + this.TitleProp.Title;
             AttachToContext();
         }
 
         private void UpdateTitle( object sender, PropertyChangedEventArgs e )
         {
-            this._calContext.Name = Parent.TitleProp.Title + "-" + this.TitleProp.Title;
+            if ( this._calContext != null )
+                this._calContext.Name = Parent.TitleProp.Title + "-" + this.TitleProp.Title;
         }
 
         private void GetContextFromWorkflow()
