@@ -182,7 +182,7 @@ namespace CalMAN_Workflow
         }
 
         /// <summary>
-        /// Loads this page's child windows right away through the parent workflow's restore queue.
+        /// Loads this page's child windows right away through the parent workflow's restore queue, or directly when there is none.
         /// </summary>
         /// <param name="PrintMode"></param>
         private void ActualRestoreChildWidnowsSync(bool PrintMode)
@@ -190,6 +190,14 @@ namespace CalMAN_Workflow
             if (ParentWorkflow != null)
             {
                 ParentWorkflow.RestoreQueue.LoadPageNow(this);
+            }
+            else
+            {
+                while (ChildsToRestore.Count > 0)
+                {
+                    AddNewChart(ChildsToRestore.Dequeue(), Active);
+                }
+                QueuedItemRestored();
             }
         }
 
@@ -208,7 +216,7 @@ namespace CalMAN_Workflow
         /// </summary>
         public override void _Select()
         {
-            ParentWorkflow.RestoreQueue.LoadPageNow(this);
+            ParentWorkflow?.RestoreQueue.LoadPageNow(this);
             base._Select();
         }
 
@@ -217,7 +225,7 @@ namespace CalMAN_Workflow
             /// </summary>
         protected override void InnerSelect()
         {
-            ParentWorkflow.RestoreQueue.LoadPageNow(this);
+            ParentWorkflow?.RestoreQueue.LoadPageNow(this);
             base.InnerSelect();
         }
 
