@@ -171,7 +171,7 @@ namespace CalMAN_Workflow
 		}
 		public static void DoAddCustomColorSet(IAppAction action)
 		{
-			if (action.Parameters.Length >=1)
+			if (action.Parameters.Length >=2)
 			{
 			
 				CalColorLibCOM calColorLib = action.IO_Context.GetColorLibCOM();
