@@ -425,7 +425,8 @@ namespace CalMAN_Workflow
 
                         if (promptUser)
                         {
-
+                            CalUISync.Instance.DoSendSync_(a =>
+                            {
                             System.Windows.Forms.OpenFileDialog ofd1 = new System.Windows.Forms.OpenFileDialog();
                             ofd1.InitialDirectory = Bootstrapper.GetSpecialPath(CalMAN_Directories.Workflow);
 
@@ -446,6 +447,7 @@ namespace CalMAN_Workflow
                             {
                                 filePath = ofd1.FileName;
                             }
+                            });
                         }
                         if (File.Exists(filePath))
                         {
@@ -1397,7 +1399,7 @@ namespace CalMAN_Workflow
                             ReadMatrixLUTPatchset(action, masterSettings.CubeSetup.CurrentRange);
                         }
 
-                        if (!masterSettings.ICC_Setup.IsCancled)
+                        if (!masterSettings.ICC_Setup.IsCancled && action.Parameters.Length > 1)
                         {
                             action.Parameters[1] = masterSettings.ICC_Setup.ICC_Desc;
                         }
