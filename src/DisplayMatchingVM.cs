@@ -649,7 +649,7 @@ namespace CalMAN_Workflow
                         if (display.MaxY_Low || display.MinY_High)
                         {
                             allDisplaysDeliverTarget = false;
-                            UI_IUserInteraction.ShowUserMessage(string.Format(Localizer.LOC("DISPLAY_MATCING_PERF"), display.Name, display.DisplayInfo.Col, display.DisplayInfo.Row), "", MessageBoxIcon.Asterisk);
+                            UI_IUserInteraction.ShowUserMessage(string.Format(Localizer.LOC("DISPLAY_MATCING_PERF"), display.Name, display.Col, display.Row), "", MessageBoxIcon.Asterisk);
                         }
                     }
                 }
