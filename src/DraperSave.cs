@@ -29,11 +29,11 @@ namespace CalMAN_Workflow
                     double[] bsSO_measures = GetBsSO_Measures(workflow);
                     double[] raw_measures = GetRawMeasures(workflow);
                     double[] contrast_white = GetContrastWhite(workflow, 3);
-                    double[] contrast_white_x = GetContrastWhite(workflow, 3);
+                    double[] contrast_white_x = GetContrastBlack(workflow, 3);
                     double[] contrast_white_10deg = GetContrastWhite(workflow, 4);
-                    double[] contrast_white_10deg_x = GetContrastWhite(workflow, 4);
+                    double[] contrast_white_10deg_x = GetContrastBlack(workflow, 4);
                     double[] contrast_white_30deg = GetContrastWhite(workflow, 5);
-                    double[] contrast_white_30deg_x = GetContrastWhite(workflow, 5);
+                    double[] contrast_white_30deg_x = GetContrastBlack(workflow, 5);
 
                     byte[] exportFile = new Draper_Export().GetDraperFile(workflowFields, bsSO_measures, raw_measures,
                         contrast_white, contrast_white_x, contrast_white_10deg, contrast_white_10deg_x, contrast_white_30deg, contrast_white_30deg_x,
