@@ -52,6 +52,10 @@ namespace CalMAN_Workflow
                     newLut.Add(i, new InteractiveLUTPoint(currenthardware, i));
                 }
             }
+            foreach (InteractiveLUTPoint oldPoint in currentLut.Values)
+            {
+                oldPoint.Dispose();
+            }
             currentLut = newLut;
             NotifyPropertyChanged("LUT");
             NotifyPropertyChanged("IsLumaOnly");
