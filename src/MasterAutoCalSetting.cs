@@ -67,7 +67,7 @@ namespace CalMAN_Workflow
                     switch (currentRunType)
                     {
                         case RunType.GrayScale: return TwoPoint_Setup;
-                        case RunType.Gamut:
+                        case RunType.Gamut: return Gamut_Setup;
                         case RunType.InteractivePatchset: return CubeSetup;
                         case RunType.CreateICCProfile: return ICC_Setup;
                         default: return null;
