@@ -413,6 +413,7 @@ namespace CalMAN_Workflow
                 {
                     AppLogger.WriteExceptionMessage(ex);
                     UI_IUserInteraction.ShowUserMessage(Localizer.LOC("UNABLE_TO_PARSE_TRIPLET_FILE"), "", MessageBoxIcon.Asterisk);
+                    return;
                 }
 
                 MeterCommand cmd = new ReadCubeColorVolumeCommand(idxs_, pctIRE);
