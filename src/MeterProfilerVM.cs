@@ -442,7 +442,7 @@ namespace CalMAN_Workflow
                 }
             }
 
-            this.CommonMeterModes = this.TargetContext.MeterResponse.Meter.SupportedMeterModes;
+            this.CommonMeterModes = commonMeterModes.ToArray();
         }
 
         private ManualResetEvent[] lastCommandsWaits = null;
@@ -900,6 +900,8 @@ namespace CalMAN_Workflow
             this.TargetContext.PropertyChanged -= new PropertyChangedEventHandler(TargetContextChanged);
             this.ReferenceContext.PropertyChanged -= new PropertyChangedEventHandler(ReferenceContextChanged);
             this.MasterOptions.PropertyChanged -= new PropertyChangedEventHandler(GlobalOptionChanged);
+            this.contextManager.PropertyChanged -= new PropertyChangedEventHandler(contextManager_PropertyChanged);
+            this.MasterOptionsChanged -= this.MeterProfilerVM_MasterOptionsChanged;
 
 
             ThreadPool.QueueUserWorkItem(state =>
