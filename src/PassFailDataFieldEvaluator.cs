@@ -99,7 +99,7 @@ namespace CalMAN_Workflow
                     parentNode.Properties.Add(new ChildWindowSavedProperty(PassFail_TargetVal_Key, TargetValue));
                 }
                 parentNode.Properties.Add(new ChildWindowSavedProperty(PassFail_IsUserDefined_Key, UserDefinedTarget.ToString()));
-                parentNode.Properties.Add(new ChildWindowSavedProperty(PassFail_Margin_Key, Margin.ToString()));
+                parentNode.Properties.Add(new ChildWindowSavedProperty(PassFail_Margin_Key, Margin.ToString(CultureInfo.InvariantCulture)));
                 parentNode.Properties.Add(new ChildWindowSavedProperty(PassFail_MarginIsPercentage_Key, MarginIsPercentage.ToString()));
             }
 
@@ -163,7 +163,7 @@ namespace CalMAN_Workflow
                 if (savedData.Properties.TryFindNode(PassFail_Margin_Key, out propNode))
                 {
                     double tempMargin;
-                    if (double.TryParse(propNode.Value, out tempMargin))
+                    if (double.TryParse(propNode.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out tempMargin) || double.TryParse(propNode.Value, out tempMargin))
                     {
                         Margin = tempMargin;
                     }
@@ -381,11 +381,11 @@ namespace CalMAN_Workflow
                                         {
                                             if (MarginIsPercentage)
                                             {
-                                                return (leftSumbol <= (rightSumbol * (1 - Margin))) || (leftSumbol >= (rightSumbol * (1 + Margin)));
+                                                return (leftSumbol < (rightSumbol * (1 - Margin))) || (leftSumbol > (rightSumbol * (1 + Margin)));
                                             }
                                             else
                                             {
-                                                return (leftSumbol <= (rightSumbol - Margin)) || (leftSumbol >= (rightSumbol + Margin));
+                                                return (leftSumbol < (rightSumbol - Margin)) || (leftSumbol > (rightSumbol + Margin));
                                             }
                                         }
                                     }
