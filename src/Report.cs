@@ -56,7 +56,7 @@ namespace CalMAN_Workflow {
 			PageSizeProp = new PageSizeProperty();
 			PageCountProp = new PageCountProperty(this);
 
-			if (properties == null) {
+			if (properties != null) {
 				PageSizeProp.RestoreData(properties);
 				PageCountProp.RestoreData(properties);
 			}
