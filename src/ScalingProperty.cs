@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Globalization;
 
 namespace CalMAN_Workflow
 {
@@ -51,7 +52,7 @@ namespace CalMAN_Workflow
             double hFit;
             if (restoreData.Properties.TryFindNode(LINE_FIT_KEY, out property))
             {
-                if (double.TryParse(property.Value, out hFit))
+                if (double.TryParse(property.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out hFit) || double.TryParse(property.Value, out hFit))
                 {
                     this.MultiLineHeightLike = hFit;
                 }
@@ -71,7 +72,7 @@ namespace CalMAN_Workflow
             }
 
             saveData.Properties.AddNode(SCALING_KEY, this.SelectedScaling.ToString());
-            saveData.Properties.AddNode(LINE_FIT_KEY, this.MultiLineHeightLike.ToString());
+            saveData.Properties.AddNode(LINE_FIT_KEY, this.MultiLineHeightLike.ToString(CultureInfo.InvariantCulture));
         }
 
         public ScalingTypes SelectedScaling
