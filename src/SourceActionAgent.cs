@@ -216,6 +216,10 @@ namespace CalMAN_Workflow
 						patternCommand = SetPattern(appContext, IO_Context, patternCommand, currentRunType, firstArg);
 					}
 				}
+				else
+				{
+					patternCommand = SetPattern(appContext, IO_Context, patternCommand, currentRunType, firstArg);
+				}
 			}
 			return patternCommand;
 		}
