@@ -20,6 +20,7 @@ namespace CalMAN_Workflow
             this.WindowData.ShowObserverCurve.PropertyChanged += ShowObserverCurve_PropertyChanged;
             this.WindowData.ShowSPD_XYZ.PropertyChanged += ShowSPD_XYZ_PropertyChanged;
             this.SetTargetsAndMeasured();
+            this.SetSPD();
         }
 
         private void ShowSPD_XYZ_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
