@@ -20,7 +20,7 @@ namespace CalMAN_Workflow
             AddRow(rows, "Title", title).Leave += (s, e) => { if (Selected != null) { Selected.TitleProp.Title = title.Text; Reload(); } };
             AddRow(rows, "Data", new Button { Text = "Choose data...", AutoSize = true }).Click += (s, e) => { Selected?.DataSourceProp.PromptNewContext(); Reload(); };
             AddRow(rows, "", new Button { Text = "Import data", AutoSize = true }).Click += (s, e) => Selected?.ImportData();
-            AddButton("Close", DialogResult.OK);
+            AddButton("Close", DialogResult.OK).Click += (s, e) => { if (Selected != null) { Selected.TitleProp.Title = title.Text; } };
             AddButton("Remove", DialogResult.None).Click += (s, e) => { if (Selected != null) { SourcesManager.RemoveSource(Selected); Reload(); } };
             AddButton("Add", DialogResult.None).Click += (s, e) => { SourcesManager.AddNewSource(); Reload(); };
             list.SelectedIndexChanged += (s, e) => title.Text = Selected?.TitleProp.Title ?? string.Empty;
