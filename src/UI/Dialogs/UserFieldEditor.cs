@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -42,16 +43,22 @@ namespace CalMAN_Workflow
             if (DialogResult == DialogResult.OK && dataContext?.UserFieldSource != null)
             {
                 grid.EndEdit();
+                var undo = new List<System.Action>();
                 foreach (DataGridViewRow row in grid.Rows)
                 {
                     var field = (IUserFields)row.Tag;
                     string value = row.Cells[2].Value?.ToString() ?? string.Empty;
+                    var oldValue = field.Value;
                     if (!field.IsReadOnly && value != field.Value && !dataContext.UserFieldSource.TrySetField(field.Key, value))
                     {
+                        for (int i = undo.Count - 1; i >= 0; i--)
+                            undo[i]();
                         MessageBox.Show(this, string.Format("'{0}' is not a valid {1} for {2}.", value, field.ValueType, field.Key), Text);
                         e.Cancel = true;
                         return;
                     }
+                    if (!field.IsReadOnly && value != oldValue)
+                        undo.Add(() => dataContext.UserFieldSource.TrySetField(field.Key, oldValue));
                 }
             }
             base.OnFormClosing(e);
