@@ -128,7 +128,7 @@ namespace CalMAN_Workflow
             if (secondaryScreen && Screen.AllScreens.Length > 1)
             {
                 form.StartPosition = FormStartPosition.Manual;
-                form.Location = Screen.AllScreens[1].Bounds.Location;
+                form.Location = Screen.AllScreens.First(sc => !sc.Primary).Bounds.Location;
                 form.FormBorderStyle = FormBorderStyle.None;
                 form.WindowState = FormWindowState.Maximized;
             }
