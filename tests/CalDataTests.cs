@@ -113,6 +113,8 @@ namespace CalMAN.Tests
             double s = half.StimulusPercent;
             Assert.Equal(128 / 255d, s, 9);
             Assert.Equal(100 * Math.Pow(s, 2.2), half.Target_Y, 6);
+            // the luminance chart's normalized target, drawn over Yn: against the reference white
+            Assert.Equal(Math.Pow(s, 2.2), half.Target_Gamut_Yn, 6);
             Assert.Equal(0.3127, half.Target_x, 4);
             Assert.Equal(0.3290, half.Target_y, 4);
             Assert.Equal(2.2, half.Target_GammaPoint, 6);
@@ -192,6 +194,8 @@ namespace CalMAN.Tests
             gamut.SetMeasurement((int)GamutColor.White, new MeterReading(19.01, 20, 21.78));
             Assert.Equal(20, gamut.GetSingleMeasure(GamutColor.White).Target_Y, 6);
             Assert.Equal(0.2126 * 20, gamut.GetSingleMeasure(GamutColor.Red).Target_Y, 2);
+            // against the white of its own level, as Gamut_Yn is measured
+            Assert.Equal(0.2126, gamut.GetSingleMeasure(GamutColor.Red).Target_Gamut_Yn, 3);
         }
 
         [Fact]

@@ -103,6 +103,8 @@ namespace CalMAN.Tests
             Func<string, int> tag = s => Enumerable.Range(0, u32(128)).Select(i => 132 + 12 * i).Where(t => sig(t) == s).Select(t => u32(t + 4)).Single();
             int a2b = tag("A2B0"), b2a = tag("B2A0");
             Assert.Equal("mft2mft2", sig(a2b) + sig(b2a));
+            // the header's illuminant, at offset 68, is D50
+            Assert.InRange(u32(68) / 65536.0, 0.964, 0.965);
             Assert.Equal(new byte[] { 3, 3, 2 }, p.Skip(a2b + 8).Take(3));
             // CLUT after the 52-byte head and 3 x 256 input entries: white corner is D50, red corner's Y is Rec.709 red's
             int clut = a2b + 52 + 3 * 256 * 2;

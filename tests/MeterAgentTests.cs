@@ -167,6 +167,17 @@ namespace CalMAN.Tests
                 Run("METER.READ_DOLBY_UPDATE(true)");
                 Assert.Equal(new[] { (int)Errors.HW_NO_METER_CONNECTED }, errors.Skip(1));
                 Assert.StartsWith("Error 1 - ", shown.Messages.Single());
+
+                // An action that throws (a file stands where the save's folder is) stops its button's actions too, and frees the button.
+                string taken = Path.Combine(folder, "taken");
+                File.WriteAllText(taken, "");
+                var page = (DataHistory)app.CurrentWorkflow.LayoutCategories[0].Layouts[0].History[0];
+                app.CurrentWorkflow.RestoreQueue.LoadPageNow(page);
+                page.Button9.ButtonProps.PreLogicAction = "WORKFLOW.SAVE_DATA_NOPROMPT(Data," + taken + ");OPTIONS.SetProperty(Gamma,2.6)";
+                page.Button9.ActionButton_Click(true);
+                // the save runs on this, the shell's, thread
+                Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return !page.Button9.InAction; }, 20000));
+                Assert.NotEqual(2.6, ctx.Options.Gamma, 9);
             }
             finally
             {
@@ -236,6 +247,18 @@ namespace CalMAN.Tests
                     busy.Go.Set();
                 }
             }
+
+            // Stopping one context's actions keeps what another context queued after them
+            var other = new CalContext(new OptionsMaster("other"));
+            lock (AppActionQueue.Instance.SyncRoot)
+            {
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("OPTIONS.SetProperty(Gamma,2.6)", new AppActionContainer(), app, ctx, null));
+                AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("OPTIONS.SetProperty(Gamma,2.6)", new AppActionContainer(), app, other, null));
+                AppActionQueue.AppCancelPending(ctx);
+            }
+            // an option change is shown on this, the shell's, thread
+            Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return other.Options.Gamma == 2.6; }, 20000));
+            Assert.NotEqual(2.6, ctx.Options.Gamma, 9);
         }
 
         [Fact]

@@ -100,11 +100,11 @@ namespace CalMAN.Tests
             {
                 var history = workflow.LayoutCategories[0].Layouts[0].History[0];
                 var context = new ChildWindowBaseVM(_App, workflow, history);
-                PassFailDataFieldEvaluator Compare(string left, string right, double margin, bool percent)
+                PassFailDataFieldEvaluator Compare(string left, string right, double margin, bool percent, ComparisonOperators op = ComparisonOperators.Equal)
                 {
                     var evaluator = new PassFailDataFieldEvaluator(_App, workflow, history, null)
                     {
-                        EvalType = ComparisonOperators.Equal, Margin = margin, MarginIsPercentage = percent
+                        EvalType = op, Margin = margin, MarginIsPercentage = percent
                     };
                     CalBinding.BindingOperations.ClearBinding(evaluator, PassFailDataFieldEvaluator.LeftSourceValueProperty);
                     CalBinding.BindingOperations.ClearBinding(evaluator, PassFailDataFieldEvaluator.RightSourceValueProperty);
@@ -116,6 +116,7 @@ namespace CalMAN.Tests
                 Assert.True(Compare("101.5", "100", 2, false).IsTrue);
                 Assert.False(Compare("103", "100", 2, false).IsTrue);
                 Assert.True(Compare("104", "100", 0.05, true).IsTrue);
+                Assert.False(Compare("100", "100", 0, false, ComparisonOperators.NotEqual).IsTrue);
 
                 var inMargin = Compare("101.5", "100", 2, false);
                 var outOfMargin = Compare("103", "100", 2, false);
