@@ -58,8 +58,7 @@ namespace CalMAN_Workflow
 
         private void NormalizeY_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            bool flag = e.PropertyName == "EffectiveCheck";
-            if (flag)
+            if (e.PropertyName == "EffectiveCheck")
             {
                 this.WindowData.Breakout.IsBoxEnabled = this.WindowData.NormalizeY.EffectiveCheck;
                 this.SetTargetsAndMeasured();
@@ -74,8 +73,7 @@ namespace CalMAN_Workflow
 
         private void Breakout_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            bool flag = e.PropertyName == "EffectiveCheck";
-            if (flag)
+            if (e.PropertyName == "EffectiveCheck")
             {
                 this.SetMeasured();
             }
@@ -83,9 +81,8 @@ namespace CalMAN_Workflow
 
         protected override AxisType GetXAxisType()
         {
-            bool flag = this.WindowData.SinglePoint.EffectiveCheck || this.LineChartWindow.ChartStyleProp.SelectedChartStyle != ChartStyle.LINE || this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB;
             AxisType result;
-            if (flag)
+            if (this.WindowData.SinglePoint.EffectiveCheck || this.LineChartWindow.ChartStyleProp.SelectedChartStyle != ChartStyle.LINE || this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB)
             {
                 result = AxisType.Category;
             }
@@ -101,22 +98,19 @@ namespace CalMAN_Workflow
             string rundatapath = "";
             Expression<Func<MeasureDataPoint, double>> Yaxis = null;
             string xaxis = "UnitStimulusPercent";
-            bool flag = this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB;
-            if (flag)
+            if (this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB)
             {
                 xaxis = "Label";
             }
             bool SinglePoint = this.WindowData.SinglePoint.EffectiveCheck;
             ChartStyle style = ChartStyle.LINE;
-            bool flag2 = this.WindowData.NormalizeY.EffectiveCheck;
-            if (flag2)
+            if (this.WindowData.NormalizeY.EffectiveCheck)
             {
                 Yaxis = ((MeasureDataPoint point) => point.Target_Gamut_Yn);
                 ChartStyle chartStyle = this.LineChartWindow.ChartStyleProp.SelectedChartStyle;
-                ChartStyle chartStyle2 = chartStyle;
-                if (chartStyle2 != ChartStyle.LINE)
+                if (chartStyle != ChartStyle.LINE)
                 {
-                    if (chartStyle2 != ChartStyle.BAR)
+                    if (chartStyle != ChartStyle.BAR)
                     {
                         rundatapath = GetRunTypeDataPath(SinglePoint);
                     }
@@ -128,8 +122,7 @@ namespace CalMAN_Workflow
                 }
                 else
                 {
-                    bool flag3 = this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.SEQUENCE || this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB;
-                    if (flag3)
+                    if (this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.SEQUENCE || this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB)
                     {
                         rundatapath = GetRunTypeDataPath(SinglePoint);
                     }
@@ -143,10 +136,9 @@ namespace CalMAN_Workflow
             {
                 Yaxis = ((MeasureDataPoint point) => point.Target_Unit_Y);
                 ChartStyle chartStyle = this.LineChartWindow.ChartStyleProp.SelectedChartStyle;
-                ChartStyle chartStyle2 = chartStyle;
-                if (chartStyle2 != ChartStyle.LINE)
+                if (chartStyle != ChartStyle.LINE)
                 {
-                    if (chartStyle2 != ChartStyle.BAR)
+                    if (chartStyle != ChartStyle.BAR)
                     {
                         rundatapath = GetRunTypeDataPath(SinglePoint);
                     }
@@ -158,8 +150,7 @@ namespace CalMAN_Workflow
                 }
                 else
                 {
-                    bool flag4 = this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.SEQUENCE || this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB;
-                    if (flag4)
+                    if (this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.SEQUENCE || this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB)
                     {
                         rundatapath = GetRunTypeDataPath(SinglePoint);
                     }
@@ -169,8 +160,7 @@ namespace CalMAN_Workflow
                     }
                 }
             }
-            bool flag5 = this.LineChartWindow.ChartStyleProp.SelectedChartStyle != ChartStyle.BAR && this.WindowData.ShowTarget.EffectiveCheck;
-            if (flag5)
+            if (this.LineChartWindow.ChartStyleProp.SelectedChartStyle != ChartStyle.BAR && this.WindowData.ShowTarget.EffectiveCheck)
             {
                 UniformSeriesColor color = new UniformSeriesColor(System.Drawing.Color.Yellow);
                 
@@ -198,18 +188,15 @@ namespace CalMAN_Workflow
             string rundatapath = "";
             Expression<Func<MeasureDataPoint, double>> Yaxis = null;
             string xaxis = "UnitStimulusPercent";
-            bool flag = this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB;
-            if (flag)
+            if (this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.FIELD_PURITY_RGB)
             {
                 xaxis = "Label";
             }
             bool SinglePoint = this.WindowData.SinglePoint.EffectiveCheck;
             rundatapath = GetRunTypeDataPath(SinglePoint);
-            bool flag2 = this.WindowData.NormalizeY.EffectiveCheck;
-            if (flag2)
+            if (this.WindowData.NormalizeY.EffectiveCheck)
             {
-                bool flag3 = this.WindowData.Breakout.EffectiveCheck;
-                if (flag3)
+                if (this.WindowData.Breakout.EffectiveCheck)
                 {
                     Expression<Func<MeasureDataPoint, double>> redY = null;
                     Expression<Func<MeasureDataPoint, double>> greenY = null;
@@ -240,8 +227,7 @@ namespace CalMAN_Workflow
                 }
                 else
                 {
-                    bool flag4 = this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.CHECK_GRAY || this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.SEQUENCE;
-                    if (flag4)
+                    if (this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.CHECK_GRAY || this.WindowData.RunTypeProp.CurrentRunType == Cal.CalIO.RunType.SEQUENCE)
                     {
                         Yaxis = ((MeasureDataPoint point) => point.Gamut_Yn);
                     }
@@ -255,8 +241,7 @@ namespace CalMAN_Workflow
             {
                 Yaxis = ((MeasureDataPoint point) => point.Unit_Y);
             }
-            bool flag5 = bindings.Count == 0;
-            if (flag5)
+            if (bindings.Count == 0)
             {
                 bindings = GetSeriesByRunType(this.ChildWindowContext, xaxis, Yaxis, SinglePoint, null, this.LineChartWindow.ChartStyleProp.SelectedChartStyle);
             }

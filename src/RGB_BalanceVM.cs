@@ -36,8 +36,7 @@ namespace CalMAN_Workflow
 
         private void AbsoluteRelProp_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            bool flag = e.PropertyName == "SelectedRefType";
-            if (flag)
+            if (e.PropertyName == "SelectedRefType")
             {
                 this.SetMeasured();
             }
@@ -45,23 +44,20 @@ namespace CalMAN_Workflow
 
         protected override AxisType GetXAxisType()
         {
-            bool flag = this.WindowData.SinglePoint.EffectiveCheck;
             AxisType result;
-            if (flag)
+            if (this.WindowData.SinglePoint.EffectiveCheck)
             {
                 result = AxisType.Category;
             }
             else
             {
-                bool flag2 = this.WindowData.RunTypeProp.CurrentRunType != Cal.CalIO.RunType.GRAYSCALE && this.WindowData.RunTypeProp.CurrentRunType != Cal.CalIO.RunType.CHECK_GRAY;
-                if (flag2)
+                if (this.WindowData.RunTypeProp.CurrentRunType != Cal.CalIO.RunType.GRAYSCALE && this.WindowData.RunTypeProp.CurrentRunType != Cal.CalIO.RunType.CHECK_GRAY)
                 {
                     result = AxisType.Category;
                 }
                 else
                 {
-                    bool flag3 = this.LineChartWindow.ChartStyleProp.SelectedChartStyle != ChartStyle.LINE;
-                    if (flag3)
+                    if (this.LineChartWindow.ChartStyleProp.SelectedChartStyle != ChartStyle.LINE)
                     {
                         result = AxisType.Category;
                     }
@@ -82,10 +78,9 @@ namespace CalMAN_Workflow
         {
             string xaxis = "";
             Cal.CalIO.RunType currentRunType = this.WindowData.RunTypeProp.CurrentRunType;
-            Cal.CalIO.RunType runType = currentRunType;
-            if (runType != Cal.CalIO.RunType.GRAYSCALE)
+            if (currentRunType != Cal.CalIO.RunType.GRAYSCALE)
             {
-                if (runType != Cal.CalIO.RunType.CHECK_GRAY)
+                if (currentRunType != Cal.CalIO.RunType.CHECK_GRAY)
                 {
                     xaxis = "Label";
                 }
