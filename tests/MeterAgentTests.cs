@@ -157,7 +157,8 @@ namespace CalMAN.Tests
                     AppActionQueue.Instance.EnqueueSyncCommand(new DecodedAppAction("WORKFLOW.NOACTION", app, null, o => done.Set()));
                     Assert.True(done.WaitOne(60000));
                 }
-                Assert.True(SpinWait.SpinUntil(() => shown.Messages.Count > 0, 10000));
+                // the program's own error handler (first to hear of the error) cancels the queue before this test's handler records it
+                Assert.True(SpinWait.SpinUntil(() => shown.Messages.Count > 0 && errors.Count > 0, 10000));
                 Assert.Equal(new[] { (int)Errors.HW_NO_METER_CONNECTED }, errors);
                 Assert.StartsWith("Error 1 - No meter is connected to CalMAN. No meter is connected to the context.", shown.Messages.Single());
                 Assert.NotEqual(2.6, ctx.Options.Gamma, 9);
