@@ -367,9 +367,10 @@ namespace Cal.CalIO
                 Formulas.XYZ_to_Luv(t[0], t[1], t[2], White[0], White[1], White[2], out tl, out TU, out TV);
                 // the white at the pattern's level on the same gamma: its largest channel's target
                 var whiteTarget = Math.Max(TLin[0], Math.Max(TLin[1], TLin[2]));
+                var whiteAtLevel = p.Owner.WhiteAtLevelOf(p);
                 // the normalized luminance target: against the white at the pattern's level where the set has one (as Gamut_Yn is),
                 // else against the reference white (the luminance chart draws it over Yn)
-                Target_Gamut_Yn = p.Owner.WhiteAtLevelOf(p) != null ? t[1] / whiteTarget : t[1];
+                Target_Gamut_Yn = whiteAtLevel != null ? t[1] / whiteTarget : t[1];
 
                 if (!p.IsSet)
                 {
@@ -392,7 +393,6 @@ namespace Cal.CalIO
                 Formulas.XYZ_to_Luv(Xn, Yn, Zn, White[0], White[1], White[2], out l, out U, out Vs);
                 Formulas.XYZ_to_ICtCp(X, Y, Z, out I, out Ct, out Cp);
                 Lin = Formulas.Multiply(toRGB, new[] { Xn, Yn, Zn });
-                var whiteAtLevel = p.Owner.WhiteAtLevelOf(p);
                 double levelWhiteY = whiteAtLevel != null && whiteAtLevel.IsSet ? whiteAtLevel.MeasuredY : whiteTarget * Yw;
                 Gamut_Yn = Y / levelWhiteY;
 
