@@ -227,20 +227,27 @@ namespace CalMAN_Workflow
         /// </summary>
         public void CancelAll()
         {
+            ClearQueue();
+            CalIO.IOManager.Instance.CancelAll();
+        }
+
+        /// <summary>
+        /// Empties the queue; each action taken off it is told it completed.
+        /// </summary>
+        private void ClearQueue()
+        {
             lock (locker)
             {
-                while (this.syncCommandQueue.Count > 0)
+                while (this.syncCommandQueue != null && this.syncCommandQueue.Count > 0)
                 {
                     IAppAction nextCommand = this.syncCommandQueue.Dequeue();
 
-                    if (nextCommand.CompletedCallback != null)
+                    if (nextCommand != null && nextCommand.CompletedCallback != null)
                     {
                         nextCommand.CompletedCallback(null);
                     }
                 }
             }
-
-            CalIO.IOManager.Instance.CancelAll();
         }
 
         /// <summary>
@@ -311,20 +318,7 @@ namespace CalMAN_Workflow
             }
             catch (Exception e)
             {
-                lock (locker)
-                {
-                    if (syncCommandQueue != null)
-                    {
-                        while (syncCommandQueue.Count > 0)
-                        {
-                            IAppAction cleared = syncCommandQueue.Dequeue();
-                            if (cleared != null && cleared.CompletedCallback != null)
-                            {
-                                cleared.CompletedCallback(null);
-                            }
-                        }
-                    }
-                }
+                ClearQueue();
 
                 if (nextCommand != null && nextCommand.Container != null)
                 {
