@@ -301,19 +301,17 @@ namespace CalMAN_Workflow
         private void InitRunType(string newRunType)
         {
             if (!allRunTypeStates.Keys.Contains(newRunType))
-            {
                 allRunTypeStates[newRunType] = new List<DataTableRowState>();
-                for (int i = 0; i < TableManager.PivotTable?.Rows.Count; i++)
+            for (int i = 0; i < TableManager.PivotTable?.Rows.Count; i++)
+            {
+                string rowKey = TableManager.PivotTable.Rows[i][0].ToString(); //First column
+                if (allRunTypeStates[newRunType].FirstOrDefault(tempRow => tempRow.RowKey == rowKey) == null)
                 {
-                    string rowKey = TableManager.PivotTable.Rows[i][0].ToString(); //First column
-                    if (allRunTypeStates[newRunType].FirstOrDefault(tempRow => tempRow.RowKey == rowKey) == null)
-                    {
-                        //Not found, init new
-                        int newPostion = allRunTypeStates[newRunType].Count > 0 ? allRunTypeStates[newRunType].Max(tempRow => tempRow.RowIndex) : -1;
-                        var newRow = new DataTableRowState(rowKey, TableManager.PivotTable.Rows[i][1].ToString(), newPostion + 1, false);
-                        newRow.PropertyChanged += RowStateUpdated;
-                        allRunTypeStates[newRunType].Add(newRow);
-                    }
+                    //Not found, init new
+                    int newPostion = allRunTypeStates[newRunType].Count > 0 ? allRunTypeStates[newRunType].Max(tempRow => tempRow.RowIndex) : -1;
+                    var newRow = new DataTableRowState(rowKey, TableManager.PivotTable.Rows[i][1].ToString(), newPostion + 1, false);
+                    newRow.PropertyChanged += RowStateUpdated;
+                    allRunTypeStates[newRunType].Add(newRow);
                 }
             }
             this.CurrentRowsAndPositions = allRunTypeStates[newRunType];
