@@ -194,11 +194,10 @@ namespace CalMAN_Workflow
 
         private void UpdateDataSetForSlideValue(int value)
         {
-            this.IsSliderEnabled = false;
-
             Cal.CalIO.CalContext IO_Context = this.childWindowContext.ChildCalContext as Cal.CalIO.CalContext;
             if (IO_Context != null)
             {
+                this.IsSliderEnabled = false;
                 Cal.CalIO.ContextIOCommand cmd = new Cal.CalIO.ContextIOCommand(new Cal.CalIO.PatternSourceDirectCommand(this.RunTypeProp.CurrentRunType, value, Cal.CalIO.PatternShowTypes.HIGHLIGHT), IO_Context, delegate(object a)
                     {
                         this.ReEnableSlider();
@@ -209,11 +208,10 @@ namespace CalMAN_Workflow
 
         private void UpdateDataSetForRunValue(int value)
         {
-            this.IsSliderEnabled = false;
-
             Cal.CalIO.CalContext IO_Context = this.childWindowContext.ChildCalContext as Cal.CalIO.CalContext;
             if (IO_Context != null)
             {
+                this.IsSliderEnabled = false;
                 Cal.CalIO.ContextIOCommand cmd = new Cal.CalIO.ContextIOCommand(new Cal.CalIO.PatternSourceDirectCommand(this.RunTypeProp.CurrentRunType, this.SliderValue, value, Cal.CalIO.PatternShowTypes.HIGHLIGHT), IO_Context, delegate(object a)
                     {
                         this.ReEnableSlider();
